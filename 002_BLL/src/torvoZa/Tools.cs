@@ -1,0 +1,9 @@
+namespace BLL.torvoZa
+{
+  /// <summary>
+  /// Declares no members.
+  /// </summary>
+  public  class Tools
+    {
+    }
+}

@@ -1,0 +1,11 @@
+namespace DBUtility
+{
+    /// <summary>
+    /// 端口类型
+    /// </summary>
+    public enum PortType
+    {
+        TCP = 0,
+        UDP = 1,
+    }
+}

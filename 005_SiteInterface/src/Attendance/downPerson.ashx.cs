@@ -1,0 +1,24 @@
+using System.Web;
+
+namespace Site_Interface.Attendance
+{
+    /// <summary>
+    /// downPerson 的摘要说明
+    /// </summary>
+    public class DownPerson : IHttpHandler
+    {
+        public void ProcessRequest(HttpContext context)
+        {
+            context.Response.ContentType = "text/plain";
+            context.Response.Write("Hello World");
+        }
+
+        public bool IsReusable
+        {
+            get
+            {
+                return false;
+            }
+        }
+    }
+}

@@ -1,0 +1,102 @@
+using BLL;
+using BLL.FaceLock;
+using Model;
+using Model.FaceLock;
+using Newtonsoft.Json;
+using System;
+using System.IO;
+using System.Web;
+
+namespace Site_Interface.FaceLock
+{
+    /// <summary>
+    /// BindingLock 的摘要说明
+    /// 绑定设备与钥匙与设备部门
+    /// </summary>
+    public class BindingLock : IHttpHandler
+    {
+        public void ProcessRequest(HttpContext context)
+        {
+            string jsonBack = "";
+            string Error = "";
+            Roots res = null;
+            try
+            {
+                //接收通用请求参数
+                Stream s = HttpContext.Current.Request.InputStream;
+                byte[] b = new byte[s.Length];
+                s.Read(b, 0, (int)s.Length);
+                string SN = context.Request.QueryString["sn"].ToString();
+                string IP = context.Request.QueryString["ip"].ToString();
+                string DeptId = context.Request.QueryString["deptId"].ToString();
+                string Token = context.Request.QueryString["token"].ToString();
+
+                if (!string.IsNullOrEmpty(SN) && !string.IsNullOrEmpty(IP) && !string.IsNullOrEmpty(DeptId) && !string.IsNullOrEmpty(Token))
+                {
+                    //判断设备（锁）是否存在缓存中，没有则不能进行业务操作
+                    //因为要进行设备配置参数下载，获取锁的状态信息，IPD锁下载等业务
+                    LTPCache ltpcache = null;
+                    ltpcache = Locks.GetCache(SN);
+                    if (ltpcache != null)
+                    {
+                        try
+                        {
+                            Locks.BindLock(SN, IP, DeptId, Token, ref Error);
+                            if (string.IsNullOrWhiteSpace(Error))
+                            {
+                                res = new Model.FaceLock.Roots(EnumResult.Approve, "绑定锁成功");
+                            }
+                            else
+                            {
+                                res = new Roots(EnumResult.Deny, string.Format("绑定锁失败：{0}", Error));
+                                LogManage.WriteLog11("人脸锁", Error);
+                            }
+                        }
+                        catch (Exception ex)
+                        {
+                            res = new Roots(EnumResult.Deny, ex.Message + ex.StackTrace);
+                            LogManage.WriteLog11("人脸锁", string.Format("设备-{0}绑定锁异常:{1}", SN, ex.Message + ex.StackTrace));
+                        }
+                    }
+                    else
+                    {
+                        res = new Roots(EnumResult.Deny, "设备未添加");
+                        LogManage.WriteLog11("人脸锁", string.Format("设备-{0}未添加", SN));
+                    }
+                }
+                else
+                {
+                    res = new Roots(EnumResult.Deny, "请求参数缺少sn,ip,deptid,token");
+                }
+            }
+            catch (Exception ex)
+            {
+                res = new Roots(EnumResult.Exception, "请求异常:" + ex.Message);
+                LogManage.WriteLog11("人脸锁", ex.Message);
+            }
+            finally
+            {
+                context.Response.Clear();
+                context.Response.ClearHeaders();
+                string orign = context.Request.Headers["Origin"];
+                context.Response.AppendHeader("Access-Control-Allow-Origin", string.IsNullOrEmpty(orign) ? "*" : orign);
+                string method = context.Request.Headers["Access-Control-Request-Headers"];
+                context.Response.AppendHeader("Access-Control-Allow-Headers", string.IsNullOrEmpty(method) ? "*" : method);
+                context.Response.AppendHeader("Access-Control-Allow-Methods", "POST, OPTIONS");
+
+                context.Response.Clear();
+                jsonBack = JsonConvert.SerializeObject(res);
+                context.Response.Write(jsonBack);
+                context.Response.End();
+            }
+        }
+
+        public bool IsReusable
+        {
+            get
+            {
+                return false;
+            }
+        }
+    }
+}
