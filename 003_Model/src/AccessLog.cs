@@ -28,7 +28,8 @@ namespace Model
             /// <summary>
             /// 功能操作
             /// </summary>
-            ModuleDo
+            ModuleDo,
+            ModuleDoLog
         }
         /// <summary>
         /// 所有的日志类型
@@ -82,7 +83,15 @@ namespace Model
             /// <summary>
             /// AI安防日志
             /// </summary>
-            AI人脸识别
+            AI人脸识别,
+            // Log categories the callers name; only the name is stored (ToString), so each is distinct.
+            ALog, APP日志, BackZT, ConSync, CrcIn, CrcOut, DataReport, DoorControl, ERROR,
+            ElveDorDebug, EventInfoJKM, Ex, Exception, FF, FK, FeedBack, HR, Handle, HttpAPI, INFO,
+            JCCRecord, JSVNC, Jkm, KQJL, Mitenix, MyLog, NetWork, Park, ParkApi, SYS, System, TCP,
+            TEST, TOMA, TimeAccessLog, UnHandle, UnReg, WebSerException, WebSocket, callback,
+            default_, eDeviceSdkModule, err, ignore, info, light, masterException, param, paramter,
+            yc, 人脸识别WO_1, 人脸钥匙获取命令失败, 佳顺车牌识别, 停车场, 出入记录信息上报异常, 删除图片0,
+            动作记录, 发卡器, 启动服务, 监控日志, 硬件通讯, 程序流程日志, 非法用户, 餐饮机人脸命令
         }
         private int _userID;
         /// <summary>

@@ -13,7 +13,11 @@ namespace Model
         {
             ParkLane,
             ParkType,
-            AIYJTYPE
+            AIYJTYPE,
+            CW,
+            GateName,
+            lane,
+            设备
         }
 
         #region 基本属性

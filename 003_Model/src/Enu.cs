@@ -47,6 +47,8 @@ namespace Model
 
         PS轮询地址同步 = 600,
         PS参数同步 = 601,
+        // Names the MegVii echo uses for the same commands.
+        addempsItem = 105, Deleteemps = 106, Downuser = 133, Downjl = 101, Devs_Inform = 119,
     }
 
 
@@ -55,6 +57,9 @@ namespace Model
         宇泛 = 0,
         齐盛达 = 1,
         海清 = 2,
+        // Stored by name (ToString) in LTPCache.MachinesProduct, so kept apart.
+        裕帆 = 3,
+        YuFan = 4,
     }
 
 }

@@ -63,7 +63,8 @@ namespace Model
         /// </summary>
         public class PostInfo
         {
-            public string e7hrToken { get; set; }
+            [Newtonsoft.Json.JsonProperty("e7hrToken")]
+            public string daltefenToken { get; set; }
             public string method { get; set; }
             public string authorization { get; set; }
             public string qrstr { get; set; }

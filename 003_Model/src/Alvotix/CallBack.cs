@@ -157,7 +157,12 @@ namespace Model.Alvotix
             /// <summary>
             /// 二维码无效或失效
             /// </summary>
-            二维码无效或失效 = 600005
+            二维码无效或失效 = 600005,
+            // Sent by name as errmsg (errcode is set apart), so each keeps a value of its own.
+            BUSINESS_NOT_REGISTERED,
+            token_err,
+            sign_err,
+            pass_err
         }
     }
 }

@@ -11,6 +11,10 @@ namespace Model.BRINEZA
         失败 = 0,
         成功 = 1,
         异常 = 99,
+        // Sent as the number in Result.result.
+        error = 0, Fail = 0,
+        success = 1, Ok = 1,
+        exception = 99, Exception = 99,
     }
     
 }

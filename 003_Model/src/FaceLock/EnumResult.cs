@@ -11,5 +11,9 @@ namespace Model.FaceLock
         失败 = 0,
         成功 = 1,
         异常 = 99,
+        // Sent as the number in Roots.result.
+        Fail = 0, Deny = 0,
+        Success = 1, Approve = 1,
+        Error = 99, Exception = 99,
     }
 }

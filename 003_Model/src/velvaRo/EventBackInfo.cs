@@ -72,7 +72,7 @@ namespace Model.velvaRo
     /// </summary>
     public class EventBackInfoJKM : EventBackInfo
     {
-        public EventBackInfoJKM(int _displayModTime) : base(_displayModTime)
+        public EventBackInfoJKM(int _displayModTime = 0) : base(_displayModTime)
         {
             title = "疫情防控人人有责";
             qrCodeStatus = "";
