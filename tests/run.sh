@@ -10,7 +10,7 @@ dotnet build -c Release stubs/SqlServer -v q -nologo || exit 1
 DB=$(mktemp -d)
 dotnet stubs/SqlServer/bin/Release/net10.0/SqlServer.dll 14330 005_SiteInterface/src/App_Data/schema.sql "$DB" > "$DB/stand-in.log" 2>&1 &
 SQLPID=$!
-trap 'kill $SQLPID 2>/dev/null; rm -rf "$DB"' EXIT
+trap 'kill $SQLPID 2>/dev/null; rm -rf "$DB"; [ -x start.sh ] && ./start.sh stop' EXIT
 for i in $(seq 50); do (echo > /dev/tcp/127.0.0.1/14330) 2>/dev/null && break; sleep 0.2; done
 if [ -x start.sh ]; then ./start.sh || exit 1; fi
 RUNNER=${NUGET_PACKAGES:-$HOME/.nuget/packages}/xunit.runner.console/2.9.3/tools/net48/xunit.console.exe

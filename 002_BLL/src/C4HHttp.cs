@@ -9,7 +9,7 @@ using Newtonsoft.Json.Linq;
 using System.Timers;
 using System.Drawing;
 using Model;
-using Model.C4H.Challenge;
+using static Model.C4H.Challenge;
 
 namespace BLL
 {

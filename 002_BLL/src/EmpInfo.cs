@@ -104,11 +104,11 @@ namespace BLL
                     // SCOPE_IDENTITY returns a decimal; Convert.ToInt32 turns it into the new
                     // EmpID.
                     iEmpID = Convert.ToInt32(obj);
-                    LogManage.WriteLog(AccessLog.AllLogType.INFO.ToString(), string.Format("人证比对人员自动新增：{0}-{1}", cardInfo.idNumber, cardInfo.name), mac.DBName);
+                    LogManage.WriteLog(Model.AccessLog.AllLogType.INFO.ToString(), string.Format("人证比对人员自动新增：{0}-{1}", cardInfo.idNumber, cardInfo.name), mac.DBName);
                     // A photo is added only for a newly inserted person, never for one who already
                     // existed.
                     new RsEmpPhoto().AddPhoto(iEmpID, base64Photo, mac.CustomCode);                    
-                    LogManage.WriteLog(AccessLog.AllLogType.INFO.ToString(), string.Format("人证比对人员自动新增照片添加：{0}-{1},且进行照片新增", cardInfo.idNumber, cardInfo.name), mac.DBName);
+                    LogManage.WriteLog(Model.AccessLog.AllLogType.INFO.ToString(), string.Format("人证比对人员自动新增照片添加：{0}-{1},且进行照片新增", cardInfo.idNumber, cardInfo.name), mac.DBName);
                 }
             }
             catch(Exception ex)
@@ -291,7 +291,7 @@ namespace BLL
                             }
                             catch (Exception ex)
                             {
-                                LogManage.WriteLog(AccessLog.AllLogType.INFO.ToString(), string.Format("获取数据库-{0}-{1}人员ID考勤号数据字典异常，异常信息如下:{2}", _mac.DBName, _mac.machine_sn, ex.Message));
+                                LogManage.WriteLog(Model.AccessLog.AllLogType.INFO.ToString(), string.Format("获取数据库-{0}-{1}人员ID考勤号数据字典异常，异常信息如下:{2}", _mac.DBName, _mac.machine_sn, ex.Message));
                             }
                             // Cleared outside the inner try so a failed query does not leave this
                             // database marked busy.
@@ -302,7 +302,7 @@ namespace BLL
                     }
                     catch (Exception ex)
                     {
-                        LogManage.WriteLog(AccessLog.AllLogType.INFO.ToString(), string.Format("获取数据库-{0}-{1}人员ID考勤号数据字典异常，异常信息如下:{2}", _mac.DBName, _mac.machine_sn, ex.Message));
+                        LogManage.WriteLog(Model.AccessLog.AllLogType.INFO.ToString(), string.Format("获取数据库-{0}-{1}人员ID考勤号数据字典异常，异常信息如下:{2}", _mac.DBName, _mac.machine_sn, ex.Message));
                         EmpInfoLoack.Processing = false;
                     }
                 }

@@ -50,7 +50,7 @@ namespace BLL
             }
             catch (Exception ex)
             {
-                LogManage.WriteLog(AccessLog.AllLogType.System.ToString(), string.Format("AI人脸识别照片采集异常:{0}", ex.Message + ex.StackTrace));
+                LogManage.WriteLog(Model.AccessLog.AllLogType.System.ToString(), string.Format("AI人脸识别照片采集异常:{0}", ex.Message + ex.StackTrace));
             }
         }
         /// <summary>
@@ -103,7 +103,7 @@ namespace BLL
                 }
                 catch (Exception ex)
                 {
-                    LogManage.WriteLog(AccessLog.AllLogType.System.ToString(), string.Format("AI人脸识别照片采集写入异常1:{0}", ex.Message + ex.StackTrace));
+                    LogManage.WriteLog(Model.AccessLog.AllLogType.System.ToString(), string.Format("AI人脸识别照片采集写入异常1:{0}", ex.Message + ex.StackTrace));
 
                 }
                 finally
@@ -117,7 +117,7 @@ namespace BLL
                     }
                     catch (Exception ex)
                     {
-                        LogManage.WriteLog(AccessLog.AllLogType.System.ToString(), string.Format("AI人脸识别照片采集写入异常2:{0}", ex.Message + ex.StackTrace));
+                        LogManage.WriteLog(Model.AccessLog.AllLogType.System.ToString(), string.Format("AI人脸识别照片采集写入异常2:{0}", ex.Message + ex.StackTrace));
                     }
                 }
 

@@ -587,9 +587,9 @@ namespace BLL
                             {
                                 //实题模式，有抓拍照片
                                 IDCardType = EnumYzType.CardTp;
-                                HealthApi.AddJKM(type: IDCardType, dttmp: DateTime.Parse(model.recog_time), shenfenzheng: model.healthInfo.idCard,
-                                name: model.healthInfo.name, temperature: model.temperature, isPass: true, defMsg: "",
-                                base64: model.photoes, opentype: 1, jkm: jkmStatus);
+                                HealthApi.AddJKM(IDCardType, DateTime.Parse(model.recog_time), model.healthInfo.idCard,
+                                model.healthInfo.name, model.temperature, true, "",
+                                model.photoes, 1, jkmStatus);
                             }
                         }
                         else

@@ -89,17 +89,17 @@ namespace BLL
                         // title is stored as SYS.
                         if (title == Model.AccessLog.AllLogType.UnHandle.ToString())
                         {
-                            Model.AccessLog.Instance.AddModuleDoBySysServer(Model.AccessLog.AllLogType.UnHandle.ToString()
+                            BLL.AccessLog.Instance.AddModuleDoBySysServer(Model.AccessLog.AllLogType.UnHandle.ToString()
                                 , string.Format("{0}",strMsg),dbName);
                         }
                         else if (title == Model.AccessLog.AllLogType.Handle.ToString())
                         {
-                            Model.AccessLog.Instance.AddModuleDoBySysServer(Model.AccessLog.AllLogType.Handle.ToString()
+                            BLL.AccessLog.Instance.AddModuleDoBySysServer(Model.AccessLog.AllLogType.Handle.ToString()
                                 , string.Format("{0}",strMsg), dbName);
                         }
                         else
                         {
-                            Model.AccessLog.Instance.AddModuleDoBySysServer(Model.AccessLog.AllLogType.SYS.ToString()
+                            BLL.AccessLog.Instance.AddModuleDoBySysServer(Model.AccessLog.AllLogType.SYS.ToString()
                                 , string.Format("{0}", strMsg), dbName);
                         }
                     }

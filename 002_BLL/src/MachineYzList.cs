@@ -168,6 +168,13 @@ namespace BLL
             return Add(model); ;
         }
         /// <summary>
+        /// 新加一条记录(证件照和抓拍照),比对结果记 0,与回调处理在未读到证件、比对失败时所记相同
+        /// </summary>
+        public int Add(EnumYzType eun, DateTime CheckTime, string Shenfenzheng, string Name, string temperature, bool AllowOpen, string EmpPhoto, string EmpPhotoNow)
+        {
+            return Add(eun, CheckTime, Shenfenzheng, Name, temperature, AllowOpen, EmpPhoto, EmpPhotoNow, 0);
+        }
+        /// <summary>
         /// 新加一条记录  生体温机保存记录
         /// </summary>
         public int Add(EnumYzType eun, DateTime CheckTime, string Shenfenzheng, string Name, string temperature, bool AllowOpen, string EmpPhoto, string EmpPhotoNow, int CompareResult)

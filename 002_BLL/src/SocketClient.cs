@@ -1,5 +1,5 @@
-using Model.C4H.alarm_history;
-using Model.C4H.device_alarm;
+using static Model.C4H.alarm_history;
+using static Model.C4H.device_alarm;
 using Newtonsoft.Json;
 using System;
 using System.Collections.Generic;

@@ -3,7 +3,7 @@ using System.Web;
 using System.Web.SessionState;
 using System.Configuration;
 using System.Collections.Generic;
-using Model.AccessLog;
+using static Model.AccessLog;
 using System.Threading;
 
 namespace Site_Interface
@@ -75,9 +75,9 @@ namespace Site_Interface
             #endregion 蜂控
 
             #region 任务作业
-            if (Site_Interface.DBUtility.Util.MitenixOpen)
+            if (DBUtility.Util.MitenixOpen)
             {
-                System.Timers.Timer tomBSJob = new System.Timers.Timer(1000*Site_Interface.DBUtility.Util.MitenixJonTime);//开启定时器
+                System.Timers.Timer tomBSJob = new System.Timers.Timer(1000*DBUtility.Util.MitenixJonTime);//开启定时器
                 tomBSJob.Elapsed += new System.Timers.ElapsedEventHandler(OnElveDorJob);
                 tomBSJob.Enabled = true;
             }
@@ -93,7 +93,7 @@ namespace Site_Interface
             tom.Elapsed += new System.Timers.ElapsedEventHandler(OnSysLogdEvent);
             tom.Enabled = true;
 
-            if (!Site_Interface.DBUtility.Util.FaceCyRealWrite && Site_Interface.DBUtility.Util.SiteAndAttendance == "2")//开启定时器,
+            if (!DBUtility.Util.FaceCyRealWrite && DBUtility.Util.SiteAndAttendance == "2")//开启定时器,
             {
                 System.Timers.Timer tomCyWrite = new System.Timers.Timer(120 * 1000);
                 tomCyWrite.Elapsed += new System.Timers.ElapsedEventHandler(OnCyWriteEvent);
@@ -197,7 +197,7 @@ namespace Site_Interface
                             try
                             {
                                 string str = "";
-                                Site_Interface.DBUtility.PortHelper p = new Site_Interface.DBUtility.PortHelper();
+                                DBUtility.PortHelper p = new DBUtility.PortHelper();
                                 if (p.portInUse(BLL.Alvotix.WSService.port))
                                 {
                                     p.KillApplion(BLL.Alvotix.WSService.port, out str);
@@ -285,7 +285,7 @@ namespace Site_Interface
                             try
                             {
                                 string str = "";
-                                Site_Interface.DBUtility.PortHelper p = new Site_Interface.DBUtility.PortHelper();
+                                DBUtility.PortHelper p = new DBUtility.PortHelper();
                                 if (p.portInUse(BLL.MegVii.WSService.port))
                                 {
                                     p.KillApplion(BLL.MegVii.WSService.port, out str);
@@ -698,33 +698,33 @@ namespace Site_Interface
                 {
 
                     BLL.LogManage.WriteLog(AllLogType.删除图片0.ToString(), "开始删除水印图片文件夹");
-                    if (!Site_Interface.DBUtility.Util.FileDeleteLock.Processing)
+                    if (!DBUtility.Util.FileDeleteLock.Processing)
                     {
                         // 尝试获取锁
                         bool lockTaken = false;
                         try
                         {
-                            Monitor.Enter(Site_Interface.DBUtility.Util.FileDeleteLock.ObjLock, ref lockTaken);
+                            Monitor.Enter(DBUtility.Util.FileDeleteLock.ObjLock, ref lockTaken);
 
                             //标记开始处理
-                            Site_Interface.DBUtility.Util.FileDeleteLock.Processing = true;
+                            DBUtility.Util.FileDeleteLock.Processing = true;
                             {
                                 try
                                 {
                                     startPath = R_startPath + "Watermark";
-                                    Site_Interface.DBUtility.Util.DeletePic(startPath);
+                                    DBUtility.Util.DeletePic(startPath);
 
-                                    Site_Interface.DBUtility.Util.FileDeleteLock.Processing = false;
+                                    DBUtility.Util.FileDeleteLock.Processing = false;
                                     BLL.LogManage.WriteLog(AllLogType.删除图片0.ToString(), "删除水印图片文件夹成功");
                                 }
                                 catch (Exception ex)
                                 {
-                                    Site_Interface.DBUtility.Util.FileDeleteLock.Processing = false;
+                                    DBUtility.Util.FileDeleteLock.Processing = false;
                                     BLL.LogManage.WriteLog(AllLogType.删除图片0.ToString(), "删除水印图片文件夹异常，异常信息如下：" + ex.Message);
                                 }
                             }
                             {//标记处理结束
-                                Site_Interface.DBUtility.Util.FileDeleteLock.Processing = false;
+                                DBUtility.Util.FileDeleteLock.Processing = false;
                             }
 
                         }
@@ -733,7 +733,7 @@ namespace Site_Interface
                             if (lockTaken)
                             {
                                 // 释放锁
-                                Monitor.Exit(Site_Interface.DBUtility.Util.FileDeleteLock.ObjLock);
+                                Monitor.Exit(DBUtility.Util.FileDeleteLock.ObjLock);
                             }
 
                         }
@@ -932,7 +932,7 @@ namespace Site_Interface
                         bool bolls = chepai.StartClientListening(ChepaiTcpPort);
                         if (!bolls)
                         {
-                            Site_Interface.DBUtility.PortHelper p = new Site_Interface.DBUtility.PortHelper();
+                            DBUtility.PortHelper p = new DBUtility.PortHelper();
                             string str = "";
                             if (p.portInUse(ChepaiTcpPort))
                             {
@@ -969,13 +969,14 @@ namespace Site_Interface
         protected void Application_BeginRequest(object sender, EventArgs e)
         {
             string url = Request.RawUrl;
+            if (System.IO.Path.HasExtension(Request.Path)) return;//只改无扩展名的路径(如 /request/heartbeat?x=1)
             if (url.IndexOf(".ashx") < 0 && (url.IndexOf("/uploadfile") >= 0 || url.IndexOf("/callback") >= 0 || url.IndexOf("/Cxfk") >= 0 || url.IndexOf("/push") >= 0))
             {
-                url += ".ashx";
+                url = url.Insert(url.IndexOf('?') < 0 ? url.Length : url.IndexOf('?'), ".ashx");
             }
             else if (url.IndexOf(".ashx") < 0 && (url.IndexOf("/parking/") >= 0 || url.IndexOf("/api/") >= 0 || url.IndexOf("/callback/") >= 0 || url.IndexOf("/request/") >= 0 || url.IndexOf("/Cxfk") >= 0 || url.IndexOf("/push") >= 0))
             {
-                url += ".ashx";
+                url = url.Insert(url.IndexOf('?') < 0 ? url.Length : url.IndexOf('?'), ".ashx");
                 url = url.Replace("/.ashx", ".ashx");
             }
             Context.RewritePath(url);

@@ -1,5 +1,5 @@
 using DBUtility;
-using DBUtility.Util;
+using static DBUtility.Util;
 using LTP.Common;
 using Model.CountriesFace;
 using System;

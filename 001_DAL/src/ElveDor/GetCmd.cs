@@ -2,7 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Data;
-using Model.AccessLog;
+using static Model.AccessLog;
 using RestSharp;
 
 using Newtonsoft.Json;

@@ -715,7 +715,7 @@ AND CarPlate=@CarPlate AND ioTime>dateadd(MINUTE,10,CONVERT(DATETIME,@inTime,120
                 // On failure, error_num is 1 and fee holds whatever was summed before the
                 // exception.
                 error = "缴费异常:" + e.Message;
-                LogManage.WriteLogMitenix(AccessLog.AllLogType.FF.ToString(), plateNumber + "-CalFee车辆缴费程序异常" + e.Message + e.StackTrace);
+                LogManage.WriteLogMitenix(Model.AccessLog.AllLogType.FF.ToString(), plateNumber + "-CalFee车辆缴费程序异常" + e.Message + e.StackTrace);
             }
             root.error_str = error;
             root.error_num = string.IsNullOrWhiteSpace(error) ? 0 : 1;

@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Data;
-using Common;
 using System.Data.SqlClient;
 using Newtonsoft.Json.Linq;
 using DBUtility;

@@ -5,9 +5,8 @@ using DBUtility.LED;
 using Newtonsoft.Json;
 using DAL;
 using DAL.ElveDor;
-using Model.NotCar;
 using Model.ElveDor;
-using Model.ElveDorLocal.Gpio_dataItem;
+using static Model.ElveDorLocal.Gpio_dataItem;
 using System.Web;
 using DBUtility;
 namespace DAL.ElveDorLocal

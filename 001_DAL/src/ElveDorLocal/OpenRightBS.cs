@@ -350,7 +350,7 @@ namespace DAL.ElveDorLocal
                 {
                     hasright = false;
                     //查访客信息
-                    if (hasfk && DAL.ElveDorLocal.EmpInfo.GetEmpFKByChepai(devInfo, DevregInfo.CarPlate))
+                    if (hasfk && DAL.EmpInfo.GetEmpFKByChepai(devInfo, DevregInfo.CarPlate))
                     {
                         //如果是出场
                         if (devAll.inout == 1)

@@ -6,7 +6,7 @@ using System.Text;
 using DBUtility;
 using LTP.Common;
 using Model.MegVii;
-using Model.MegVii.persons;
+using static Model.MegVii.persons;
 using Newtonsoft.Json;
 
 namespace DAL.MegVii
@@ -128,7 +128,7 @@ namespace DAL.MegVii
             RootList.@params = new Model.Ralsatia.loadPersonInfo.Params();
             RootList.@params.PersonID = PersonID;
             int CacheStatus = cache.GetCacheEmpStatus(sn, PersonID.Trim(), 3);
-            int Id = cache.GetCacheEmpComid(sn, comid, PersonID.Trim());
+            string Id = cache.GetCacheEmpComid(sn, comid, PersonID.Trim());
 
             string json = JsonConvert.SerializeObject(RootList);
 

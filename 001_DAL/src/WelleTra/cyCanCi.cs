@@ -4,7 +4,7 @@ using System.Text;
 using System.Data.SqlClient;
 using System.Linq;
 using DBUtility;//Please add references
-using DBUtility.Util;
+using static DBUtility.Util;
 using LTP.Common;
 namespace DAL.WelleTra
 {

@@ -7,11 +7,10 @@ using System.Text.RegularExpressions;
 using Newtonsoft.Json;
 using DBUtility;
 using Model.torvoZa;
-using Model.torvoZa.personRegist;
-using Model.torvoZa.macperson;
+using static Model.torvoZa.personRegist;
+using static Model.torvoZa.macperson;
 using Model.torvoZa.macpersonPage;
-using Model.torvoZa.attendance;
-using DAL.torvoZa.lock2;
+using static Model.torvoZa.attendance;
 using LTP.Common;
 using Model;
 

@@ -8,7 +8,7 @@ using System.Security.Cryptography;
 using System.Configuration;
 using LTP.Common;
 using System.Net; using System.Drawing;
-using Model.Alvotix.RegisterResult;
+using static Model.Alvotix.RegisterResult;
 using Newtonsoft.Json.Linq;
 using DBUtility;
 using System.Diagnostics;

@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using Fleck;
 using Newtonsoft.Json;
-using Model.Alvotix.RegisterResult;
+using static Model.Alvotix.RegisterResult;
 
 namespace BLL.Alvotix
 {

@@ -4,7 +4,6 @@ using Model;
 using Model.BRINEZA;
 using DBUtility;
 using DAL.BRINEZA;
-using Model.FKInfo;
 using DAL;
 
 namespace BLL.BRINEZA

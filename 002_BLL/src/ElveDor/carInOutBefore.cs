@@ -83,7 +83,7 @@ namespace BLL.ElveDor
                         // Runs again with the exit lane, so the stored fee and barrier bodies now
                         // name the exit lane instead of the entry lane.
                         DealObj(ref model2, info.outLaneId);
-                        int newid = dal.Update(model2);
+                        bool newid = dal.Update(model2);
                     }
                 }
             }

@@ -1,4 +1,3 @@
-using Fleck;
 using Model.FaceLock;
 using System;
 using System.Collections;

@@ -31,9 +31,9 @@ namespace BLL.MegVii
                 sType = "ping";
             }
             var valJson = e.Data;
-            if (this.QueryString["sn"] != null)
+            if (this.Context.QueryString["sn"] != null)
             {
-                sn = this.QueryString["sn"].ToString().Trim('/');
+                sn = this.Context.QueryString["sn"].ToString().Trim('/');
             }
 
             if (string.IsNullOrWhiteSpace(sn) || valJson == "test")
@@ -108,7 +108,7 @@ namespace BLL.MegVii
             }
             
             ///是否为监听
-            if (this.ConnectionState != global::WebSocketSharp.WebSocketState.Open)
+            if (this.State != global::WebSocketSharp.WebSocketState.Open)
             {
                 return;
             }
@@ -240,7 +240,7 @@ namespace BLL.MegVii
                     }
 
                     LTPCache mac = DAL.cache.GetCache(sn);
-                    GetRequest getRequest = new GetRequest(mac, false);
+                    DAL.MegVii.GetRequest getRequest = new DAL.MegVii.GetRequest(mac, false);
                     //处理指令执行结果
                     string strkey = string.Format("{0}-{1}", sn, info.random);
                     if (MegViiLock.dicSnComidType.ContainsKey(strkey))
@@ -613,7 +613,7 @@ namespace BLL.MegVii
                     comid = 0;
                     MacTime.AddMacTime(mac);
                     KqJLDeal.AddDBTime(mac);
-                    GetRequest getRequest = new GetRequest(mac);
+                    DAL.MegVii.GetRequest getRequest = new DAL.MegVii.GetRequest(mac);
                     retJson = getRequest.GetStartdev(mac.machine_sn);
                     if (string.IsNullOrWhiteSpace(retJson))
                     {

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Timers;
 using System.Net.Sockets;
-using WebSocketFleck;
 using Model.MegVii;
 using Newtonsoft.Json;
 

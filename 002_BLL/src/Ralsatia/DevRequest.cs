@@ -576,7 +576,7 @@ namespace BLL.Ralsatia
                         backRoot.@params = new getPersonsById_back.Params();
 
                         string cacheKey = string.Format("{0}|{1}", mac.DBName, per.PersonID);
-                        BasePersons cacheInfo = DAL.cache.GetCacheEmp(cacheKey);
+                        BasePersons cacheInfo = DAL.cache.GetCacheEmp(cacheKey, null);
                         if (cacheInfo != null)
                         {
                             backRoot.req_id = jsonRoot.req_id;
@@ -643,7 +643,7 @@ namespace BLL.Ralsatia
                     {
                         Updata(Pi.req_id, "人员不存在", mac);
 
-                        string personid = DAL.cache.GetCacheEmpComid(sDev,Pi.req_id);
+                        string personid = DAL.cache.GetCacheEmpComid(sDev,Pi.req_id, "");
                         if (!string.IsNullOrWhiteSpace(personid))
                         {
                             DAL.cache.GetCacheEmpStatus(sDev, personid, 1);

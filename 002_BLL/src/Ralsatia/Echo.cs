@@ -116,7 +116,7 @@ namespace BLL.Ralsatia
 
             
             #region 设备连接且连接存在
-            if (this.ConnectionState != WebSocketState.Open || this.Sessions.IDs.Count() == 0)
+            if (this.State != WebSocketState.Open || this.Sessions.IDs.Count() == 0)
             {
                 return;
             }

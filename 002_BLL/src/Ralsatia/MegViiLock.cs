@@ -5,7 +5,6 @@ using WebSocketSharp.Server;
 using System.Net.WebSockets;
 using System.Net.Sockets;
 using DBUtility;
-using BLL.HBP;
 using Model;
 using DAL;
 

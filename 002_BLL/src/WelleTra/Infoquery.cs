@@ -9,7 +9,7 @@ using LTP.Common;
 using Newtonsoft.Json;
 using DBUtility;
 using DAL.WelleTra;
-using Model.AccessLog;
+using static Model.AccessLog;
 using Model.WelleTra;
 namespace BLL.WelleTra
 {

@@ -244,7 +244,7 @@ namespace BLL.velvaRo
                         ret.displayModContent = "非法用户,禁止领用";
                         ret.isOpenRelay = 2;
 
-                        LogManage.WriteLog11(AccessLog.AllLogType.ignore.ToString(), string.Format("非法用户,禁止通行-callbackHealthFJM-{0}:{1}", mac.machine_sn, body));
+                        LogManage.WriteLog11(Model.AccessLog.AllLogType.ignore.ToString(), string.Format("非法用户,禁止通行-callbackHealthFJM-{0}:{1}", mac.machine_sn, body));
                     }
                 }
                 else

@@ -73,7 +73,7 @@ namespace BLL.velvaRo
                         jkmSfz.checkTemperature = info.temperature;
                         if (JKMTType == JKMType.FJM)
                         {
-                            retJKM = FJMJKM.E7SM4FJM.PostSfzByCache(jkmSfz);
+                            retJKM = E7ZTFJM.PostSfzByCache(jkmSfz);
                         }
                         else if(JKMTType== JKMType.ZT)
                         {
@@ -174,7 +174,7 @@ namespace BLL.velvaRo
                     jkmSfz.checkTemperature = info.temperature;
                     if (JKMTType == JKMType.FJM)
                     {
-                        retJKM = FJMJKM.E7SM4FJM.PostSfzByCache(jkmSfz);
+                        retJKM = E7ZTFJM.PostSfzByCache(jkmSfz);
                     }
                     else if (JKMTType == JKMType.ZT)
                     {
@@ -586,7 +586,7 @@ namespace BLL.velvaRo
                 jkmQrCode.qrCodeContent = info.QRdata;
                 if (JKMTType == JKMType.FJM)
                 {
-                    retJKM = FJMJKM.E7SM4FJM.PostQrCode(jkmQrCode);
+                    retJKM = E7ZTFJM.PostQrCode(jkmQrCode);
                     
                 }
                 else if(JKMTType== JKMType.ZT)
@@ -781,7 +781,7 @@ namespace BLL.velvaRo
                         jkmSfz.checkTemperature = info.temperature;
                         if (JKMTType == JKMType.FJM)
                         {
-                            retJKM = FJMJKM.E7SM4FJM.PostSfzByCache(jkmSfz);
+                            retJKM = E7ZTFJM.PostSfzByCache(jkmSfz);
                         }
                         else if(JKMTType== JKMType.ZT)
                         {
@@ -908,7 +908,7 @@ namespace BLL.velvaRo
                     {
                         if (JKMTType == JKMType.FJM)
                         {
-                            retJKM = FJMJKM.E7SM4FJM.PostSfzByCache(jkmSfz);
+                            retJKM = E7ZTFJM.PostSfzByCache(jkmSfz);
                         }
                         else if(JKMTType == JKMType.ZT)
                         {
@@ -1309,7 +1309,7 @@ namespace BLL.velvaRo
                         jkmSfz.checkTemperature = info.temperature;
                         if (JKMTType == JKMType.FJM)
                         {
-                            retJKM = FJMJKM.E7SM4FJM.PostSfzByCache(jkmSfz);
+                            retJKM = E7ZTFJM.PostSfzByCache(jkmSfz);
                         }
                         else if (JKMTType == JKMType.ZT)
                         {
@@ -1364,7 +1364,7 @@ namespace BLL.velvaRo
                         ret.isOpenRelay = false;
                         
                         machineYzList.Add(Model.EnumYzType.FaceYz, sj, "STRANGERBABY", "陌生人", info.temperature, ret.isOpenRelay, info.img);
-                        LogManage.WriteLog11(AccessLog.AllLogType.FK.ToString(),
+                        LogManage.WriteLog11(Model.AccessLog.AllLogType.FK.ToString(),
                        string.Format("非法用户,禁止通行-callbackHealthFJM-{0}:{1}", mac.machine_sn,body));
                         return;
                     }
@@ -1427,7 +1427,7 @@ namespace BLL.velvaRo
                     jkmSfz.checkTemperature = info.temperature;
                     if (JKMTType == JKMType.FJM)
                     {
-                        retJKM = FJMJKM.E7SM4FJM.PostSfzByCache(jkmSfz);
+                        retJKM = E7ZTFJM.PostSfzByCache(jkmSfz);
                     }
                     else if (JKMTType == JKMType.ZT)
                     {
@@ -1619,7 +1619,7 @@ namespace BLL.velvaRo
                         ret.displayModContent = "非法用户,禁止通行";
                         ret.isOpenRelay = false;
 
-                        LogManage.WriteLog11(AccessLog.AllLogType.FK.ToString(),
+                        LogManage.WriteLog11(Model.AccessLog.AllLogType.FK.ToString(),
                             string.Format("非法用户,禁止通行-callbackHealthFJM-{0}:{1}", mac.machine_sn, body));
                         return;
                     }
@@ -1678,7 +1678,7 @@ namespace BLL.velvaRo
                     
                     if (JKMTType == JKMType.FJM)
                     {
-                        retJKM = FJMJKM.E7SM4FJM.PostSfzByCache(jkmSfz);
+                        retJKM = E7ZTFJM.PostSfzByCache(jkmSfz);
                     }
                     else if (JKMTType == JKMType.ZT)
                     {
@@ -1784,7 +1784,7 @@ namespace BLL.velvaRo
                             {
                                 ret.ttsModContent = String.Format("身份证登记有误");
                                 ret.displayModContent = "身份证登记有误";
-                                LogManage.WriteLog11(AccessLog.AllLogType.FK.ToString(),
+                                LogManage.WriteLog11(Model.AccessLog.AllLogType.FK.ToString(),
                             string.Format("身份证登记有误-{0}:{1},body:{2} ", data.name, data.idNumber, body));
                             } else
                             {
@@ -1792,7 +1792,7 @@ namespace BLL.velvaRo
                                 ret.displayModContent = "陌生人禁止进出";
                                 if (mac.machine_sn == "E03C1CB2CAED5502")
                                 {
-                                    LogManage.WriteLog11(AccessLog.AllLogType.FK.ToString(),
+                                    LogManage.WriteLog11(Model.AccessLog.AllLogType.FK.ToString(),
                                         string.Format("ValidFaceFKHL_BS,body:{0} ", body));
                                 }
                             }
@@ -1912,7 +1912,7 @@ namespace BLL.velvaRo
                         jkmSfz.checkTemperature = info.temperature;
                         if (JKMTType == JKMType.FJM)
                         {
-                            retJKM = FJMJKM.E7SM4FJM.PostSfzByCache(jkmSfz);
+                            retJKM = E7ZTFJM.PostSfzByCache(jkmSfz);
                         }
                         else if (JKMTType == JKMType.ZT)
                         {
@@ -2043,7 +2043,7 @@ namespace BLL.velvaRo
                     }
                     if (JKMTType == JKMType.FJM)
                     {
-                        retJKM = FJMJKM.E7SM4FJM.PostSfzByCache(jkmSfz);
+                        retJKM = E7ZTFJM.PostSfzByCache(jkmSfz);
                     }
                     else if (JKMTType == JKMType.ZT)
                     {
@@ -2228,7 +2228,7 @@ namespace BLL.velvaRo
                             ret.displayModContent = string.Format("校验失败禁止通行");
                             ret.isOpenRelay = false;
 
-                            LogManage.WriteLog(AccessLog.AllLogType.FK.ToString(), "健康码请求失败:" + message);
+                            LogManage.WriteLog(Model.AccessLog.AllLogType.FK.ToString(), "健康码请求失败:" + message);
                             return;
                         }
 
@@ -2397,7 +2397,7 @@ namespace BLL.velvaRo
                         ret.displayModContent = string.Format("校验失败禁止通行");
                         ret.isOpenRelay = false;
 
-                        LogManage.WriteLog(AccessLog.AllLogType.FK.ToString(), "健康码请求失败:" + message);
+                        LogManage.WriteLog(Model.AccessLog.AllLogType.FK.ToString(), "健康码请求失败:" + message);
                     }
 
                 }
@@ -2416,7 +2416,7 @@ namespace BLL.velvaRo
 
         public static void VilidZQRCode(Model.velvaRo.JKM_FJM_QrCode jkmQrCode, ref Model.velvaRo.JKM_FJM_Ret.Root retJKM)
         {
-            retJKM = FJMJKM.E7ZTFJM.PostQrCode(jkmQrCode);
+            retJKM = E7ZTFJM.PostQrCode(jkmQrCode);
         }
 
     }

@@ -18,6 +18,7 @@ namespace BLL.velvaRo
         /// <summary>
         /// 结伴通
         /// </summary>
-        JJD = 2
+        JJD = 2,
+        FJ, Cookie, Interface, HealthZT, FJHealthFK, HLBSHealth
     }
 }

@@ -5,6 +5,7 @@ using Newtonsoft.Json;
 using System;
 using System.IO;
 using System.Web;
+using AIAlarm = BLL.BRINEZA.AIAlarm;
 
 namespace Site_Interface.BRINEZA
 {

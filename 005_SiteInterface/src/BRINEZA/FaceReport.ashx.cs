@@ -5,6 +5,7 @@ using System;
 using System.IO;
 using System.Linq;
 using System.Web;
+using AIAlarm = BLL.BRINEZA.AIAlarm;
 
 namespace Site_Interface.BRINEZA
 {

@@ -48,7 +48,7 @@ namespace Site_Interface.DevService
                     }
 
                     string sn = info.sn;
-                    DAL.GetRequest request = new GetRequest(ltp, false);
+                    DAL.GetRequest request = new DAL.GetRequest(ltp, false);
                     //处理设备操作回馈信息
                     //上传指定用户
 

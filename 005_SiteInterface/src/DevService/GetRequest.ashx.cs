@@ -14,6 +14,8 @@ using Model;
 using DAL;
 using Newtonsoft.Json;
 using DBUtility;
+using AccessLog = Model.AccessLog;
+using LogManage = BLL.LogManage;
 
 namespace Site_Interface.DevService
 {

@@ -6,6 +6,7 @@ using System.Text;
 using BLL;
 using Model;
 using Newtonsoft.Json;
+using AccessLog = Model.AccessLog;
 
 namespace Site_Interface.DevService
 {

@@ -14,6 +14,8 @@ using Model;
 using DAL;
 using DBUtility;
 using Newtonsoft.Json;
+using AccessLog = Model.AccessLog;
+using LogManage = BLL.LogManage;
 
 namespace Site_Interface.DevService
 {

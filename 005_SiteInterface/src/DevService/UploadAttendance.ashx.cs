@@ -9,6 +9,7 @@ using System.Configuration;//引用配置文件库
 using BLL;//引用BLL层
 using Model;
 using Newtonsoft.Json;
+using AccessLog = Model.AccessLog;
 
 namespace Site_Interface.DevService
 {

@@ -11,6 +11,7 @@ using BLL;
 using DAL;
 using DBUtility;
 using DAL.ElveDorLocal;
+using AccessLog = Model.AccessLog;
 
 namespace Site_Interface.ElveDor
 {

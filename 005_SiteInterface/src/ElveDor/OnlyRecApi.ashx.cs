@@ -2,7 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Web;
 using Model;
-using Model.AccessLog;
+using static Model.AccessLog;
 using BLL;
 using Model.ElveDor;
 using Model.ElveDorLocal;
@@ -14,6 +14,7 @@ using System.Text;
 using DBUtility;
 using System.Web.SessionState;
 using DAL.ElveDor;
+using GetCmd = DAL.ElveDorLocal.GetCmd;
 
 namespace Site_Interface.ElveDor
 {

@@ -3,7 +3,7 @@ using BLL.ElveDor;
 using DAL;
 using DAL.ElveDor;
 using Model;
-using Model.AccessLog;
+using static Model.AccessLog;
 using Model.ElveDor;
 using Newtonsoft.Json;
 using System;
@@ -12,6 +12,7 @@ using System.Linq;
 using System.Text;
 using System.Web;
 using System.Web.SessionState;
+using carInOutBefore = BLL.ElveDor.carInOutBefore;
 
 namespace Site_Interface.ElveDor
 {

@@ -10,13 +10,11 @@ using System.Data;
 using System.Timers;
 using Model.ElveDorLocal;
 using Enums;
-using Model.Vo;
-using BLL.Comm;
 using Model;
 using DBUtility;
-using RedisPubSub;
 using BLL;
-using Model.AccessLog;
+using static Model.AccessLog;
+using LogManage = BLL.LogManage;
 
 namespace Site_Interface.ElveDor
 {

@@ -32,7 +32,7 @@ namespace Site_Interface.FaceLock
                 if (!String.IsNullOrEmpty(strJsonBody))
                 {
                     MachineKey machineBack = JsonConvert.DeserializeObject<MachineKey>(strJsonBody);
-                    var strKey = new Test().decrypt(machineBack.encrypt, AESKey);
+                    var strKey = new BLL.FaceLock.Test().decrypt(machineBack.encrypt, AESKey);
                     if (!string.IsNullOrEmpty(strKey))
                     {
                         Model.FaceLock.MachineBack keyBody = JsonConvert.DeserializeObject<Model.FaceLock.MachineBack>(strKey);

@@ -39,7 +39,7 @@ namespace Site_Interface.FaceLock
                     {
                         try
                         {
-                            RegData reg = BLL.FaceLock.Locks.UpdZq(strSn, strIp, updZqBody, strToken, out errormsg);
+                            RegData reg = BLL.FaceLock.Locks.UpdZq(strSn, strIp, updZqBody, strToken, ref errormsg);
 
                             if (string.IsNullOrWhiteSpace(errormsg))
                                 roots = new Roots(EnumResult.Success, "更新租期成功", reg);

@@ -6,6 +6,8 @@ using BLL;
 using DAL.ElveDor;
 using DBUtility;
 using Model;
+using AccessLog = Model.AccessLog;
+using LogManage = BLL.LogManage;
 
 namespace Site_Interface.GarbeNix
 {

@@ -8,6 +8,8 @@ using Newtonsoft.Json;
 using DAL;
 using DBUtility;
 using System.Text;
+using AccessLog = Model.AccessLog;
+using LogManage = BLL.LogManage;
 
 namespace Site_Interface.STKqjl
 {

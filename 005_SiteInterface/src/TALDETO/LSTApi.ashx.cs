@@ -13,6 +13,7 @@ using System.IO;
 using System.Security.Cryptography;
 using System.Text;
 using System.Web;
+using AccessLog = Model.AccessLog;
 
 namespace Site_Interface.TALDETO
 {

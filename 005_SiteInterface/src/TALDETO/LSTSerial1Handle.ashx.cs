@@ -48,7 +48,7 @@ namespace Site_Interface.TALDETO
 
                 Model.ElveDor.tb_iocar_dev device_info = new Model.ElveDor.tb_iocar_dev();
 
-                BLL.LogManage.WriteLogLST(Site_Interface.Model.AccessLog.AllLogType.TOMA.ToString(), "LSTSerial1车辆信息上报body:" + strbody);
+                BLL.LogManage.WriteLogLST(Model.AccessLog.AllLogType.TOMA.ToString(), "LSTSerial1车辆信息上报body:" + strbody);
                 if (context.Request.Form["device_name"] != null)
                 {
                     device_name = context.Request.Form["device_name"].ToString();
@@ -74,7 +74,7 @@ namespace Site_Interface.TALDETO
                 devdata.gpio_data = new List<Model.ElveDorLocal.Gpio_dataItem.Gpio_dataItem1>();
                 devdata.rs485_data = new List<Model.ElveDorLocal.Gpio_dataItem.rs485_data1>();
                 BLL.LogManage.WriteLogLST(Model.AccessLog.AllLogType.default_.ToString(), "处理异常:" + ex.Message + ex.StackTrace);
-                BLL.LogManage.WriteLogLST(Site_Interface.Model.AccessLog.AllLogType.default_.ToString(), "ParkApi车辆信息上报" + strbody);
+                BLL.LogManage.WriteLogLST(Model.AccessLog.AllLogType.default_.ToString(), "ParkApi车辆信息上报" + strbody);
             }
             finally
             {
@@ -84,14 +84,14 @@ namespace Site_Interface.TALDETO
                     responseText = Newtonsoft.Json.JsonConvert.SerializeObject(devdata);
                     if (Global.WriteDebugLog)
                     {
-                        BLL.LogManage.WriteLogLST(Site_Interface.Model.AccessLog.AllLogType.default_.ToString(), "ParkApi-responseText0 : " + responseText);
+                        BLL.LogManage.WriteLogLST(Model.AccessLog.AllLogType.default_.ToString(), "ParkApi-responseText0 : " + responseText);
                     }
                 }
                 else
                 {
                     if (Global.WriteDebugLog)
                     {
-                        BLL.LogManage.WriteLogLST(Site_Interface.Model.AccessLog.AllLogType.default_.ToString(), "ParkApi-responseText1 : " + responseText);
+                        BLL.LogManage.WriteLogLST(Model.AccessLog.AllLogType.default_.ToString(), "ParkApi-responseText1 : " + responseText);
                     }
 
                 }

@@ -6,6 +6,7 @@ using BLL.WO;
 using DAL;
 using Model;
 using Newtonsoft.Json;
+using AccessLog = Model.AccessLog;
 
 namespace Site_Interface.WO
 {

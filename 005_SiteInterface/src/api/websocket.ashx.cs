@@ -6,7 +6,6 @@ using System.Linq;
 using System.Threading;
 using System.Text;
 using Newtonsoft.Json;
-using Model.velvaRo.jkmPush;
 using System.Net.Sockets;
 using System.Threading.Tasks;
 using System.Web.WebSockets;

@@ -9,7 +9,6 @@ using BLL;
 using Newtonsoft.Json;
 using Model.velvaRo;
 using BLL.velvaRo;
-using DAL.yf;
 
 namespace Site_Interface.callback
 {
@@ -93,12 +92,12 @@ namespace Site_Interface.callback
                                 jkm_check.userIdCard = empidcard;
                                 jkm_check.checkTemperature = "";
                                 Model.EnumJKM jkm_result = (Model.EnumJKM)(-1);
-                                JKMTools.VilidZT(jkm_check, out jkm_res);
+                                JKMTools.VilidZT(jkm_check, ref jkm_res);
                                 if (jkm_res != null && jkm_res.Response.Data != null && jkm_res.Response.Data.CheckFlag == "TX")
                                 {
                                     jkm_result = Model.EnumJKM.校验成功;
-                                    string ddd;
-                                    BLL.KqJLUpload.AddJL(lTPCache, body.id, "", DateTime.Now, Global.interType.ToString(), Global.HRServerPhotoPath, "-1", out ddd);
+                                    string ddd = "";
+                                    BLL.KqJLUpload.AddJL(lTPCache, body.id, "", DateTime.Now, Global.interType.ToString(), Global.HRServerPhotoPath, "-1", ref ddd);
                                     retOBJ_js.code = 0;
                                     retOBJ_js.msg = "验证成功";
                                     retOBJ_js.data.eventId = body.eventId;
@@ -220,12 +219,12 @@ namespace Site_Interface.callback
                             jkm_check.userIdCard = empidcard;
                             jkm_check.checkTemperature = "";
                             Model.EnumJKM jkm_result = (Model.EnumJKM)(-1);
-                            JKMTools.VilidZT(jkm_check, out jkm_res);
+                            JKMTools.VilidZT(jkm_check, ref jkm_res);
                             if (jkm_res != null && jkm_res.Response.Data != null && jkm_res.Response.Data.CheckFlag == "TX")
                             {
                                 jkm_result = Model.EnumJKM.校验成功;
-                                string ddd;
-                                BLL.KqJLUpload.AddJL(lTPCache, body.id, "", DateTime.Now, Global.interType.ToString(), Global.HRServerPhotoPath, "-1", out ddd);
+                                string ddd = "";
+                                BLL.KqJLUpload.AddJL(lTPCache, body.id, "", DateTime.Now, Global.interType.ToString(), Global.HRServerPhotoPath, "-1", ref ddd);
                                 retOBJ_js.code = 0;
                                 retOBJ_js.msg = "验证成功";
                                 retOBJ_js.data.eventId = body.eventId;

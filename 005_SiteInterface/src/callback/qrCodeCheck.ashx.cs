@@ -7,7 +7,6 @@ using BLL;
 using System.IO;
 using System.Text;
 using Newtonsoft.Json;
-using Model.velvaRo.jkmPush;
 using System.Net.Sockets;
 using Model.velvaRo;
 using DBUtility;

@@ -11,7 +11,7 @@ namespace Site_Interface.parking
     using Model.parking;
     using Model;
     using BLL;
-    using Model.Res;
+    using AccessLog = Model.AccessLog;
 
     /// <summary>
     /// cp_jstcpaddr 的摘要说明

@@ -3,7 +3,7 @@ using System.Linq;
 using System.Web;
 using Newtonsoft.Json;
 using Model;
-using Model.AccessLog;
+using static Model.AccessLog;
 using BLL;
 using System.IO;
 using Model.torvoZa;

@@ -3,11 +3,14 @@ using System;
 using System.Linq;
 using System.Web;
 using Model;
-using Model.AccessLog;
-using Model.torvoZa.Events;
+using static Model.AccessLog;
+using static Model.torvoZa.Events;
 using System.IO;
 using BLL;
 using DBUtility;
+using LogManage = BLL.LogManage;
+using MachineYzList = BLL.MachineYzList;
+using Root = Model.torvoZa.Events.Root;
 
 namespace Site_Interface.torvoZa
 {

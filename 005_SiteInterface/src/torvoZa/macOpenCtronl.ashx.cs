@@ -2,7 +2,7 @@ using System;
 using System.Web;
 using Newtonsoft.Json;
 using Model;
-using Model.AccessLog;
+using static Model.AccessLog;
 using Model.torvoZa;
 using BLL.velvaRo;
 using BLL;

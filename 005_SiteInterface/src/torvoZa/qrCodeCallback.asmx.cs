@@ -15,6 +15,7 @@ using System.Text;
 using System.Drawing.Imaging;
 using System.IO;
 using System.Web.Services.Protocols;
+using AccessLog = Model.AccessLog;
 
 
 namespace Site_Interface.torvoZa

@@ -3,11 +3,11 @@ using DAL;
 using DAL.torvoZa;
 using Model;
 using Model.torvoZa;
-using Model.torvoZa.attendance;
+using static Model.torvoZa.attendance;
 using Model.torvoZa.attendancePage;
-using Model.torvoZa.macperson;
+using static Model.torvoZa.macperson;
 using Model.torvoZa.macpersonPage;
-using Model.torvoZa.personRegist;
+using static Model.torvoZa.personRegist;
 using Newtonsoft.Json;
 using System;
 using System.Collections.Generic;
@@ -15,6 +15,7 @@ using System.IO;
 using System.Linq;
 using System.Text;
 using System.Web;
+using GetRequest = DAL.torvoZa.GetRequest;
 
 
 namespace Site_Interface.torvoZa

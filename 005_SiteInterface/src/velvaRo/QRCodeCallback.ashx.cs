@@ -3,12 +3,14 @@ using System.Linq;
 using System.Web;
 using Newtonsoft.Json;
 using Model;
-using Model.AccessLog;
+using static Model.AccessLog;
 using BLL;
 using Model.velvaRo;
 using System.IO;
 using System.Text.RegularExpressions;
-using Model.JKM;
+using static Model.JKM;
+using JKM = BLL.JKM;
+using MachineYzList = BLL.MachineYzList;
 namespace Site_Interface.velvaRo
 {
     /// <summary>

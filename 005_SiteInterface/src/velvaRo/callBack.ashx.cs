@@ -8,6 +8,9 @@ using System;
 using System.IO;
 using System.Text;
 using System.Web;
+using AccessLog = Model.AccessLog;
+using EmpInfo = BLL.EmpInfo;
+using MachineYzList = BLL.MachineYzList;
 
 namespace Site_Interface.velvaRo
 {

@@ -9,6 +9,9 @@ using System.IO;
 using System.Speech.Synthesis;
 using System.Text;
 using System.Web;
+using AccessLog = Model.AccessLog;
+using EmpInfo = BLL.EmpInfo;
+using MachineYzList = BLL.MachineYzList;
 
 namespace Site_Interface.velvaRo
 {

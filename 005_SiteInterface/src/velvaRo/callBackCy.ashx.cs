@@ -7,6 +7,9 @@ using System;
 using System.IO;
 using System.Text;
 using System.Web;
+using AccessLog = Model.AccessLog;
+using LogManage = BLL.LogManage;
+using MachineYzList = BLL.MachineYzList;
 
 namespace Site_Interface.velvaRo
 {

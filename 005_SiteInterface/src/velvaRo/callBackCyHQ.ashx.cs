@@ -8,6 +8,8 @@ using System.IO;
 using System.Net;
 using System.Text;
 using System.Web;
+using AccessLog = Model.AccessLog;
+using LogManage = BLL.LogManage;
 
 namespace Site_Interface.velvaRo
 {

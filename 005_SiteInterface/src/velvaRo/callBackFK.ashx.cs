@@ -6,6 +6,8 @@ using System;
 using System.IO;
 using System.Text;
 using System.Web;
+using AccessLog = Model.AccessLog;
+using MachineYzList = BLL.MachineYzList;
 
 namespace Site_Interface.velvaRo
 {

@@ -87,14 +87,14 @@ namespace Site_Interface.velvaRo
 
                                     BLL.KqJiaQinList.DealKqJiaQinList(cache, int.Parse(personVer_id),
                                         System.DateTime.Now,
-                                        out jq_msg, out show_msg,out G);
+                                        ref jq_msg, ref show_msg,ref G);
 
                                     if(G)
                                     {
                                         BLL.KqJLUpload.AddJL(cache, eventInfo.personId,
                                             eventInfo.img, System.DateTime.Now,
                                             Global.interType.ToString(), Global.HRServerPhotoPath, eventInfo.temperature,
-                                            out uId);
+                                            ref uId);
                                         eventBackInfo.displayModColor = EnumColor.green.ToString();
                                         eventBackInfo.ttsModContent = jq_msg;
                                         eventBackInfo.displayModContent = show_msg;

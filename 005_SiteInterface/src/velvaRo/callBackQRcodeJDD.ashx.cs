@@ -77,7 +77,7 @@ namespace Site_Interface.velvaRo
 
                         fjQRcode.sn = cache.machine_sn;
 
-                        sm4.SM4ExecuteByCache(fjQRcode, true, out isStu, out strOut, out backRetJDD);
+                        sm4.SM4ExecuteByCache(fjQRcode, true, ref isStu, ref strOut, ref backRetJDD);
 
                         if (isStu)
                         {

@@ -75,7 +75,7 @@ namespace Site_Interface.velvaRo
 
                         fjQRcode.sn = cache.machine_sn;
 
-                        sm4.SM4ExecuteByCache(fjQRcode, false, out isStu, out strOut, out backRetJDD);
+                        sm4.SM4ExecuteByCache(fjQRcode, false, ref isStu, ref strOut, ref backRetJDD);
 
                         if (isStu)
                         {

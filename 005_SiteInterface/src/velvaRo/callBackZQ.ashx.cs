@@ -3,13 +3,15 @@ using System.Linq;
 using System.Web;
 using Model.velvaRo;
 using Model;
-using Model.AccessLog;
-using Model.JKM;
+using static Model.AccessLog;
+using static Model.JKM;
 using Newtonsoft.Json;
 using BLL;
 using DBUtility;
 using DAL;
 using System.IO;
+using EmpInfo = BLL.EmpInfo;
+using LogManage = BLL.LogManage;
 
 namespace Site_Interface.velvaRo
 {

@@ -9,6 +9,7 @@ using System.Web;
 using BLL.velvaRo;
 using BLL;
 using DBUtility;
+using LogManage = BLL.LogManage;
 using AllLogType = Model.AccessLog.AllLogType;
 namespace Site_Interface.velvaRo
 {

@@ -9,6 +9,7 @@ using Model.velvaRo;
 using BLL;
 using DBUtility;
 using static Model.AccessLog;
+using LogManage = BLL.LogManage;
 
 namespace Site_Interface.velvaRo
 {

@@ -9,6 +9,7 @@ using System.IO;
 using System.Text;
 using System.Text.RegularExpressions;
 using System.Web;
+using AccessLog = Model.AccessLog;
 
 namespace Site_Interface.velvaRoNew
 {

@@ -2,7 +2,7 @@ using System;
 using System.IO;
 using System.Text;
 using System.Web;
-using Site_Interface.Model.velvaRo;
+using Model.velvaRo;
 namespace Site_Interface.velvaRoNew
 {
     /// <summary>

@@ -9,6 +9,8 @@ using System;
 using System.IO;
 using System.Text;
 using System.Web;
+using AccessLog = Model.AccessLog;
+using LogManage = BLL.LogManage;
 
 namespace Site_Interface.velvaRoNew
 {

@@ -10,6 +10,7 @@ namespace Site_Interface.parking.parking
     using System.Data;
     using System.Drawing;
     using System.Web;
+    using AccessLog = Model.AccessLog;
 
     /// <summary>
     /// cp_jstcpaddrpic 的摘要说明

@@ -1,0 +1,8 @@
+<%@ Page Language="C#" AutoEventWireup="true" CodeBehind="Test.aspx.cs" Inherits="Site_Interface.Test" %>
+<!DOCTYPE html>
+<html>
+<head runat="server"><title></title></head>
+<body>
+<form id="form1" runat="server"><div><%= Error %></div></form>
+</body>
+</html>

@@ -1,0 +1,1 @@
+<%@ WebHandler Language="C#" Class="Site_Interface.torvoZa.macOpenCtronl" %>

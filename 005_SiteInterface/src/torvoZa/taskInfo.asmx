@@ -1,0 +1,1 @@
+<%@ WebService Language="C#" Class="Site_Interface.torvoZa.taskInfo" %>
