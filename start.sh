@@ -4,16 +4,17 @@
 # ./start.sh stop  stops what an earlier run started.
 set -u
 ROOT=$(cd "$(dirname "$0")" && pwd); DATA=$ROOT/data; RUN=$DATA/run; LOG=$DATA/logs
-SITE_PORT=${SITE_PORT:-8080}; FCGI_PORT=${FCGI_PORT:-9000}; SQL_PORT=${SQL_PORT:-14333}
+CLOUD_PORTS="18080 8090"; SITE_PORT=${SITE_PORT:-8080}; FCGI_PORT=${FCGI_PORT:-9000}; SQL_PORT=${SQL_PORT:-14333}
 WEB=$ROOT/005_SiteInterface/src; SQLDLL=$ROOT/stubs/SqlServer/bin/Release/net10.0/SqlServer.dll
+CLOUDDLL=$ROOT/stubs/Clouds/bin/Release/net10.0/Clouds.dll
 mkdir -p "$RUN" "$LOG" "$DATA/db" "$DATA/photo" "$DATA/ai" "$DATA/blacklist" "$DATA/bs" "$DATA/nginx"
 
 stop() {
   [ -f "$RUN/nginx.pid" ] && nginx -p "$DATA/nginx" -e "$LOG/nginx-error.log" -c "$RUN/nginx.conf" -s stop 2>/dev/null
-  for n in fastcgi sqlserver; do
+  for n in fastcgi clouds sqlserver; do
     [ -f "$RUN/$n.pid" ] && kill "$(cat "$RUN/$n.pid")" 2>/dev/null; rm -f "$RUN/$n.pid"
   done
-  for p in $SITE_PORT $FCGI_PORT $SQL_PORT; do waitport $p down; done
+  for p in $SITE_PORT $FCGI_PORT $SQL_PORT $CLOUD_PORTS; do waitport $p down; done
 }
 waitport() { # port up|down [seconds]
   for _ in $(seq 1 $((${3:-30} * 2))); do
@@ -25,6 +26,7 @@ stop; [ "${1:-}" = stop ] && exit 0
 
 # build what is missing
 [ -f "$SQLDLL" ] || dotnet build -c Release "$ROOT/stubs/SqlServer" >"$LOG/build-sqlserver.log" 2>&1 || { echo "stand-in build failed: $LOG/build-sqlserver.log"; exit 1; }
+[ -f "$CLOUDDLL" ] || dotnet build -c Release "$ROOT/stubs/Clouds" >"$LOG/build-clouds.log" 2>&1 || { echo "stand-in build failed: $LOG/build-clouds.log"; exit 1; }
 [ -f "$WEB/bin/Site_Interface.dll" ] || dotnet build "$ROOT/005_SiteInterface/Site_Interface.csproj" >"$LOG/build-site.log" 2>&1 || { echo "site build failed: $LOG/build-site.log"; exit 1; }
 
 printf '<appSettings>\n%s\n</appSettings>\n' "$(for k in HRServerPhotoPath:photo photo:ai FaceBlacklist:blacklist BSPath:bs; do
@@ -32,6 +34,10 @@ printf '<appSettings>\n%s\n</appSettings>\n' "$(for k in HRServerPhotoPath:photo
 
 nohup dotnet "$SQLDLL" "$SQL_PORT" "$WEB/App_Data/schema.sql" "$DATA/db" >"$LOG/sqlserver.log" 2>&1 &
 echo $! >"$RUN/sqlserver.pid"; waitport "$SQL_PORT" up || exit 1
+
+# the outside servers the site calls (stubs/Clouds)
+nohup dotnet "$CLOUDDLL" $CLOUD_PORTS >"$LOG/clouds.log" 2>&1 &
+echo $! >"$RUN/clouds.pid"; for p in $CLOUD_PORTS; do waitport $p up || exit 1; done
 
 cd "$ROOT"
 MONO_IOMAP=all nohup fastcgi-mono-server4 /applications=/:"$WEB" /root="$ROOT" /socket=tcp:127.0.0.1:$FCGI_PORT \

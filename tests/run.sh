@@ -7,6 +7,7 @@ cd "$(dirname "$0")/.."
 export MONO_IOMAP=all
 dotnet build Site_Interface.slnx -v q -nologo || exit 1
 dotnet build -c Release stubs/SqlServer -v q -nologo || exit 1
+dotnet build -c Release stubs/Clouds -v q -nologo || exit 1
 DB=$(mktemp -d)
 dotnet stubs/SqlServer/bin/Release/net10.0/SqlServer.dll 14330 005_SiteInterface/src/App_Data/schema.sql "$DB" > "$DB/stand-in.log" 2>&1 &
 SQLPID=$!
