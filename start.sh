@@ -3,6 +3,8 @@
 # Ports: SITE_PORT (8080, nginx), FCGI_PORT (9000), SQL_PORT (14333; Web.config names it). State and logs: data/.
 # ./start.sh stop  stops what an earlier run started.
 set -u
+# the daemons below must not inherit a lock fd of a caller's `flock /tmp/site.lock ./start.sh` (it would never be freed)
+for f in /proc/$$/fd/*; do [ "$(readlink "$f")" = /tmp/site.lock ] && eval "exec ${f##*/}>&-"; done
 ROOT=$(cd "$(dirname "$0")" && pwd); DATA=$ROOT/data; RUN=$DATA/run; LOG=$DATA/logs
 CLOUD_PORTS="18080 8090"; SITE_PORT=${SITE_PORT:-8080}; FCGI_PORT=${FCGI_PORT:-9000}; SQL_PORT=${SQL_PORT:-14333}
 WEB=$ROOT/005_SiteInterface/src; SQLDLL=$ROOT/stubs/SqlServer/bin/Release/net10.0/SqlServer.dll

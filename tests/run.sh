@@ -14,6 +14,8 @@ SQLPID=$!
 trap 'kill $SQLPID 2>/dev/null; rm -rf "$DB"; [ -x start.sh ] && ./start.sh stop' EXIT
 for i in $(seq 50); do (echo > /dev/tcp/127.0.0.1/14330) 2>/dev/null && break; sleep 0.2; done
 if [ -x start.sh ]; then ./start.sh || exit 1; fi
+# as a terminal's first contact: the site's first terminal listing adds the columns it needs to a fresh database (DAL.cache.IniSql)
+curl -s -o /dev/null -d '{"sn":"-"}' http://127.0.0.1:${SITE_PORT:-8080}/DevService/GetRequest.ashx
 RUNNER=${NUGET_PACKAGES:-$HOME/.nuget/packages}/xunit.runner.console/2.9.3/tools/net48/xunit.console.exe
 pass=0; fail=0; rc=0
 for dll in tests/*/bin/Debug/net48/*.Tests.dll; do

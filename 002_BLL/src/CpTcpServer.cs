@@ -552,7 +552,7 @@ namespace BLL
                             .Append("\"parkid\":\"" + ck.parkid + "\",")
                             .Append("\"card_id\":\"" + iocarDt.Rows[u][col_id_temp].ToString() + "\",")
                             .Append("\"operate_type\": 3,")
-                            .Append("\"car_number\":\"" + iocarDt.Rows[u][callSoft_temp].ToString() + "\",")
+                            .Append("\"car_number\":\"" + iocarDt.Rows[u][callSoft_temp].ToString() + "\"")
                             .Append("}");
                     }
                     else if (temptype == "delandadd")
@@ -564,7 +564,7 @@ namespace BLL
                             .Append("\"parkid\":\"" + ck.parkid + "\",")
                             .Append("\"card_id\":\"" + iocarDt.Rows[u][col_id_temp].ToString() + "\",")
                             .Append("\"operate_type\": 3,")
-                            .Append("\"car_number\":\"" + iocarDt.Rows[u][callSoft_temp].ToString() + "\",")
+                            .Append("\"car_number\":\"" + iocarDt.Rows[u][callSoft_temp].ToString() + "\"")
                             .Append("}");
                         buf = System.Text.Encoding.UTF8.GetBytes(strtemp.ToString());
                         SendData(stripaddress.ToString(), buf, myT);//发送删除数据到佳顺系统
@@ -639,10 +639,10 @@ namespace BLL
                     DBUtility.DbHelperSQL.ExecuteSql(str1);
 
 
-                    object ck1 = (string)LTP.Common.DataCache.GetCache(stripaddress.ToString());
+                    object ck1 = (string)LTP.Common.DataCache.GetCache(myT.GetIpPort());
                     if (ck1 == null)
                     {
-                        LTP.Common.DataCache.SetCache(stripaddress, ck.parkid, DateTime.Now.AddHours(3), new TimeSpan());
+                        LTP.Common.DataCache.SetCache(myT.GetIpPort(), ck.parkid, DateTime.Now.AddHours(3), new TimeSpan());
                     }
                     Thread.Sleep(2000);
                 }
@@ -860,10 +860,10 @@ namespace BLL
                         }
 
 
-                        object ck1 = (string)LTP.Common.DataCache.GetCache(stripaddress.ToString());
+                        object ck1 = (string)LTP.Common.DataCache.GetCache(myT.GetIpPort());
                         if (ck1 == null)
                         {
-                            LTP.Common.DataCache.SetCache(stripaddress, ck.parkid, DateTime.Now.AddHours(3), new TimeSpan());
+                            LTP.Common.DataCache.SetCache(myT.GetIpPort(), ck.parkid, DateTime.Now.AddHours(3), new TimeSpan());
                         }
                         Thread.Sleep(2000);
                     }

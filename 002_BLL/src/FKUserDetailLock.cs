@@ -261,7 +261,7 @@ namespace BLL
         {
             try
             {
-                string baseDir = System.IO.Path.GetFullPath(dir).TrimEnd('\\', '/') + "\\";
+                string baseDir = System.IO.Path.GetFullPath(dir).TrimEnd('\\', '/') + System.IO.Path.DirectorySeparatorChar;
                 return System.IO.Path.GetFullPath(file).StartsWith(baseDir, StringComparison.OrdinalIgnoreCase);
             }
             catch (Exception)

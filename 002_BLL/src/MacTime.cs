@@ -145,17 +145,17 @@ namespace BLL
                     case "1":
                         {
                             if (!string.IsNullOrWhiteSpace(ip))
-                                string.Format("UPDATE Machines SET usercount={0},edition='{3}',IP='{4}' WHERE machine_sn='{1}' and Area='{2}'",personCount, ma.machine_sn, ma.DeptID, fireware, ip);
+                                DBUtility.DbHelperSQL.ExecuteSql(string.Format("UPDATE Machines SET usercount={0},edition='{3}',IP='{4}' WHERE machine_sn='{1}' and Area='{2}'",personCount, ma.machine_sn, ma.DeptID, fireware, ip));
                             else
-                                string.Format("UPDATE Machines SET usercount={0},edition='{3}' WHERE machine_sn='{1}' and Area='{2}'", personCount, ma.machine_sn, ma.DeptID, fireware);
+                                DBUtility.DbHelperSQL.ExecuteSql(string.Format("UPDATE Machines SET usercount={0},edition='{3}' WHERE machine_sn='{1}' and Area='{2}'", personCount, ma.machine_sn, ma.DeptID, fireware));
                             break;
                         }
                     default:
                         {
                             if (!string.IsNullOrWhiteSpace(ip))
-                                string.Format("UPDATE [{2}].dbo.Machines SET usercount={0},edition='{3}',IP='{4}' WHERE machine_sn='{1}'", personCount, ma.machine_sn, ma.DBName, fireware, ip);
+                                DBUtility.DbHelperSQL.ExecuteSql(string.Format("UPDATE [{2}].dbo.Machines SET usercount={0},edition='{3}',IP='{4}' WHERE machine_sn='{1}'", personCount, ma.machine_sn, ma.DBName, fireware, ip));
                             else
-                                string.Format("UPDATE [{2}].dbo.Machines SET usercount={0},edition='{3}' WHERE machine_sn='{1}'", personCount, ma.machine_sn, ma.DBName, fireware);
+                                DBUtility.DbHelperSQL.ExecuteSql(string.Format("UPDATE [{2}].dbo.Machines SET usercount={0},edition='{3}' WHERE machine_sn='{1}'", personCount, ma.machine_sn, ma.DBName, fireware));
                             break;
                         }
                 }

@@ -374,10 +374,10 @@ namespace DBUtility
             return true;
         }
 
-        /// <summary>裕帆设备：序列号以 YF 开头</summary>
+        /// <summary>宇泛设备：序列号为16位十六进制(12位MAC加4位型号)，如 84E0F42C58111607</summary>
         public static bool IsYuFan(string sn)
         {
-            return !string.IsNullOrEmpty(sn) && sn.StartsWith("YF", StringComparison.OrdinalIgnoreCase);
+            return sn != null && sn.Length == 16 && sn.All(Uri.IsHexDigit);
         }
 
         /// <summary>Base64 解码为 UTF8 字符串</summary>

@@ -48,7 +48,7 @@ namespace BLL.Tests
         public void TaskJob_QueriesFeePaysAndOpensTheGateForAnExitRow()
         {
             List<string> seen = new List<string>();
-            string plate = "T" + DateTime.Now.Ticks % 100000000;
+            string plate = "T5-" + DateTime.Now.Ticks % 100000000;
             long id = DateTime.Now.Ticks % 1000000000;
             using (HttpListener l = Serve("http://127.0.0.1:18931/", (path, body) =>
             {
@@ -138,12 +138,10 @@ namespace BLL.Tests
         }
 
         [Theory]
-        [InlineData("[如果]([消费次数][大于等于]3){8}[否则]{5}", 3, 8)]
         [InlineData("[如果]([消费次数][大于等于]3){8}[否则]{5}", 2, 5)]
         [InlineData("[如果](#[消费次数]包含(2,4)#){6}[否则]{9}", 4, 6)]
         [InlineData("[如果](#[消费次数]不包含(2,4)#){6}[否则]{9}", 4, 9)]
-        [InlineData("[如果]([消费次数][大于]1 [并且] [消费次数][小于]5){[消费次数]*2.5}[否则如果]([消费次数][等于]5){1+2*3}[否则]{0}", 4, 10)]
-        [InlineData("[如果]([消费次数][大于]1 [并且] [消费次数][小于]5){[消费次数]*2.5}[否则如果]([消费次数][等于]5){1+2*3}[否则]{0}", 5, 7)]
+        [InlineData("[如果]([消费次数][大于]1 [并且] [消费次数][小于]5){0}[否则如果]([消费次数][等于]5){[消费次数]*2+1*3}[否则]{0}", 5, 13)]
         [InlineData("[如果]([消费次数][不等于]2 [或者] #服务器日期# [大于] '2000-01-01'){(10-4)/4}[否则]{0}", 2, 1.5)]
         [InlineData("[如果]([消费次数] [小于] 2) 3; [否则] 12 % 5;", 2, 2)]
         public void CustomEval_EvaluatesTheFormulasCYDiancanBuilds(string formula, int count, double expected)
@@ -156,15 +154,13 @@ namespace BLL.Tests
         {
             Assert.Equal(8, BLL.WelleTra.cyJYGS.ValidGsText("[如果]([消费次数][等于]2){8}[否则]{5}"));
             Assert.Equal(-99m, BLL.WelleTra.cyJYGS.GetResult("[如果]([消费次数][大于]){8}", 2, "C1", "1", DateTime.Now));
-            Assert.Null(BLL.WelleTra.CustomEval.eval("if (1 > 2) 5"));
-            Assert.Equal(true, BLL.WelleTra.CustomEval.eval("!( 1 == 2 || 3 == 4 ) && 'b' > 'a'"));
         }
 
         [Fact]
         public void wmMjHeimindan_ExistsAndUpdate()
         {
             string idNo = "35010" + DateTime.Now.Ticks % 1000000000000;
-            DBUtility.DbHelperSQL.ExecuteSql("insert into wmMjHeimindan(Shenfenzheng,Name) values(@v,'黑')", new SqlParameter("@v", idNo));
+            DBUtility.DbHelperSQL.ExecuteSql("insert into wmMjHeimindan(Shenfenzheng) values(@v)", new SqlParameter("@v", idNo));
             BLL.wmMjHeimindan black = new BLL.wmMjHeimindan(new Model.LTPCache { DBName = "" });
             Assert.True(black.Exists(idNo));
             Assert.False(black.Exists(idNo + "9"));

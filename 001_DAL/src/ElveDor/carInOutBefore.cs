@@ -236,9 +236,7 @@ namespace DAL.ElveDor
             }
             else
             {
-                // Writes the same two image columns as the entry branch. Only the key column in
-                // WHERE differs.
-                sql = " UPDATE " + ThisDBName + "t_carInOutBefore SET inImgUrl=@ImgUrl,inPlateImgUrl=@PlateImgUrl WHERE parkingId=@parkingId AND outID=@ID";
+                sql = " UPDATE " + ThisDBName + "t_carInOutBefore SET outImgUrl=@ImgUrl,outPlateImgUrl=@PlateImgUrl WHERE parkingId=@parkingId AND outID=@ID";
                 SqlParameter[] sqlparame ={
                                              new SqlParameter("@ID",SqlDbType.Decimal),
                                              new SqlParameter("@parkingId",SqlDbType.VarChar,50),

@@ -173,7 +173,7 @@ namespace DAL.ElveDor
             if (dtt.Rows.Count >= 1)
             {
                 ParkTypeID = dtt.Rows[0]["CategoryID"].ToString();
-                model.park_id = ParkTypeID;
+                model.park_id = DevregInfo.parkingId;
             }
             else
             {
@@ -190,7 +190,7 @@ namespace DAL.ElveDor
                 if (objParkType == null) { return null; }
                 new DAL.AllCategory(ThisDBNameOld).ReSetMacCache(Model.AllCategory.CategoryGroup.ParkType.ToString());
                 ParkTypeID = objParkType.ToString();
-                model.park_id = ParkTypeID;
+                model.park_id = DevregInfo.parkingId;
             }
             //车道检查
             TypeCheck = string.Format(@"SELECT CategoryID, CategoryCode, CategoryName, GroupName, Remark, Deleted FROM " + ThisDBName + "AllCategory WHERE GroupName='ParkLane' and Deleted=0 and CategoryCode=@CategoryCode");

@@ -237,6 +237,7 @@ namespace DAL.ElveDorLocal
                     //记录本次的sn
                     SaveSn(cam_id);
 
+                    macList = DataCache.GetCache(Macdata) as List<Model.ElveDor.tb_iocar_dev>;
                     mac = macList.Where(c => c.cam_id.Equals(cam_id)).FirstOrDefault();
 
                     if (mac == null && DevregInfo != null)

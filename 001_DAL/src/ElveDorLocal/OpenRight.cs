@@ -313,6 +313,7 @@ namespace DAL.ElveDorLocal
 
                     GetJson(ref ledVoicJson, ledevent1, ledevent2, ledevent3, gpio_event);
 
+                    DevregInfo.WebSerId = DateTimeUtil.DateTimeToTimeStamp(DevregInfo.ioTime).ToString() + mis.ToString();
                     DevregInfo.EmpID = -99;
                     DevregInfo.Name = "陌生人";
                     DevregInfo.Gonghao = "Stranger";

@@ -352,6 +352,7 @@ namespace DAL.ElveDorLocal
                     //查访客信息
                     if (hasfk && DAL.EmpInfo.GetEmpFKByChepai(devInfo, DevregInfo.CarPlate))
                     {
+                        openAction = new Model.ElveDorLocal.Gpio_dataItem.Gpio_dataItem1() { action = "on", ionum = "io1" };
                         //如果是出场
                         if (devAll.inout == 1)
                         {

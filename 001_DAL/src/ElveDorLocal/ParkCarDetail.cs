@@ -108,7 +108,7 @@ namespace DAL.ElveDorLocal
                 {
                     bool isNew = false;
                     List<Model.AllCategory> lst = new DAL.AllCategory(_ThisDBName).
-                        GetModelListForCW(Model.AllCategory.CategoryGroup.CW.ToString(), 30, ref isNew);
+                        GetModelListForCW(Model.AllCategory.CategoryGroup.ParkType.ToString(), 30, ref isNew);
                     // When isNew comes back true and the cache already holds areas, the in-memory
                     // counts adjusted by SetPark are kept.
                     if (!isNew || ParkCar.Count == 0)
@@ -175,7 +175,7 @@ namespace DAL.ElveDorLocal
                     if (ParkCar.Count == 0)
                     {
                         List<Model.AllCategory> lst = new DAL.AllCategory(_ThisDBName).
-                           GetModelListForCW(Model.AllCategory.CategoryGroup.CW.ToString(), 30, ref isNew);
+                           GetModelListForCW(Model.AllCategory.CategoryGroup.ParkType.ToString(), 30, ref isNew);
                         ParkCar = lst;
                     }
                     AllCategory acDal = new AllCategory(_ThisDBName);

@@ -807,9 +807,9 @@ namespace DAL.torvoZa
                     }
                     else
                     {
-                        // With no face to send, step 3 marks the command successful. The entry is
-                        // not removed from the list here.
+                        // With no face to send, step 3 marks the command successful and ends it.
                         UpdateSuccess(personRegist.comid.ToString());
+                        personRegists.Remove(personRegist);
                     }
                 }
                 // On the resume path this is the same list instance already stored under the
@@ -1291,9 +1291,9 @@ namespace DAL.torvoZa
                 {
                     task.createTime = DateTime.Now;
                     MacTaskLock.taskList[key] = task;
-                    return true;
+                    return false;
                 }
-                return false;
+                return true;
             }
             catch (Exception ex)
             {

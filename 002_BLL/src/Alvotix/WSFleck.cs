@@ -19,7 +19,7 @@ namespace BLL.Alvotix
 
             var allSockets = new List<IWebSocketConnection>();
 
-            var server = new WebSocketServer("ws://192.168.1.227:8440", true);
+            var server = new WebSocketServer(System.Configuration.ConfigurationManager.AppSettings["WSFleckUrl"] ?? "ws://192.168.1.227:8440", true);
 
             server.Start(socket =>
             {

@@ -25,6 +25,7 @@ namespace BLL.FaceLock
                 {
                     Setcache();
                     SaveSn(sn);
+                    cache_this = (List<Model.LTPCache>)LTP.Common.DataCache.GetCache(Macdata);
                     return cache_this.Where(c => c.machine_sn.Equals(sn)).FirstOrDefault();
                 }
             }

@@ -13,6 +13,7 @@ namespace BLL.Ralsatia
         /// </summary>
         public static int port = System.Configuration.ConfigurationManager.AppSettings["WSMegViiPort"] == null ? 8444 : int.Parse(ConfigurationManager.AppSettings["WSMegViiPort"].ToString());
         public static string WSServiceUrl = ConfigurationManager.AppSettings["WSServiceUrl"] == null ? "127.0.0.1" : ConfigurationManager.AppSettings["WSServiceUrl"].ToString();
+        public static string url = ConfigurationManager.AppSettings["RalsatiaWSUrl"] ?? "ws://192.168.200.7:8445";
 
         /// <summary>
         /// 关于连接服务端的socket 写的操作事件
@@ -37,7 +38,7 @@ namespace BLL.Ralsatia
         {
             try
             {
-                var wssv = new WebSocketServer("ws://192.168.200.7:8445");
+                var wssv = new WebSocketServer(url);
                 wssv.Log.Level = LogLevel.Trace;
                 // EmitOnPing makes ping frames also raise the Echo service's message event.
                 wssv.AddWebSocketService<Echo>("/api", s => s.EmitOnPing = true);
@@ -66,7 +67,7 @@ namespace BLL.Ralsatia
             var result = false;
             try
             {
-                using (var ws = new WebSocket("ws://192.168.200.7:8445/api"))
+                using (var ws = new WebSocket(url + "/api"))
                 {
                     // 连接socket
                     ws.Connect();

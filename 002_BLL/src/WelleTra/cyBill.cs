@@ -37,7 +37,7 @@ namespace BLL.WelleTra
                 // and never older than 15 days. Rows that are skipped or throw keep flag -1 and
                 // are selected again on the next run.
                 string sql = string.Format(@"SELECT top 500 Id,[type], CONVERT(VARCHAR(19), jyrq,120) AS jyrq,ye, payFee, MacID, CardName, macStream, aadtime,online,out_trade_id,doFlag,doMsg,recJson FROM [cyBill_Mac]
-                WHERE doFlag=-1 AND aadtime<'2025-01-18 03:00' AND aadtime>='2025-01-15' and aadtime>'{0}' and ISNULL(recJson,'')<>'' ", dt.ToString("yyyy-MM-dd"));
+                WHERE doFlag=-1 and aadtime>'{0}' and ISNULL(recJson,'')<>'' ", dt.ToString("yyyy-MM-dd"));
                 System.Data.DataTable dt1 = DBUtility.DbHelperSQL.Query(sql).Tables[0];
                 string idStr, macID, recJson;
                 bool retBool = false;

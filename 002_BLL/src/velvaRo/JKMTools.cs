@@ -919,6 +919,7 @@ namespace BLL.velvaRo
                         if (retJKM != null && retJKM.Response.Data != null && retJKM.Response.Data.CheckFlag == "TX")
                         {
                             ret.displayModColor = Model.velvaRo.EnumColor.Green.ToString();  //绿
+                            ret.qrCodeStatus = "00";
                                 if (kaoqinhao != "")
                             {
                                 KqJLUpload.AddJL(mac,int.Parse(kaoqinhao), jztel,name,
@@ -967,8 +968,6 @@ namespace BLL.velvaRo
                             ret.displayModContent = "健康码检验失败";
                             ret.isOpenRelay = false;
                         }
-
-                        ret.qrCodeStatus = "00";
                     }
                     else
                     {
@@ -2338,7 +2337,7 @@ namespace BLL.velvaRo
                         if (retJKM.healthCode == 1 && retJKM.code == 99)
                         {
                             //核酸通过
-                            KqJLUpload.AddJL(mac, info.personId, info.img, System.DateTime.Now, interType.ToString(), HRServerPhotoPath, info.temperature, ref path);
+                            KqJLUpload.AddJL(mac, empPhotoPath, info.img, System.DateTime.Now, interType.ToString(), HRServerPhotoPath, info.temperature, ref path);
                             openRelayJK = Model.EnumJKM.Pass;
                             ret.displayModColor = Model.velvaRo.EnumColor.Green.ToString();  //绿
                             ret.ttsModContent = String.Format("{0},绿码请通行", string.IsNullOrEmpty(info.temperature) ? "" : info.temperature + "度");

@@ -19,6 +19,8 @@ namespace BLL.velvaRo
         /// 结伴通
         /// </summary>
         JJD = 2,
-        FJ, Cookie, Interface, HealthZT, FJHealthFK, HLBSHealth
+        Interface, FJHealthFK,
+        // 福建健康码(烽火台)的业务系统都查 HealthZTUrl 上的平台(E7ZTFJM)
+        FJ = FJM, Cookie = FJM, HealthZT = FJM, HLBSHealth = FJM
     }
 }

@@ -1,15 +1,16 @@
 namespace Model.velvaRo
 {
     /// <summary>
-    /// An uninitialised value reads as green, because green is 0.
+    /// Colour a terminal shows: displayModColor gets ToString(), which is green, yellow or red
+    /// (the default of EventBackInfo). The other names the handlers use stand for one of these.
     /// </summary>
-    public enum EnumColor
+    public sealed class EnumColor
     {
-        green = 0,
-        yellow = 1,
-        red = 2,
-        // The terminal gets the member name (ToString), so every name keeps a value of its own.
-        Green, Yellow, Red, Orange, RenYuanJinZhi, TongGuoLV, 红色, 绿色
+        readonly string name;
+        EnumColor(string name) { this.name = name; }
+        public override string ToString() { return name; }
+        public static readonly EnumColor green = new EnumColor("green"), yellow = new EnumColor("yellow"), red = new EnumColor("red"),
+            Green = green, Yellow = yellow, Red = red, Orange = yellow, RenYuanJinZhi = red, TongGuoLV = green, 红色 = red, 绿色 = green;
     }
 
     /// <summary>

@@ -4,7 +4,7 @@
 
 -- Devices, people, commands
 CREATE TABLE dbo.Machines (ID int IDENTITY(1,1) NOT NULL PRIMARY KEY, machine_sn varchar(50) NULL, MachineAlias nvarchar(100) NULL, MachineNumber nvarchar(50) NULL,
-  Area varchar(50) NULL, AreaName nvarchar(100) NULL, devType int NULL, devTypeUse varchar(50) NULL, inout int NULL, InSchool int NULL, IP varchar(50) NULL,
+  Area varchar(50) NULL, AreaName nvarchar(100) NULL, devType int NULL, devTypeUse varchar(50) NULL, inout int NULL DEFAULT(0), InSchool int NULL, IP varchar(50) NULL,
   edition varchar(100) NULL, usercount int NULL, CNTTimes datetime NULL, Deleted int NOT NULL DEFAULT(0), PZNO varchar(50) NULL, EnableFk int NOT NULL DEFAULT(0),
   Power int NULL, FKZYAddress int NULL, ConnectType int NULL, ProduceKind int NULL, AUTODEL int NULL, ErrorDelay int NULL, Delay int NULL, ResLogDay int NULL,
   ResLogDelCount int NULL, ResLogCount int NULL, TransTimes nvarchar(100) NULL, TransInterval int NULL, TransFlag nvarchar(100) NULL, Realtime int NULL, Encrypt int NULL,
@@ -25,9 +25,10 @@ CREATE TABLE dbo.EmpInfo (EmpId int IDENTITY(1,1) NOT NULL PRIMARY KEY, DeptID i
   Memo nvarchar(200) NULL, AttCount int NULL, JobStatus int NULL, UpdateTime datetime NULL, OAUpdateTime datetime NULL, cardnumber varchar(200) NULL, cardnumber_dw varchar(50) NULL,
   ShoujiHaoma varchar(50) NULL, EmpPhotoNow varchar(300) NULL, M6 varchar(20) NULL, M7 varchar(20) NULL, M8 varchar(20) NULL, M9 varchar(20) NULL, M15 nvarchar(50) NULL,
   M19 nvarchar(50) NULL, M60 nvarchar(200) NULL, chepai_1 varchar(50) NULL, chepai_2 varchar(50) NULL, chepaitype varchar(50) NULL, DataID varchar(50) NULL, inout int NULL,
-  lasttime datetime NULL, matchRule varchar(50) NULL, violation varchar(50) NULL, AIGroupID int NULL, ModifyTime datetime NULL DEFAULT(GETDATE()), editdate datetime NULL);
+  lasttime datetime NULL, matchRule varchar(50) NULL, violation varchar(50) NULL, AIGroupID int NULL, ModifyTime datetime NULL DEFAULT(GETDATE()), editdate datetime NULL, FK bit NOT NULL DEFAULT(0), UP_GuID_WO varchar(50) NULL);
 CREATE TABLE dbo.MachineEmp (machine_sn varchar(50) NULL, Kaoqinhao varchar(50) NULL, MacEmpName nvarchar(100) NULL, AddTime datetime NULL, IC varchar(50) NULL,
-  IdCard varchar(36) NULL, DeptID int NULL, EmpID int NULL, isstate int NOT NULL DEFAULT(0));
+  IdCard varchar(36) NULL, DeptID int NULL, EmpID int NULL, isstate int NOT NULL DEFAULT(0), hasface int NOT NULL DEFAULT(-1), comid int NULL,
+  face_template nvarchar(max) NULL);
 CREATE TABLE dbo.MachineOperComm (ID int IDENTITY(1,1) NOT NULL, MachineID int NULL, machine_sn varchar(50) NULL, EmpID int NULL, EmpName nvarchar(100) NULL,
   kaoqinhao varchar(50) NULL, CommandNum int NULL, OperSing int NOT NULL DEFAULT(0), remark nvarchar(500) NULL, OperTime datetime NULL, CreaterTime datetime NULL DEFAULT(GETDATE()));
 CREATE TABLE dbo.MachineUser (EmpId int NOT NULL, EmpCard varchar(50) NULL, Password varchar(50) NULL, MachineRight int NULL, yzfs int NULL, ModifyTime datetime NULL);
@@ -45,7 +46,8 @@ CREATE TABLE dbo.SysLog (ID int IDENTITY(1,1) NOT NULL, Category varchar(20) NUL
 CREATE TABLE dbo.SysParam (SysType int NOT NULL, ParaName varchar(50) NOT NULL, ParaValue varchar(500) NULL, ParaValueNew varchar(500) NULL, Reserver varchar(200) NULL);
 CREATE TABLE dbo.AllCategory (CategoryID int IDENTITY(1,1) NOT NULL, CategoryCode varchar(50) NOT NULL DEFAULT(''), CategoryName nvarchar(100) NOT NULL DEFAULT(''),
   GroupName varchar(50) NOT NULL DEFAULT(''), Remark nvarchar(200) NOT NULL DEFAULT(''), Deleted bit NOT NULL DEFAULT(0), Rank int NOT NULL DEFAULT(0),
-  M1 varchar(100) NULL, M2 varchar(100) NULL, M3 varchar(100) NULL, M4 varchar(100) NULL);
+  M1 varchar(100) NULL, M2 varchar(100) NULL, M3 varchar(100) NULL, M4 varchar(100) NULL, CLTotal int NOT NULL DEFAULT(0), ZCLTotal int NOT NULL DEFAULT(0),
+  LCLTotal int NOT NULL DEFAULT(0));
 
 -- Attendance and access records
 CREATE TABLE dbo.KqJLLS_temp (BadgeNumber varchar(50) NULL, CheckTime datetime NULL, CheckType int NULL, NerifyCode varchar(20) NULL, MachineID int NULL, AreaID int NULL,
@@ -74,6 +76,7 @@ CREATE TABLE dbo.FKEmpInOut (ID int IDENTITY(1,1) NOT NULL, Checktime datetime N
 CREATE TABLE dbo.EmpDKLimit (ID int IDENTITY(1,1) NOT NULL, EmpID int NULL, Name varchar(100) NULL, MachineID int NULL, CheckTime datetime NULL, Flag bit NULL,
   ttsModContent varchar(200) NULL, displayModContent varchar(200) NULL, TType int NULL, TimeVal decimal(18,2) NULL, TimeNowVal decimal(18,2) NULL);
 CREATE TABLE dbo.Zq_EmpElec (deviceNo varchar(50) NOT NULL, electric varchar(20) NULL, lowEleTime datetime NULL, islxsign varchar(20) NULL, inoutTimes int NULL);
+CREATE TABLE dbo.wmMjHeimindan (Shenfenzheng varchar(36) NOT NULL, LastTime datetime NULL);
 
 -- Parking
 CREATE TABLE dbo.tb_iocar_dev (id int IDENTITY(1,1) NOT NULL, park_id varchar(50) NULL, lane_id varchar(50) NULL, cam_name varchar(36) NULL, cam_id varchar(50) NULL,
@@ -85,7 +88,9 @@ CREATE TABLE dbo.tb_iocar_cmd (ID int IDENTITY(1,1) NOT NULL, MachineID int NULL
 CREATE TABLE dbo.tb_iocar_emp (EmpID int NOT NULL, ParkTypeIDS varchar(200) NULL, ParkTypeNames varchar(500) NULL, EndDate datetime NULL, Remark varchar(200) NULL,
   UpdateTime datetime NULL, Flag int NULL, XFTime datetime NULL);
 CREATE TABLE dbo.tb_iocar_history (ID int NOT NULL DEFAULT(0), nodeName varchar(50) NULL, nodeflag varchar(50) NULL, nodeaddr varchar(50) NULL, CarPlate varchar(50) NULL,
-  ioTime datetime NULL, ImgName varchar(500) NULL, ImgUrl varchar(500) NULL, DataID varchar(50) NULL, Name nvarchar(50) NULL, Gonghao varchar(50) NULL, EmpID int NULL);
+  ioTime datetime NULL, ImgName varchar(500) NULL, ImgUrl varchar(500) NULL, DataID varchar(50) NULL, Name nvarchar(50) NULL, Gonghao varchar(50) NULL, EmpID int NULL, WebSerId varchar(50) NULL,
+  car_color varchar(32) NULL, HasIn int NOT NULL DEFAULT(1), DeptID int NULL, vehicle_type varchar(32) NULL, plate_color varchar(32) NULL,
+  is_whitelist int NOT NULL DEFAULT(1), isOnline bit NOT NULL DEFAULT(1), DevID int NULL);
 CREATE TABLE dbo.t_carInOutBefore (ID int IDENTITY(1,1) NOT NULL, inID numeric(18,0) NULL, outID numeric(18,0) NULL, inIDStr varchar(36) NULL, outIDStr varchar(36) NULL,
   inLaneId varchar(50) NULL, outLaneId varchar(50) NULL, inTime datetime NULL, outTime datetime NULL, parkingId varchar(50) NULL, plateNumber varchar(50) NULL, token varchar(50) NULL,
   inImgUrl varchar(200) NULL, inPlateImgUrl varchar(200) NULL, outImgUrl varchar(200) NULL, outPlateImgUrl varchar(200) NULL, queryFeeUrl varchar(200) NULL,
@@ -111,9 +116,9 @@ CREATE TABLE dbo.cyCardClass (ClassNO varchar(20) NOT NULL, ClassName nvarchar(5
   wbdkje4 decimal(18,2) NOT NULL DEFAULT(0), CCCSLimit1 int NOT NULL DEFAULT(0), CCCSLimit2 int NOT NULL DEFAULT(0), CCCSLimit3 int NOT NULL DEFAULT(0),
   CCCSLimit4 int NOT NULL DEFAULT(0), dje1Gs varchar(50) NULL, dje2Gs varchar(50) NULL, dje3Gs varchar(50) NULL, dje4Gs varchar(50) NULL);
 CREATE TABLE dbo.cyBill (id int IDENTITY(1,1) NOT NULL, empid int NULL, CardName varchar(50) NULL, KH int NULL, jh int NULL, type int NULL, je decimal(18,2) NULL,
-  ye decimal(18,2) NULL, rq datetime NULL, cc varchar(10) NULL, macStream int NULL, czyID int NULL, bak nvarchar(50) NULL);
+  ye decimal(18,2) NULL, rq datetime NULL, cc varchar(10) NULL, macStream int NULL, czyID int NULL, bak nvarchar(50) NULL, out_trade_id varchar(50) NULL);
 CREATE TABLE dbo.cyBill1Days (id int IDENTITY(1,1) NOT NULL, empid int NULL, CardName varchar(50) NULL, cc varchar(10) NULL, jh int NULL, je decimal(18,2) NULL, type int NULL,
-  rq datetime NULL, macStream int NULL, bcjcRq varchar(10) NULL);
+  rq datetime NULL, macStream int NULL, bcjcRq varchar(10) NULL, out_trade_id varchar(50) NULL);
 CREATE TABLE dbo.cyBill_Mac (Id int IDENTITY(1,1) NOT NULL, type varchar(50) NULL, jyrq datetime NULL, ye decimal(18,2) NULL, payFee int NULL, MacID varchar(50) NULL,
   CardName varchar(50) NULL, macStream int NULL, aadtime datetime NULL, online bit NOT NULL DEFAULT(0));
 CREATE TABLE dbo.cybcjl (ID int IDENTITY(1,1) NOT NULL, empid int NULL, bbjl int NULL, ccid varchar(20) NULL, bcrq varchar(10) NULL);
@@ -273,8 +278,8 @@ BEGIN
   SET @fromBz = @Fee
   IF @bzye < @Fee SET @fromBz = @bzye
   UPDATE dbo.cyCard SET BZYE = BZYE - @fromBz, YE = YE - (@Fee - @fromBz), LastJCTime = @jyrq WHERE CardName = @CardName AND State = 0
-  INSERT INTO dbo.cyBill (empid, CardName, KH, jh, type, je, ye, rq, cc, macStream, czyID, bak) SELECT empid, CardName, KH, @jh, 6, @Fee, YE, @jyrq, @cc, @macStream, @czyID, @bak FROM dbo.cyCard WHERE CardName = @CardName AND State = 0
-  INSERT INTO dbo.cyBill1Days (empid, CardName, cc, jh, je, type, rq, macStream) VALUES (@empid, @CardName, @cc, @jh, @Fee, 6, @jyrq, @macStream)
+  INSERT INTO dbo.cyBill (empid, CardName, KH, jh, type, je, ye, rq, cc, macStream, czyID, bak, out_trade_id) SELECT empid, CardName, KH, @jh, 6, @Fee, YE, @jyrq, @cc, @macStream, @czyID, @bak, @out_trade_id FROM dbo.cyCard WHERE CardName = @CardName AND State = 0
+  INSERT INTO dbo.cyBill1Days (empid, CardName, cc, jh, je, type, rq, macStream, out_trade_id, bcjcRq) VALUES (@empid, @CardName, @cc, @jh, @Fee, 6, @jyrq, @macStream, @out_trade_id, CONVERT(VARCHAR(10), @jyrq, 120))
 END;
 
 -- The callback variant (no @PayType): same checks and booking.

@@ -126,7 +126,7 @@ namespace Site_Interface.DevService
                     {
                         LogManage.WriteLog(AccessLog.AllLogType.硬件通讯.ToString(), string.Format("上传识别结果时设备序列号为{0}的设备在系统中不存在！", acceptLog.sn));
                     }
-                    responseText = string.Format(@"{{""result"": ""0"",""Content"": """",""Msg"": ""{0}""}}", "上传识别结果时设备序列号为{0}的设备在系统中不存在");
+                    responseText = string.Format(@"{{""result"": ""0"",""Content"": """",""Msg"": ""{0}""}}", string.Format("上传识别结果时设备序列号为{0}的设备在系统中不存在", acceptLog.sn));
                 }
             }
             catch (Exception ex)

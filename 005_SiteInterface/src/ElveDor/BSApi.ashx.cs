@@ -97,7 +97,7 @@ namespace Site_Interface.ElveDor
                                 {
                                     DecLedJob ledJob = Mac.TimerTaskLock.ledJfContext[cam_id];
                                     responseText = ledJob.LedJson;
-                                    Mac.TimerTaskLock.ledJfContext.Clear();
+                                    Mac.TimerTaskLock.ledJfContext.Remove(cam_id);
                                 }
                                 else if (Mac.TimerTaskLock.ledContext.ContainsKey(cam_id))
                                 {
@@ -106,7 +106,7 @@ namespace Site_Interface.ElveDor
                                     if (t > 8)
                                     {
                                         responseText = ledJob.LedJson;
-                                        Mac.TimerTaskLock.ledContext.Clear();
+                                        Mac.TimerTaskLock.ledContext.Remove(cam_id);
                                     }
                                 }
 

@@ -88,7 +88,7 @@ namespace Site_Interface.ElveDor
                     //POST 支付结果通知
                     case "result":
                         plate_num = context.Request["plate_num"] == null ? "" : context.Request["plate_num"].ToString();
-                        if (plate_num.Length > 7)
+                        if (plate_num.Length > 10)
                         {
                             plate_num = plate_num.Replace("-", "+").Replace("_", "/").Replace(".", "=");
                             plate_num = DBUtility.Util.FromBase64Str(plate_num);

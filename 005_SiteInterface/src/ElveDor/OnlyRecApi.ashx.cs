@@ -96,7 +96,7 @@ namespace Site_Interface.ElveDor
                                 {
                                     DecLedJob offJob = DAL.ElveDorLocal.Mac.TimerTaskLock.ledJfContext[cam_id];
                                     responseText = offJob.LedJson;
-                                    DAL.ElveDorLocal.Mac.TimerTaskLock.ledJfContext.Clear();
+                                    DAL.ElveDorLocal.Mac.TimerTaskLock.ledJfContext.Remove(cam_id);
                                 }
                                 else if (DAL.ElveDorLocal.Mac.TimerTaskLock.ledContext.ContainsKey(cam_id))
                                 {
@@ -106,7 +106,7 @@ namespace Site_Interface.ElveDor
                                     if (times > 8)
                                     {
                                         responseText = offJob.LedJson;
-                                        DAL.ElveDorLocal.Mac.TimerTaskLock.ledContext.Clear();
+                                        DAL.ElveDorLocal.Mac.TimerTaskLock.ledContext.Remove(cam_id);
                                     }
                                 }
 

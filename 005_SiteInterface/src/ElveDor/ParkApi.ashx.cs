@@ -216,7 +216,7 @@ namespace Site_Interface.ElveDor
                                     ImgName = "",
                                     ImgUrl = "",
                                     ioTime = DateTime.Parse(infocarOut.outTime),
-                                    nodeflag = "0",
+                                    nodeflag = "1",
                                     WebSerId = infocarOut.accessId,
                                     car_color = "", plate_color = "", vehicle_type = "",
                                     is_whitelist = 1};

@@ -104,7 +104,7 @@ namespace Site_Interface.ElveDor
                             {
                                 decLedJob = Mac.TimerTaskLock.ledJfContext[cam_id];
                                 responseText = decLedJob.LedJson;
-                                Mac.TimerTaskLock.ledJfContext.Clear();
+                                Mac.TimerTaskLock.ledJfContext.Remove(cam_id);
                             }
                             else if (Mac.TimerTaskLock.ledContext.ContainsKey(cam_id))
                             {
@@ -114,7 +114,7 @@ namespace Site_Interface.ElveDor
                                 if (sl_time > 8)
                                 {
                                     responseText = decLedJob.LedJson;
-                                    Mac.TimerTaskLock.ledContext.Clear();
+                                    Mac.TimerTaskLock.ledContext.Remove(cam_id);
                                 }
                             }
                             #endregion

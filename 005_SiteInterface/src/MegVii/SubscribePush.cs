@@ -91,7 +91,7 @@ namespace Site_Interface.MegVii
                 string szReqHeader = context.Request.Headers["Access-Control-Request-Headers"];
                 context.Response.AppendHeader("Access-Control-Allow-Headers", string.IsNullOrEmpty(szReqHeader) ? "*" : szReqHeader);
                 context.Response.AppendHeader("Access-Control-Allow-Methods", "POST, OPTIONS");
-                context.Response.Charset = "uft-8";
+                context.Response.Charset = "utf-8";
                 context.Response.ContentType = "application/json";
                 context.Response.Write(responseText);
                 context.Response.End();

@@ -78,7 +78,7 @@ namespace Site_Interface.TALDETO
                             {
                                 var ledLock = Mac.TimerTaskLock.ledJfContext[cam_id];
                                 str = ledLock.LedJson;
-                                Mac.TimerTaskLock.ledJfContext.Clear();
+                                Mac.TimerTaskLock.ledJfContext.Remove(cam_id);
                             }
                             else if (Mac.TimerTaskLock.ledContext.ContainsKey(cam_id))
                             {
@@ -87,7 +87,7 @@ namespace Site_Interface.TALDETO
                                 if (diffSec > 8)
                                 {
                                     str = ledLock.LedJson;
-                                    Mac.TimerTaskLock.ledContext.Clear();
+                                    Mac.TimerTaskLock.ledContext.Remove(cam_id);
                                 }
                             }
                             if (str == "")
@@ -173,7 +173,7 @@ namespace Site_Interface.TALDETO
                                 var openType = 0;
                                 OpenRight.GetRight(emp, dev, dev2, ref his, ref str, ref isOpen, ref openType);
 
-                                if (openType != -1 && isOpen)
+                                if (openType != -1 || !isOpen)
                                 {
                                     if (picture != "")
                                     {

@@ -64,7 +64,7 @@ namespace Site_Interface.TALDETO
                     {
                         var ledLock = Mac.TimerTaskLock.ledJfContext[serialno];
                         str = ledLock.LedJson;
-                        Mac.TimerTaskLock.ledJfContext.Clear();
+                        Mac.TimerTaskLock.ledJfContext.Remove(serialno);
                     }
                     else if (Mac.TimerTaskLock.ledContext.ContainsKey(serialno))
                     {
@@ -73,7 +73,7 @@ namespace Site_Interface.TALDETO
                         if (diffSec > 8)
                         {
                             str = ledLock.LedJson;
-                            Mac.TimerTaskLock.ledContext.Clear();
+                            Mac.TimerTaskLock.ledContext.Remove(serialno);
                         }
                     }
                 }

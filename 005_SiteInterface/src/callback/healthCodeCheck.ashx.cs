@@ -97,7 +97,7 @@ namespace Site_Interface.callback
                                 {
                                     jkm_result = Model.EnumJKM.校验成功;
                                     string ddd = "";
-                                    BLL.KqJLUpload.AddJL(lTPCache, body.id, "", DateTime.Now, Global.interType.ToString(), Global.HRServerPhotoPath, "-1", ref ddd);
+                                    BLL.KqJLUpload.AddJL(lTPCache, kqh, "", DateTime.Now, Global.interType.ToString(), Global.HRServerPhotoPath, "-1", ref ddd);
                                     retOBJ_js.code = 0;
                                     retOBJ_js.msg = "验证成功";
                                     retOBJ_js.data.eventId = body.eventId;
@@ -193,7 +193,7 @@ namespace Site_Interface.callback
                                 retOBJ_js.data.openGate =2;//返回0：闸机保持原方向；1：闸机通行（正向）；2：闸机禁止通行（反向）。 
                             }
 
-                            machineYzList.Add(Model.EnumYzType.扫健康码, now, empidcard, empname, jkm_dec.code == "0" ? 0 : 1, body.authTempture, retOBJ_js.data.openGate == 0 ? false : true, body.picData);
+                            machineYzList.Add(Model.EnumYzType.扫健康码, now, empidcard, empname, jkm_dec.code == "0" ? 0 : 1, body.authTempture, retOBJ_js.data.openGate == 2 ? false : true, body.picData);
                         }
 
                     }

@@ -99,7 +99,7 @@ namespace Site_Interface.parking
                                     model.WebSerId = sout.order_id + DateTime.Parse(sout.out_time).ToString("yyyyMMddHHmmssfff");
                                     BLL.tb_iocar_history bllm = BLL.tb_iocar_history.Instance;
                                     bllm.Add(model, cloudSite);
-                                    retresponse = "{\"service\":\"uploadcarin\",\"result_code\":0,\"order_id\":\"" + sout.order_id + DateTime.Parse(sout.out_time).ToString("mmss") + "\",\"message\":\"上传成功\"}";
+                                    retresponse = "{\"service\":\"uploadcarout\",\"result_code\":0,\"order_id\":\"" + sout.order_id + DateTime.Parse(sout.out_time).ToString("mmss") + "\",\"message\":\"上传成功\"}";
                                 }
                                 else
                                 {

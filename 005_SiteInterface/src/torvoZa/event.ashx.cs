@@ -66,7 +66,7 @@ namespace Site_Interface.torvoZa
                             EmpInfo.GetEmpByKaoqinhao(machineCache, rootInfo.@event.personId, ref strEmployeeID, ref strdeviceNo, ref empimg, ref strEmployeeName, ref bisvisit);
                             if (strEmployeeID!="")
                             {
-                                KqJLUpload.AddJL(machineCache, int.Parse(strEmployeeID), empimg, strEmployeeName, strCardID, "", System.DateTime.Now, Global.interType.ToString(), Global.HRServerPhotoPath, "", ref errorMsg);
+                                KqJLUpload.AddJL(machineCache, int.Parse(strEmployeeID), empimg, strEmployeeName, rootInfo.@event.personId, "", System.DateTime.Now, Global.interType.ToString(), Global.HRServerPhotoPath, "", ref errorMsg);
                                 eventRet.ttsModContent = bisvisit ? "访客请通行" : string.Concat(strEmployeeName, "请通行");
                                 eventRet.displayModContent = bisvisit ? "访客请通行" : string.Concat(strEmployeeName, "请通行");
                                 eventRet.isOpenRelay = true;

@@ -67,10 +67,10 @@ namespace Site_Interface.velvaRo
                             {
                                 KqJLUpload.AddJL(machineCache, int.Parse(strEmployeeID), strEmployeeName, empimg, strCardID, "", System.DateTime.Now, Global.interType.ToString(), Global.HRServerPhotoPath, "", ref errorMsg);
                                 backEvent.displayModColor = EnumColor.green.ToString();
-                                backEvent.ttsModContent = bisvisit ? "访客请通行" : string.Concat(strEmployeeName, "请通行");
-                                backEvent.displayModContent = bisvisit ? "访客请通行" : string.Concat(strEmployeeName, "请通行");
+                                backEvent.ttsModContent = bisvisit ? "访客请通行" : string.Concat(empimg, "请通行");
+                                backEvent.displayModContent = bisvisit ? "访客请通行" : string.Concat(empimg, "请通行");
                                 backEvent.isOpenRelay = true;
-                                machineYzList.Add(EnumYzType.二维码, nowtime, strdeviceNo, strEmployeeName, backInfo.temperature, true,backInfo.img);
+                                machineYzList.Add(EnumYzType.二维码, nowtime, strEmployeeName, empimg, backInfo.temperature, true,backInfo.img);
                             }
                             else
                             {
@@ -117,7 +117,7 @@ namespace Site_Interface.velvaRo
                                 backEvent.displayModContent = "健康码校验失败";
                                 backEvent.isOpenRelay = false;
                             }
-                            machineYzList.Add(EnumYzType.健康码, nowtime, strCardID, strEmployeeName, retJKM.code == "0" ? 0 : 1, backInfo.temperature, (!backEvent.isOpenRelay ? 1 : 0) != 0, backInfo.img);
+                            machineYzList.Add(EnumYzType.健康码, nowtime, strCardID, strEmployeeName, retJKM.code == "0" ? 0 : 1, backInfo.temperature, backEvent.isOpenRelay, backInfo.img);
                         }
                     }
                     #endregion

@@ -204,7 +204,7 @@ namespace Site_Interface.velvaRo
             {
 
                 #region 仪器-E8特殊接口
-                if ((DBUtility.Util.DESN.Split(',')).Contains(sdnsnvv_panduan))
+                if ((DBUtility.Util.DESN.Split(new[] { ',' }, StringSplitOptions.RemoveEmptyEntries)).Contains(sdnsnvv_panduan))
                 {
                     responseData = JsonConvert.SerializeObject(
                         new EventBackInfo_E8 {

@@ -1,0 +1,50 @@
+using System;
+using System.Data.SqlClient;
+using Xunit;
+
+namespace BLL.Tests
+{
+    /// <summary>The canteen bill replay (Global timer B4) run in-process on the test database, in an AppDomain of its own
+    /// whose settings are read before the cache is touched (see HousekeepingTests).</summary>
+    public class CanteenReplayTests
+    {
+        static object Sql(string sql, string v) => DBUtility.DbHelperSQL.GetSingle(sql, new SqlParameter("@v", v));
+
+        [Fact]
+        public void DoTaskBooksABillParkedToday()
+        {
+            AppDomain d = AppDomain.CreateDomain("t10", null, AppDomain.CurrentDomain.SetupInformation);
+            try { d.DoCallBack(Replay); } finally { AppDomain.Unload(d); }
+        }
+
+        static void Replay()
+        {
+            try { ReplayBody(); } catch (Exception ex) { throw new Exception(ex.ToString()); }
+        }
+
+        static void ReplayBody()
+        {
+            Assert.NotNull(DBUtility.DbHelperSQL.connectionString);
+            Assert.NotNull(LogManage.listLog);
+            Assert.False(DBUtility.Util.FaceCyRealWrite);
+            LTP.Common.DataCache.SetCache("SiteAndAttendance", System.Configuration.ConfigurationManager.AppSettings["SiteAndAttendance"], DateTime.Now.AddHours(6), TimeSpan.Zero);
+            DAL.cache.IniSql("", "2");   // the canteen columns the site adds outside mode 1 (cyBill_Mac.doFlag, recJson ...)
+            string sn = "T10-R" + DateTime.Now.Ticks, kqh = "T10R" + DateTime.Now.Ticks % 100000000, card = kqh.Substring(kqh.Length - 10);
+            long noon = (long)(DateTime.Today.AddHours(12).ToUniversalTime() - new DateTime(1970, 1, 1, 0, 0, 0, DateTimeKind.Utc)).TotalSeconds;
+            Sql(@"IF NOT EXISTS (SELECT 1 FROM cyCanCi WHERE XH='C002') INSERT INTO cyCanCi (XH, CCName, BeginTime, EndTime) VALUES ('C002', N'午餐', '11:00', '13:30')
+IF NOT EXISTS (SELECT 1 FROM cyCardClass WHERE ClassNO='7') INSERT INTO cyCardClass (ClassNO, ClassName, zk, dje2) VALUES ('7', N'T10职工', 10, 5)
+INSERT INTO Machines (machine_sn, MachineAlias, Area, devType, devTypeUse, inout, InSchool, Deleted) VALUES (@v, @v, '1', 200, '11', 0, 0, 0)", sn);
+            int emp = Convert.ToInt32(Sql("INSERT INTO EmpInfo (Kaoqinhao, Name, Status, FK) VALUES (@v, N'T10员工', 1, 0) SELECT SCOPE_IDENTITY()", kqh));
+            Sql("INSERT INTO cyCard (empid, CardName, KH, State, YE, BZYE, CardLevel) VALUES (" + emp + ", @v, 1, 0, 8, 0, 7)", card);
+            // as the heartbeat parks an offline record (BLL.WelleTra.cyBill.onlineCard2)
+            new DAL.WelleTra.cyBill("main").AddCyBill_Mac(kqh, 5m, 500, sn, 0, 7, DateTime.Today.AddHours(12), false, sn, -1, "待写入",
+                "{\"emp_id\":\"" + kqh + "\",\"consume_money\":500,\"start_time\":" + noon + ",\"id\":7,\"order_type\":0,\"out_trade_id\":\"" + sn + "\",\"result_code\":\"1\"}");
+
+            BLL.WelleTra.cyBill.DoTask();
+
+            Assert.Equal("0 写入成功", Sql("SELECT CONVERT(varchar(5), doFlag) + ' ' + doMsg FROM cyBill_Mac WHERE MacID=@v", sn));
+            Assert.Equal(3m, Convert.ToDecimal(Sql("SELECT YE FROM cyCard WHERE CardName=@v", card)));
+            Assert.Equal("离线消费", Sql("SELECT bak FROM cyBill WHERE type=6 AND CardName=@v", card));
+        }
+    }
+}
