@@ -6,15 +6,13 @@ using System.Security.Cryptography;
 using System.Text;
 using System.Text.RegularExpressions;
 using Xunit;
+using static SiteHost;
 
 // Canteen jobs (issue 10) against the started site in SiteAndAttendance mode 2: face charges (callBackCy,
 // callBackCyHQ), the POS protocol (request/*). Each test gets devices and people of its own ("T10-...");
 // meal periods C001 06:00-09:00, C002 11:00-13:30, C003 17:00-19:00, C004 20:00-22:00; class 7 pays 5.00.
 public class CanteenTests
 {
-    static readonly string Site = (Environment.GetEnvironmentVariable("SITE_URL") ?? "http://127.0.0.1:8080").TrimEnd('/');
-    static readonly string Db = Environment.GetEnvironmentVariable("SITE_DB") ?? "Data Source=127.0.0.1,14333;Initial Catalog=main;User ID=sa;Password=sa";
-    static readonly HttpClient Http = new HttpClient { Timeout = TimeSpan.FromSeconds(120) };
     const string Pwd = "T10pwd";
     static int seq;
     static readonly int RuleId = Convert.ToInt32(Sql(@"

@@ -6,29 +6,15 @@ using System.Net.Http;
 using System.Security.Cryptography;
 using System.Text;
 using Xunit;
+using static SiteHost;
 
 // Face terminals on the DevService protocol, attendance uploads and the root pages (issue 11) against the started site
 // (SiteAndAttendance 2); the terminal is played by plain POSTs. Rows are "T11-...".
 public class DevServiceTests
 {
-    static readonly string Site = (Environment.GetEnvironmentVariable("SITE_URL") ?? "http://127.0.0.1:8080").TrimEnd('/');
-    static readonly string Db = Environment.GetEnvironmentVariable("SITE_DB") ?? "Data Source=127.0.0.1,14333;Initial Catalog=main;User ID=sa;Password=sa";
-    static readonly HttpClient Http = new HttpClient { Timeout = TimeSpan.FromSeconds(120) };
-    const string Png = "iVBORw0KGgoAAAANSUhEUgAAABAAAAAQCAIAAACQkWg2AAAAFUlEQVR42mNgWMVAGhrVMKph+GoAAGJMqgF7Car7AAAAAElFTkSuQmCC";
     static int seq;
     static string Id() => "T11-" + DateTime.Now.Ticks % 100000000 + "-" + ++seq;
     static string Now => DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss");
-
-    static object Sql(string sql, params object[] v)
-    {
-        using (var c = new SqlConnection(Db))
-        {
-            c.Open();
-            var cmd = new SqlCommand(sql, c);
-            for (int i = 0; i < v.Length; i++) cmd.Parameters.AddWithValue("@p" + i, v[i]);
-            return cmd.ExecuteScalar();
-        }
-    }
 
     static HttpResponseMessage Send(string path, string body, string hzyf = null)
     {

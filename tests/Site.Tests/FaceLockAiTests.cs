@@ -5,15 +5,13 @@ using System.Net.Http;
 using System.Text;
 using System.Threading;
 using Xunit;
+using static SiteHost;
 
 // Face locks and AI boxes (issue 15) against the started site: the face-lock timer (IsFace, every 30 s), FaceLock/*,
 // BRINEZA/*, General1400Server/AIData and MegVii/SubscribePush. The lock cloud and the AI box are the stand-ins
 // stubs/Clouds/LockCloud.cs and AiBox.cs on 127.0.0.1:18080. Devices and people are "T15...".
 public class FaceLockAiTests
 {
-    static readonly string Site = (Environment.GetEnvironmentVariable("SITE_URL") ?? "http://127.0.0.1:8080").TrimEnd('/');
-    static readonly string Db = Environment.GetEnvironmentVariable("SITE_DB") ?? "Data Source=127.0.0.1,14333;Initial Catalog=main;User ID=sa;Password=sa";
-    static readonly HttpClient Http = new HttpClient { Timeout = TimeSpan.FromSeconds(120) };
     const string Cloud = "127.0.0.1:18080", Token = "Basic%20VDE1LWNsaWVudDpUMTUtc2VjcmV0", Gif = "R0lGODlhAQABAIAAAAAAAP///yH5BAEAAAAALAAAAAABAAEAAAIBRAA7";
     static readonly string N = (DateTime.Now.Ticks / 10000 % 100000000).ToString();
 

@@ -3,6 +3,7 @@ using System.Data.SqlClient;
 using System.Net.Http;
 using System.Text;
 using Xunit;
+using static SiteHost;
 
 // Health-code checks (issue 8) against the started site in SiteAndAttendance mode 2. Terminals and gates are played by
 // plain POSTs; the FJM/ZT platform (stubs/Clouds/FjmHealth.cs) and the JKM service (stubs/Clouds/JkmHealth.cs) on
@@ -10,24 +11,10 @@ using Xunit;
 public class HealthCodeTests
 {
     const string Cloud = "http://127.0.0.1:18080";
-    static readonly string Site = (Environment.GetEnvironmentVariable("SITE_URL") ?? "http://127.0.0.1:8080").TrimEnd('/');
-    static readonly string Db = Environment.GetEnvironmentVariable("SITE_DB") ?? "Data Source=127.0.0.1,14333;Initial Catalog=main;User ID=sa;Password=sa";
-    static readonly HttpClient Http = new HttpClient { Timeout = TimeSpan.FromSeconds(120) };
-    const string Png = "iVBORw0KGgoAAAANSUhEUgAAABAAAAAQCAIAAACQkWg2AAAAFUlEQVR42mNgWMVAGhrVMKph+GoAAGJMqgF7Car7AAAAAElFTkSuQmCC";
     static int seq;
     static string Tag() => "T8-" + DateTime.Now.Ticks % 100000000 + "-" + ++seq;
     static string IdNo() => "3501" + (DateTime.Now.Ticks % 1000000000000 * 100 + ++seq % 100).ToString("D14");
 
-    static object Sql(string sql, params object[] v)
-    {
-        using (var c = new SqlConnection(Db))
-        {
-            c.Open();
-            var cmd = new SqlCommand(sql, c);
-            for (int i = 0; i < v.Length; i++) cmd.Parameters.AddWithValue("@p" + i, v[i]);
-            return cmd.ExecuteScalar();
-        }
-    }
     static int Count(string sql, params object[] v) => Convert.ToInt32(Sql("SELECT COUNT(*) FROM " + sql, v));
 
     static string Post(string url, string body) => Http.PostAsync(url.StartsWith("/") ? Site + url : url,

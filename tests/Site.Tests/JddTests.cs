@@ -3,15 +3,13 @@ using System.Data.SqlClient;
 using System.Net.Http;
 using System.Text;
 using Xunit;
+using static SiteHost;
 
 // The JDD health-code handlers (velvaRo/callBackQRcodeJDD*, callbackHealthJDD*, callbackHealthGDZJ) against the started site
 // and the JDD platform stand-in (stubs/Clouds/JddHealth.cs on CLOUD_URL, default http://127.0.0.1:18080).
 public class JddTests
 {
-    static readonly string Site = (Environment.GetEnvironmentVariable("SITE_URL") ?? "http://127.0.0.1:8080").TrimEnd('/');
-    static readonly string Db = Environment.GetEnvironmentVariable("SITE_DB") ?? "Data Source=127.0.0.1,14333;Initial Catalog=main;User ID=sa;Password=sa";
     static readonly string Cloud = Environment.GetEnvironmentVariable("CLOUD_URL") ?? "http://127.0.0.1:18080";
-    static readonly HttpClient Http = new HttpClient { Timeout = TimeSpan.FromSeconds(120) };
     static readonly string N = (DateTime.Now.Ticks / 10000 % 100000000).ToString("D8");
     static int seq;
     static readonly string Sn = "T9-" + N;

@@ -6,15 +6,13 @@ using System.Net.Http;
 using System.Text;
 using System.Threading;
 using Xunit;
+using static SiteHost;
 
 // Plate cameras and parking controllers (issue 12) against the started site (SiteAndAttendance 2, MitenixPayHurs 1,
 // MitenixPayFee 5): ElveDor/WebApi, BSApi, OnlyRecApi, CalFee, CalTimeTicker, TALDETO/*, parking/*. The camera is a
 // form POST; its LED/voice frames are GBK text in hex. Parks, cameras and plates are "T12...".
 public class ParkingCameraTests
 {
-    static readonly string Site = (Environment.GetEnvironmentVariable("SITE_URL") ?? "http://127.0.0.1:8080").TrimEnd('/');
-    static readonly string Db = Environment.GetEnvironmentVariable("SITE_DB") ?? "Data Source=127.0.0.1,14333;Initial Catalog=main;User ID=sa;Password=sa";
-    static readonly HttpClient Http = new HttpClient { Timeout = TimeSpan.FromSeconds(120) };
     static readonly string N = (DateTime.Now.Ticks / 10000 % 10000000).ToString("D7");
     static readonly string Park = "T12P" + N, White = "W" + N, Temp = "L" + N, Temp2 = "M" + N, Visitor = "V" + N;
     static readonly string ParkId, LaneIn, LaneOut;
@@ -32,17 +30,6 @@ public class ParkingCameraTests
         foreach (var e in new[] { new[] { White, "白名单", "1", "0" }, new[] { Temp, "临时车", "1", "0" }, new[] { Temp2, "临时车", "1", "0" }, new[] { Visitor, "", "2", "1" } })
             Sql(@"INSERT INTO EmpInfo (Gonghao, Name, Status, chepai_1, chepaitype, FK, M15, M6, M7, M8, M9) VALUES (@p0, @p0, @p2, @p0, @p1, @p3, N'同意', '2020-01-01', '00:00', '2099-01-01', '23:59');
                   INSERT INTO tb_iocar_emp (EmpID, ParkTypeIDS, EndDate) SELECT EmpId, @p4, '2099-01-01' FROM EmpInfo WHERE Gonghao = @p0", e[0], e[1], e[2], e[3], Park);
-    }
-
-    static object Sql(string sql, params object[] v)
-    {
-        using (var c = new SqlConnection(Db))
-        {
-            c.Open();
-            var cmd = new SqlCommand(sql, c);
-            for (int i = 0; i < v.Length; i++) cmd.Parameters.AddWithValue("@p" + i, v[i]);
-            return cmd.ExecuteScalar();
-        }
     }
 
     /// <summary>All rows as "a|b;c|d" (bits as True/False).</summary>

@@ -8,15 +8,13 @@ using System.Text;
 using System.Threading;
 using System.Web.Script.Serialization;
 using Xunit;
+using static SiteHost;
 
 // Cloud parking platforms (issue 13) against the started site: ElveDor/ParkApi, push/*, GarbeNix/*, the Mitenix
 // timer (MitenixOpen, every MitenixJonTime s) and the white-list TCP server (ChepaiTcpPort, ChepaiUpType 1).
 // The platform is the stand-in stubs/Clouds/Mitenix.cs on 127.0.0.1:18080. Parks and plates are "T13...".
 public class ParkingCloudTests
 {
-    static readonly string Site = (Environment.GetEnvironmentVariable("SITE_URL") ?? "http://127.0.0.1:8080").TrimEnd('/');
-    static readonly string Db = Environment.GetEnvironmentVariable("SITE_DB") ?? "Data Source=127.0.0.1,14333;Initial Catalog=main;User ID=sa;Password=sa";
-    static readonly HttpClient Http = new HttpClient { Timeout = TimeSpan.FromSeconds(120) };
     const string Cloud = "http://127.0.0.1:18080";
     static readonly string N = (DateTime.Now.Ticks / 10000 % 100000000).ToString();
 

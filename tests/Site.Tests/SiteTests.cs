@@ -4,14 +4,12 @@ using System.Linq;
 using System.Net.Http;
 using System.Text;
 using Xunit;
+using static SiteHost;
 
 // Runs against the site that ./start.sh started: SITE_URL (default http://127.0.0.1:8080) and its
 // database SITE_DB (default the SQL Server stand-in of Web.config).
 public class SiteTests
 {
-    static readonly string Site = (Environment.GetEnvironmentVariable("SITE_URL") ?? "http://127.0.0.1:8080").TrimEnd('/');
-    static readonly string Db = Environment.GetEnvironmentVariable("SITE_DB") ?? "Data Source=127.0.0.1,14333;Initial Catalog=main;User ID=sa;Password=sa";
-    static readonly HttpClient Http = new HttpClient { Timeout = TimeSpan.FromSeconds(120) };
 
     static HttpResponseMessage Post(string path, string body) =>
         Http.PostAsync(Site + path, new StringContent(body, Encoding.UTF8, "application/json")).Result;

@@ -6,28 +6,14 @@ using System.Net.Http;
 using System.Text;
 using System.Text.RegularExpressions;
 using Xunit;
+using static SiteHost;
 
 // Face terminals on the torvoZa protocol (issue 14) against the started site (SiteAndAttendance 2); the terminal is
 // played by plain POSTs, its own HTTP interface on :8090 by stubs/Clouds/FaceTerminal.cs. Rows are "T14-...".
 public class TorvoZaTests
 {
-    static readonly string Site = (Environment.GetEnvironmentVariable("SITE_URL") ?? "http://127.0.0.1:8080").TrimEnd('/');
-    static readonly string Db = Environment.GetEnvironmentVariable("SITE_DB") ?? "Data Source=127.0.0.1,14333;Initial Catalog=main;User ID=sa;Password=sa";
-    static readonly HttpClient Http = new HttpClient { Timeout = TimeSpan.FromSeconds(120) };
-    const string Png = "iVBORw0KGgoAAAANSUhEUgAAABAAAAAQCAIAAACQkWg2AAAAFUlEQVR42mNgWMVAGhrVMKph+GoAAGJMqgF7Car7AAAAAElFTkSuQmCC";
     static int seq;
     static string Id() => "T14-" + DateTime.Now.Ticks % 100000000 + "-" + ++seq;
-
-    static object Sql(string sql, params object[] v)
-    {
-        using (var c = new SqlConnection(Db))
-        {
-            c.Open();
-            var cmd = new SqlCommand(sql, c);
-            for (int i = 0; i < v.Length; i++) cmd.Parameters.AddWithValue("@p" + i, v[i]);
-            return cmd.ExecuteScalar();
-        }
-    }
 
     static string Post(string path, string body) =>
         Http.PostAsync(Site + path, new StringContent(body, Encoding.UTF8, "application/json")).Result.Content.ReadAsStringAsync().Result;

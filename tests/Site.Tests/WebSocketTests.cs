@@ -10,28 +10,16 @@ using System.Threading;
 using System.Web.Script.Serialization;
 using WebSocketSharp;
 using Xunit;
+using static SiteHost;
 
 // WebSocket terminals (issue 16) against the servers of the started site (SiteAndAttendance 2): the QR/gate
 // terminal server Global starts on WSServicePort, the MegVii one on WSMegViiPort and the Ralsatia one that
 // Ralsatia/Test.aspx starts (RalsatiaWSUrl). The terminal is a websocket-sharp client. Rows are "T16-...".
 public class WebSocketTests
 {
-    static readonly string Site = (Environment.GetEnvironmentVariable("SITE_URL") ?? "http://127.0.0.1:8080").TrimEnd('/');
-    static readonly string Db = Environment.GetEnvironmentVariable("SITE_DB") ?? "Data Source=127.0.0.1,14333;Initial Catalog=main;User ID=sa;Password=sa";
     static int seq;
     static string Id() => "T16-" + DateTime.Now.Ticks % 100000000 + "-" + ++seq;
     static string Card() => "16" + (DateTime.Now.Ticks / 1000 + ++seq) % 1000000;
-
-    static object Sql(string sql, params object[] v)
-    {
-        using (var c = new SqlConnection(Db))
-        {
-            c.Open();
-            var cmd = new SqlCommand(sql, c);
-            for (int i = 0; i < v.Length; i++) cmd.Parameters.AddWithValue("@p" + i, v[i]);
-            return cmd.ExecuteScalar();
-        }
-    }
 
     static string Device()
     {
