@@ -508,6 +508,7 @@ namespace BLL
             DateTime EndDate = new DateTime();
             for (int u = 0; u < iocarDt.Rows.Count; u++)
             {
+                temptype = "";
                 string[] parkids = iocarDt.Rows[u]["ParkTypeIDS"].ToString().Split(',');
                 emp_statustemp = int.Parse(iocarDt.Rows[u]["status"].ToString());
                 try

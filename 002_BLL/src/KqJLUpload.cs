@@ -132,6 +132,8 @@ namespace BLL
                 {
                     AcceptLogsItem repsonsedata = new AcceptLogsItem();
                     repsonsedata = list[i];
+                    strPath = "";
+                    strImgName = "";
 
                     if (string.IsNullOrWhiteSpace(repsonsedata.photoes) && !string.IsNullOrWhiteSpace(repsonsedata.photos))
                     {

@@ -30,8 +30,8 @@ namespace BLL
         #region  成员方法
        
         /// <summary>
-        /// The status codes are translated in place on modelAddHs itself, and the translated text
-        /// is then copied into model.
+        /// The status codes of modelAddHs are translated into model's own fields; modelAddHs is
+        /// left as it came, so a second row of the same request translates the same codes.
         /// </summary>
         public int Add(Model.MachineYzList model)
         {
@@ -49,44 +49,42 @@ namespace BLL
                 // becomes the completed-vaccination text.
                 if (modelAddHs.vaccineStatus == "0")
                 {
-                    modelAddHs.vaccineStatus = "未接种";
+                    model.vaccineStatus = "未接种";
                 }
                 else if (modelAddHs.vaccineStatus == "1")
                 {
-                    modelAddHs.vaccineStatus = "已接种1针";
+                    model.vaccineStatus = "已接种1针";
                 }
                 else if (modelAddHs.vaccineStatus == "2")
                 {
-                    modelAddHs.vaccineStatus = "已接种2针";
+                    model.vaccineStatus = "已接种2针";
                 }
                 else if (modelAddHs.vaccineStatus == "3")
                 {
-                    modelAddHs.vaccineStatus = "已接种3针";
+                    model.vaccineStatus = "已接种3针";
                 }
                 else
                 {
-                    modelAddHs.vaccineStatus = "完成接种";
+                    model.vaccineStatus = "完成接种";
                 }
                 // "0" means no record, "1" negative, "2" positive. Any other value, null included,
                 // becomes expired.
                 if (modelAddHs.nucleicAcidTest == "0")
                 {
-                    modelAddHs.nucleicAcidTest = "无记录";
+                    model.nucleicAcidTest = "无记录";
                 }
                 else if (modelAddHs.nucleicAcidTest == "1")
                 {
-                    modelAddHs.nucleicAcidTest = "阴性";
+                    model.nucleicAcidTest = "阴性";
                 }
                 else if (modelAddHs.nucleicAcidTest == "2")
                 {
-                    modelAddHs.nucleicAcidTest = "阳性";
+                    model.nucleicAcidTest = "阳性";
                 }
                 else
                 {
-                    modelAddHs.nucleicAcidTest = "已过期";
+                    model.nucleicAcidTest = "已过期";
                 }
-                model.nucleicAcidTest = modelAddHs.nucleicAcidTest;
-                model.vaccineStatus = modelAddHs.vaccineStatus;
                 return dal.AddHS(model);
             }
             return dal.Add(model);

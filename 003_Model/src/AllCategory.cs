@@ -14,9 +14,6 @@ namespace Model
             ParkLane,
             ParkType,
             AIYJTYPE,
-            CW,
-            GateName,
-            lane,
             设备
         }
 

@@ -61,7 +61,7 @@ namespace BLL.Tests
             string sn = "T14-WO-" + DateTime.Now.Ticks;
             Sql("INSERT INTO DeptInfo (DeptID, DeptName, ParentID, Deleted) VALUES (@p0, @p1, 0, 0)", (int)(DateTime.Now.Ticks % 100000000), sn);
             Sql("INSERT INTO Machines (machine_sn, MachineAlias, Area, devType, devTypeUse, inout, InSchool, Deleted) VALUES (@p0, @p0, '1', 110, '0', 0, 0, 0)", sn);
-            Sql("INSERT INTO EmpInfo (DeptID, Kaoqinhao, Name, Status, Shenfenzheng) SELECT DeptID, @p0, @p0, 1, @p0 FROM DeptInfo WHERE DeptName = @p0", sn);
+            Sql("INSERT INTO EmpInfo (DeptID, Kaoqinhao, Name, Status, Shenfenzheng) SELECT DeptID, @p0, @p0 + 'N', 1, @p0 + 'I' FROM DeptInfo WHERE DeptName = @p0", sn);
             Sql("INSERT INTO RsEmpPhoto (EmpID, ByteData) SELECT EmpId, @p1 FROM EmpInfo WHERE Kaoqinhao = @p0", sn, new byte[] { 0xFF, 0xD8, 0xFF, 0xE0, 1, 2, 3 });
             DAL.cache.IniSql("", "2"); // the columns the site adds when it first lists its terminals
             var wo = new WO.WOBLL("T14-KEY", "T14-SECRET", "T14-APP", "", "2");
@@ -69,16 +69,18 @@ namespace BLL.Tests
             wo.PushDevicAdd();
             wo.PushEmpAdd();
             string guid = Sql("SELECT UP_GuID_WO FROM EmpInfo WHERE Kaoqinhao = @p0", sn).ToString();
-            foreach (int c in new[] { 105, 201 })
+            foreach (int c in new[] { 105, 201, 133 })
                 Sql("INSERT INTO MachineOperComm (MachineID, machine_sn, EmpID, EmpName, kaoqinhao, CommandNum, OperSing) SELECT m.ID, m.machine_sn, e.EmpId, e.Name, e.Kaoqinhao, @p1, 0 FROM Machines m, EmpInfo e WHERE m.machine_sn = @p0 AND e.Kaoqinhao = @p0", sn, c);
             wo.SendMacCommand(wo.GetAllCommand(new Model.LTPCache { machine_sn = sn, devType = 110 }));
             wo.GetOpenDoor();
 
             string held = new WebClient { Encoding = System.Text.Encoding.UTF8 }.DownloadString("http://127.0.0.1:18080/stub/wo");
             Assert.Contains("{\"deviceKey\":\"" + sn + "\",\"name\":\"" + sn + "\",\"tag\":\"" + sn + "\",\"recType\":1,\"state\":1,\"persons\":[\"" + guid + "\"]}", held);
-            Assert.Contains("{\"guid\":\"" + guid + "\",\"name\":\"" + sn + "\",\"cardNo\":\"\",\"idCardNo\":\"" + sn + "\",\"phone\":\"\",\"tag\":\"" + sn + "\",\"faces\":[{\"guid\":", held);
+            Assert.Contains("{\"guid\":\"" + guid + "\",\"name\":\"" + sn + "N\",\"cardNo\":\"\",\"idCardNo\":\"" + sn + "I\",\"phone\":\"\",\"tag\":\"" + sn + "\",\"faces\":[{\"guid\":", held);
             Assert.Contains(sn + " interactive {\\u0022type\\u0022:1}", held);
-            Assert.Equal(2, Convert.ToInt32(Sql("SELECT COUNT(*) FROM MachineOperComm WHERE machine_sn = @p0 AND OperSing = 1", sn)));
+            Assert.Equal(3, Convert.ToInt32(Sql("SELECT COUNT(*) FROM MachineOperComm WHERE machine_sn = @p0 AND OperSing = 1", sn)));
+            // the device's person list (133): the person's attendance and ID numbers
+            Assert.Equal(sn + "|" + sn + "I|" + sn + "N", Sql("SELECT Kaoqinhao + '|' + IdCard + '|' + MacEmpName FROM MachineEmp WHERE machine_sn = @p0", sn));
         });
     }
 }

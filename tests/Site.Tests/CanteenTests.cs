@@ -155,9 +155,9 @@ INSERT INTO cyDEVICE (JH, MacID, DeviceNO, PZNO, bak) SELECT ISNULL(MAX(JH), 0) 
         Assert.Equal("-1 待写入", Sql("SELECT CONVERT(varchar(5), doFlag) + ' ' + doMsg FROM cyBill_Mac WHERE ISNULL(recJson, '') <> '' AND out_trade_id=@v", sn + 2));
     }
 
-    static string Real(string sn, string api, string payCode, long time, string amount = "500") =>
+    static string Real(string sn, string api, string payCode, long time, string amount = "500", int payMode = 0) =>
         Post("/request/real", "{\"api\":\"" + api + "\",\"serialno\":\"" + sn + "\",\"transaction_id\":\"t10\",\"time\":" + time + ",\"noncestr\":\"n10\",\"wallet_consume_mode\":0,"
-            + "\"params\":{\"pay_mode\":0,\"pay_code\":\"" + payCode + "\",\"amount\":\"" + amount + "\",\"consume_mode\":0,\"trade_id\":\"" + sn + time + "\",\"sign_time\":" + time + ",\"like_id\":\"\"}}");
+            + "\"params\":{\"pay_mode\":" + payMode + ",\"pay_code\":\"" + payCode + "\",\"amount\":\"" + amount + "\",\"consume_mode\":0,\"trade_id\":\"" + sn + time + "\",\"sign_time\":" + time + ",\"like_id\":\"\"}}");
 
     [Fact]
     public void PosOnlineChargeBooksWithinBalanceAndIsRefusedBeyondItOrOutsideAMeal()
@@ -224,6 +224,15 @@ INSERT INTO cyDEVICE (JH, MacID, DeviceNO, PZNO, bak) SELECT ISNULL(MAX(JH), 0) 
         Real(sn, "posonline", p.id.ToString(), Ms(12, 0) / 1000);
         Assert.Contains("{\"line\":\"消费:8元\"}", Real(sn, "posonline", p.id.ToString(), Ms(12, 5) / 1000));   // CustomEval of the 2nd charge
         Assert.Equal(7m, Balance(p.card));
+    }
+
+    [Fact]
+    public void TopUpByCardNumberFindsTheIssuedCard()
+    {
+        string sn = Device();
+        var p = Person(8m);
+        Assert.Contains("\"result_code\":\"0\",\"result_msg\":\"成功\",\"result\":[{\"account_id\":\"" + p.card + "\",\"emp_id\":\"" + p.kqh + "\"", Real(sn, "rechargeonline", p.card, 1765800000, "500", 1));
+        Assert.Contains("\"result_msg\":\"未发卡\"", Real(sn, "rechargeonline", "T10none", 1765800000, "500", 1));
     }
 
     [Theory]

@@ -137,6 +137,17 @@ public class DevServiceTests
         Assert.Contains("序列号为" + other + "的设备在系统中不存在", r);
     }
 
+    [Fact]
+    public void UploadAttendanceGivesARecordWithoutAPhotoNoPhoto()
+    {
+        string sn = Device(), a = Person("传十二"), b = Person("传十三");
+        Func<string, string, string> log = (k, img) => "{'sn':'" + sn + "','user_id':'" + k + "','recog_time':'" + Now + "','recog_type':1,'photoes':'" + img + "','temperature':'36.5'}";
+        Assert.Contains("上传识别结果成功", Post("/DevService/UploadAttendance.ashx", Q("{'sn':'" + sn + "','content':{'count':2,'logs':[" + log(a, Png) + "," + log(b, "") + "]}}")));
+        Func<string, string> photo = k => Sql("SELECT Photoname FROM KqJLLS_temp WHERE machine_sn = @p0 AND BadgeNumber = @p1", sn, k).ToString();
+        Assert.Contains(a, photo(a));
+        Assert.Equal("", photo(b));
+    }
+
     static string Form(string path, Dictionary<string, string> form) =>
         Http.PostAsync(Site + path, new FormUrlEncodedContent(form)).Result.Content.ReadAsStringAsync().Result;
 

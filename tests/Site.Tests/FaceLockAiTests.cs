@@ -57,8 +57,8 @@ public class FaceLockAiTests
         string l = Lock(sn);
         Assert.Contains("\"deptId\":\"1\"", l);
         Assert.Contains("\"userFlag\":" + emp + ",", l);
-        Assert.Contains("\"keyInfo\":\"http://127.0.0.1:8080/Resources/T15.jpg\"", l);
-        Assert.Equal("1|1|http://127.0.0.1:8080/Resources/T15.jpg", One("select IC+'|'+cast(isstate as varchar)+'|'+face_template from MachineEmp where machine_sn=@a", sn));
+        Assert.Contains("\"keyInfo\":\"http://127.0.0.1:18080/Resources/T15.jpg\"", l);
+        Assert.Equal("1|1|http://127.0.0.1:18080/Resources/T15.jpg", One("select IC+'|'+cast(isstate as varchar)+'|'+face_template from MachineEmp where machine_sn=@a", sn));
 
         string del = One("insert into MachineOperComm(MachineID,machine_sn,EmpID,CommandNum,OperSing) values(@a,@b,@c,106,0); select max(ID) from MachineOperComm where machine_sn=@b", mid, sn, emp);
         Assert.Equal("1", Wait(() => One("select OperSing from MachineOperComm where ID=@a", del), "1"));

@@ -111,6 +111,8 @@ public class HealthCodeTests
         // an unknown holder with a green code who passes the face match is added as an employee
         Assert.Contains(Open, Post("/velvaRo/callbackHealthFJMAddEmp.ashx", Card(sn, idN, "赵新", "x")));
         Assert.Equal(1, Count("EmpInfo WHERE Shenfenzheng = @p0 AND Memo = @p1", idN, "人证比对录入"));
+        // and its face handed on to the management system (BSUrl: stubs/Clouds/BsSystem.cs)
+        Assert.Contains("\"" + Sql("SELECT EmpId FROM EmpInfo WHERE Shenfenzheng = @p0", idN) + "\":{", Http.GetStringAsync(Cloud + "/stub/bs/faces").Result);
 
         // the FK variant lets only employees through and answers a yellow code with status 01
         Assert.Contains("非法用户", Post("/velvaRo/callbackHealthFJMFK.ashx", Card(sn, idU, "钱外")));
@@ -165,6 +167,16 @@ public class HealthCodeTests
 
         Assert.Contains(Open, Post("/velvaRoNew/callBackQRCodeFJM.ashx", Qr(sn, "FJQRJKM" + Tag(), ",'event':{" + Health(idG, "张绿", "00").Substring(1) + "}")));
         Assert.Contains("非绿码禁止通行", Post("/velvaRoNew/callBackQRCodeFJM.ashx", Qr(sn, "FJQRJKM" + Tag(), ",'event':{" + Health(idR, "李红", "01").Substring(1) + "}")));
+    }
+
+    [Fact]
+    public void RefusedCodeOnAnIdCardCheckWritesBothRowsWithTheNucleicAndVaccineText()
+    {
+        string sn = Device(), idR = IdNo();
+        Emp("李红", idR, true);
+        Assert.Contains("非绿码禁止通行", Post("/velvaRoNew/callbackHealthFJMFK.ashx", Card(sn, idR, "李红", "x", Health(idR, "李红", "01"))));
+        Assert.Equal(2, Count("MachineYzList WHERE machine_sn = @p0", sn));
+        Assert.Equal(2, Count("MachineYzList WHERE machine_sn = @p0 AND nucleicAcidTest = N'阴性' AND vaccineStatus = N'已接种3针'", sn));
     }
 
     [Fact]

@@ -89,6 +89,8 @@ public class TorvoZaTests
     public void TaskQueueHandsOutEachCommandOnceInTheCodesOrderAndItsResultMarksItAndStoresItsData()
     {
         string sn = Device(), k = Person("十四丁");
+        DateTime taken = DateTime.Today.AddDays(-1).AddHours(8);   // a record of the day before, downloaded now
+        long takenMs = (long)(taken.ToUniversalTime() - new DateTime(1970, 1, 1, 0, 0, 0, DateTimeKind.Utc)).TotalMilliseconds;
         Action<int> queue = c => Sql("INSERT INTO MachineOperComm (MachineID, machine_sn, EmpID, EmpName, kaoqinhao, CommandNum, OperSing) SELECT m.ID, m.machine_sn, e.EmpId, e.Name, e.Kaoqinhao, @p2, 0 FROM Machines m, EmpInfo e WHERE m.machine_sn = @p0 AND e.Kaoqinhao = @p1", sn, k, c);
         foreach (int c in new[] { 150, 151, 152, 102, 133, 105, 111, 106, 107, 119, 114, 100, 201 }) queue(c);
         Func<string> poll = () => Post("/torvoZa/taskInfo.asmx", "{\"deviceKey\":\"" + sn + "\"}");
@@ -100,7 +102,7 @@ public class TorvoZaTests
             sent.Add(name + Regex.Match(t, "switchMode\":(\\d)").Groups[1].Value);
             string data = name == "information" ? ",'data':{'version':'GD-V8.2','personCount':9,'ip':'127.0.0.9'}"
                 : name == "personfindByPage" ? ",'data':{'pageInfo':{'index':0,'length':500,'size':1},'personInfos':[{'id':'" + k + "','idcardNum':'14','iDNumber':''}]}"
-                : name == "newFindRecords" ? ",'data':{'pageInfo':{'index':0,'length':50,'size':1},'records':[{'personId':'" + k + "','temperature':'36.6'}]}" : "";
+                : name == "newFindRecords" ? ",'data':{'pageInfo':{'index':0,'length':50,'size':1},'records':[{'personId':'" + k + "','temperature':'36.6','time':'" + takenMs + "'}]}" : "";
             string result = Q("{'result':1,'success':true,'msg':''" + data + "}").Replace("\"", "\\\"");
             Assert.Equal("{\"result\":true}", Post("/torvoZa/taskInfoResult.ashx", "{\"deviceKey\":\"" + sn + "\",\"taskNo\":\"" + no + "\",\"result\":\"" + result + "\"}"));
             string next = tasks.Count == 0 ? poll() : "";
@@ -111,6 +113,7 @@ public class TorvoZaTests
         Assert.Equal("GD-V8.2|9|127.0.0.9", Sql("SELECT edition + '|' + CAST(usercount AS varchar(10)) + '|' + IP FROM Machines WHERE machine_sn = @p0", sn));
         Assert.Equal("14", Sql("SELECT IC FROM MachineEmp WHERE machine_sn = @p0 AND Kaoqinhao = @p1", sn, k));
         Assert.Equal(1, Records(sn, k));
+        Assert.Equal(taken, Convert.ToDateTime(Sql("SELECT CheckTime FROM (SELECT BadgeNumber, CheckTime FROM KqJLLS_temp UNION ALL SELECT BadgeNumber, CheckTime FROM KqJLLS) t WHERE BadgeNumber = @p0", k)));
         queue(105); // a registration without a face ends at its third step and lets the next one through
         Assert.Contains("\"interfaceName\":\"personcreate\"", poll());
     }

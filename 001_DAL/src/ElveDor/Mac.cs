@@ -299,9 +299,10 @@ namespace DAL.ElveDor
         #region 设备缓存机制
         public static bool GetCacheHasCommad(string rSiteAndAttendance, int DeptID, string rDBName)
         {
-            // The key joins all three arguments, e.g. ("1", 5, "") gives "CacheComand_1_5_".
+            // The key joins all three arguments, e.g. ("1", 5, "") gives "CacheComandElveDor_1_5_", apart
+            // from the terminals' "CacheComand_" flag of DAL.cache.
             // RemoveCacheHasCommad must build exactly the same text.
-            string key = string.Format("CacheComand_{0}_{1}_{2}", rSiteAndAttendance, DeptID, rDBName);
+            string key = string.Format("CacheComandElveDor_{0}_{1}_{2}", rSiteAndAttendance, DeptID, rDBName);
             object dev_obj = LTP.Common.DataCache.GetCache(key);
             // Starts as true, so a failed query reports commands as pending. Nothing is cached on
             // failure, so the next call queries again.
@@ -668,7 +669,7 @@ where  F.Deleted=0 and A.OperSing=0 AND A.DoType=1
         }
         public static void RemoveCacheHasCommad(string rSiteAndAttendance, int DeptID, string rDBName)
         {
-            string key = string.Format("CacheComand_{0}_{1}_{2}", rSiteAndAttendance, DeptID, rDBName);
+            string key = string.Format("CacheComandElveDor_{0}_{1}_{2}", rSiteAndAttendance, DeptID, rDBName);
             // Stores null with an expiry already passed, so the next GetCacheHasCommad queries
             // again.
             LTP.Common.DataCache.SetCache(key, null, DateTime.Now.AddMinutes(-1), TimeSpan.Zero);

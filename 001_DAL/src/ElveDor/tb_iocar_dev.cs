@@ -221,8 +221,8 @@ namespace DAL.ElveDor
 
 
 
-            // Add overwrites park_id and lane_id on this model before inserting. id stays 0 when
-            // the device is skipped.
+            // Add replaces park_id on this model by the park's CategoryID before inserting. id stays
+            // 0 when the device is skipped.
             model.id = Add(model); ;
             return model;
         }
@@ -251,8 +251,8 @@ namespace DAL.ElveDor
             {
                 model.park_id = "0";
             }
-            // lane_id is always written as "0", whatever the caller set.
-            model.lane_id = "0";
+            // lane_id keeps the lane the caller set; "0" where none was set.
+            if (string.IsNullOrEmpty(model.lane_id)) { model.lane_id = "0"; }
             StringBuilder strSql = new StringBuilder();
             strSql.Append("insert into "+ThisDBName+"tb_iocar_dev(");
             strSql.Append("addtime,park_id,cam_name,cam_id,cam_ip,version,remark,produceType,connTime,token,lane_id");

@@ -1,45 +1,35 @@
-using System;
-using System.Data;
-using System.Data.SqlClient;
-using DBUtility;
+using System.Collections.Generic;
+using System.Linq;
 
 namespace BLL.ElveDor
 {
     /// <summary>
-    /// 白名单车牌推送:取车牌命令队列 tb_iocar_cmd 中待处理的上传(101)或删除(103)命令,
-    /// 以配置的车场ID和鉴权码推送到停车场平台,并回写命令状态
+    /// 白名单车牌推送:对每台云相机(produceType 1),由 DAL.ElveDor.GetCmd 取其车场车道待处理的上传(101)或删除(103)命令,
+    /// 以各车场自己的编号和Token推送到停车场平台,并回写命令状态
     /// </summary>
     public class whiteCar
     {
-        public static string strAddUrl = "/insideOpen/api/blackWhiteCar/whiteCar/add";
-        public static string strDeleteUrl = "/insideOpen/api/blackWhiteCar/whiteCar/delete";
-
         public static void AddwhiteCar()
         {
-            Push("101", strAddUrl, "上传成功");
+            foreach (Model.ElveDor.tb_iocar_dev dev in CloudDevices())
+            {
+                new DAL.ElveDor.GetCmd(dev, 2).AddChepai();
+            }
         }
 
         public static void DeletewhiteCar()
         {
-            Push("103", strDeleteUrl, "车牌删除成功");
+            foreach (Model.ElveDor.tb_iocar_dev dev in CloudDevices())
+            {
+                new DAL.ElveDor.GetCmd(dev, 2).DeleteChepai();
+            }
         }
 
-        private static void Push(string CommandNum, string url, string okMsg)
+        private static List<Model.ElveDor.tb_iocar_dev> CloudDevices()
         {
-            DataTable dt = DbHelperSQL.Query("select ID,EmpName,Chepai from tb_iocar_cmd where CommandNum=@CommandNum and OperSing=0 order by ID",
-                new SqlParameter("@CommandNum", SqlDbType.VarChar, 10) { Value = CommandNum }).Tables[0];
-            foreach (DataRow dr in dt.Rows)
-            {
-                Model.ElveDor.whiteCar car = new Model.ElveDor.whiteCar();
-                car.parkingId = Util.MitenixParkID;
-                car.token = Util.MitenixToken;
-                car.plateNumber = dr["Chepai"].ToString().Trim();
-                car.remark = dr["EmpName"].ToString().Trim() == "" ? "" : "车主:" + dr["EmpName"].ToString().Trim();
-                string ret = httpTools.GenHttpJson(Util.MitenixUrl + url, Newtonsoft.Json.JsonConvert.SerializeObject(car));
-                Model.ElveDor.PostResult post = null;
-                try { post = Newtonsoft.Json.JsonConvert.DeserializeObject<Model.ElveDor.PostResult>(ret); } catch (Exception) { }
-                DAL.ElveDor.GetCmd.Updata(post != null && post.code == 0 ? 1 : -100, dr["ID"].ToString(), post == null ? ret : post.code == 0 ? okMsg : post.msg, "");
-            }
+            DAL.ElveDor.Mac.Setcache(1);
+            List<Model.ElveDor.tb_iocar_dev> lst = DAL.ElveDor.Mac.GetCache(DAL.ElveDor.Mac.Macdata) as List<Model.ElveDor.tb_iocar_dev>;
+            return (lst ?? new List<Model.ElveDor.tb_iocar_dev>()).Where(c => c.produceType == 1).ToList();
         }
     }
 }

@@ -2382,11 +2382,11 @@ namespace BLL.WO
                                 //通过返回guid与卡号对应关系获取信息
                                 if (this.SiteAndAttendance.Equals("1"))
                                 {
-                                    DAL.cache.GetGongDiEmpWO(dept_id, personGuid, ref id, ref Kaoqinhao, ref Idcard, ref hasface);
+                                    DAL.cache.GetGongDiEmpWO(dept_id, personGuid, ref id, ref Idcard, ref hasface, ref Kaoqinhao);
                                 }
                                 else
                                 {
-                                    DAL.cache.GetBSEmpWO(dbName, personGuid, ref Kaoqinhao, ref Idcard, ref hasface);
+                                    DAL.cache.GetBSEmpWO(dbName, personGuid, ref Idcard, ref hasface, ref Kaoqinhao);
                                 }
                                 //如果查询不到返回原始的，认为是第三方的（后台查询）
                                 if (hasface == "")
@@ -2395,7 +2395,7 @@ namespace BLL.WO
                                 }
                                 else
                                 {
-                                    sitem.user_id = sitem.name;
+                                    sitem.user_id = Kaoqinhao;
 
                                 }
                                 if (face_url != null && face_url.Count > 0)

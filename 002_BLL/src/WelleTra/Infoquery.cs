@@ -1128,7 +1128,7 @@ namespace BLL.WelleTra
                 if ((infoquery.pay_mode == 0 && int.TryParse(infoquery.pay_code, out v_userid)) ||
                     (infoquery.pay_mode >= 1))
                 {
-                    Model.WelleTra.cyCard cardInfo = dalCard.GetModelByEmpID(v_userid, 0);
+                    Model.WelleTra.cyCard cardInfo = GetCardInfo(infoquery.pay_mode, infoquery.pay_code, mac);
                     if (cardInfo == null)
                     {
                         //卡余额补超显示：未发卡

@@ -89,7 +89,8 @@ namespace BLL.WelleTra
                         {
                             retBool = onlineCard(cardataModel, cardataModel.wallet_consume_mode, mac, ref st, ref error, cardInfo, ref newCardInfo, true, "");
 
-                            if (!retBool)
+                            // onlineCard reports the outcome in st: 0 booked, 8 duplicate; anything else is refused.
+                            if (st != 0 && st != 8)
                             {
                                 // Flag 1 marks a row as finished with an error text, 0 as written.
                                 // Either way it leaves the -1 selection.

@@ -169,7 +169,7 @@ namespace Site_Interface.ElveDor
                             {
                                 bllhis = new DAL.ElveDor.tb_iocar_history(ECode);
                                 allbll = new DAL.AllCategory(ECode);
-                                var Lanedata = allbll.GetModelList(Model.AllCategory.CategoryGroup.lane.ToString());
+                                var Lanedata = allbll.GetModelList(Model.AllCategory.CategoryGroup.ParkLane.ToString());
                                 var Lane = Lanedata.Where(c => c.CategoryCode.Equals(infocarIn.inLaneId)).FirstOrDefault();
 
                                 Model.tb_iocar_history serializeObject = new Model.tb_iocar_history(){CarPlate = infocarIn.plateNumber,
@@ -207,7 +207,7 @@ namespace Site_Interface.ElveDor
                             {
                                 bllhis = new DAL.ElveDor.tb_iocar_history(ECode);
                                 allbll = new DAL.AllCategory(ECode);
-                                var Lanedata = allbll.GetModelList(Model.AllCategory.CategoryGroup.lane.ToString());
+                                var Lanedata = allbll.GetModelList(Model.AllCategory.CategoryGroup.ParkLane.ToString());
                                 var Lane = Lanedata.Where(c => c.CategoryCode.Equals(infocarOut.outLaneId)).FirstOrDefault();
 
                                 Model.tb_iocar_history serializeObject = new Model.tb_iocar_history(){CarPlate = infocarOut.plateNumber,

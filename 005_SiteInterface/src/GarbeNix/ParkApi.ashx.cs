@@ -132,7 +132,7 @@ namespace Site_Interface.GarbeNix
 
                             iocarhis = new DAL.ElveDor.tb_iocar_history(alongp);
                             allc = new DAL.AllCategory(alongp);
-                            var alc = allc.GetModelList(Model.AllCategory.CategoryGroup.GateName.ToString());
+                            var alc = allc.GetModelList(Model.AllCategory.CategoryGroup.ParkLane.ToString());
                             var companyName = alc.Where(c => c.CategoryCode.Equals(infocarIn.in_channel_id)).FirstOrDefault();
                             var temp = new Model.tb_iocar_history()
                             {
@@ -186,7 +186,7 @@ namespace Site_Interface.GarbeNix
 
                             iocarhis = new DAL.ElveDor.tb_iocar_history(alongp);
                             allc = new DAL.AllCategory(alongp);
-                            var alc = allc.GetModelList(Model.AllCategory.CategoryGroup.GateName.ToString());
+                            var alc = allc.GetModelList(Model.AllCategory.CategoryGroup.ParkLane.ToString());
                             var companyName = alc.Where(c => c.CategoryCode.Equals(infocarOut.out_channel_id)).FirstOrDefault();
                             var temp = new Model.tb_iocar_history()
                             {
@@ -196,7 +196,7 @@ namespace Site_Interface.GarbeNix
                                 ImgName = (""),
                                 ImgUrl = (""),
                                 ioTime = DateTimeUtil.TimeStampToDateTime(infocarOut.out_time),
-                                nodeflag = "0",
+                                nodeflag = "1",
                                 WebSerId = infocarOut.order_id + "_1_" + infocarOut.in_time.ToString(),
                                 car_color = "",
                                 plate_color = "",
@@ -213,7 +213,7 @@ namespace Site_Interface.GarbeNix
                             var recodeId = iocarhis.AddByWebSerId(temp);
                             if (recodeId > 0 && !string.IsNullOrWhiteSpace(infocarOut.pic_addr) && infocarOut.pic_addr != "你没有获取图片的权限")
                             {
-                                BLL.tb_iocar_history.Instance.AddPic(temp.WebSerId, infocarOut1.park_id, 0, infocarOut.pic_addr, iocarhis.ThisDBName, ref uploadCarPicPath);
+                                BLL.tb_iocar_history.Instance.AddPic(temp.WebSerId, infocarOut1.park_id, 1, infocarOut.pic_addr, iocarhis.ThisDBName, ref uploadCarPicPath);
                                 if (!string.IsNullOrWhiteSpace(uploadCarPicPath))
                                 {
                                     LogManage.WriteLog11(AccessLog.AllLogType.Park.ToString(), "ParkApi车辆信息上报infocarIn.pic_addr:" + uploadCarPicPath);

@@ -442,8 +442,10 @@ namespace Site_Interface.torvoZa
                                     info = records[i];
                                     try
                                     {
-
-                                        KqJLUpload.AddJL(miInfo, info.personId, info.base64, DateTime.Now, Global.interType.ToString(), Global.HRServerPhotoPath, info.temperature, ref error);
+                                        // each record carries its own time (ms timestamp); now only where it has none
+                                        long recTime;
+                                        DateTime dtRec = long.TryParse(info.time, out recTime) ? DBUtility.DateTimeUtil.LongTimeStampToDateTime(recTime) : DateTime.Now;
+                                        KqJLUpload.AddJL(miInfo, info.personId, info.base64, dtRec, Global.interType.ToString(), Global.HRServerPhotoPath, info.temperature, ref error);
 
                                     }
                                     catch (Exception ex)
