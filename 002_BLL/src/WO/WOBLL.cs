@@ -12,6 +12,7 @@ using System.Text;
 
 namespace BLL.WO
 {
+    using AccessLog = Model.AccessLog;
     /// <summary>
     /// WO平台 设备与人员同步
     /// </summary>
@@ -160,13 +161,13 @@ namespace BLL.WO
                         ReturnObjInfo<MacData> ret = JsonConvert.DeserializeObject<ReturnObjInfo<MacData>>(str);
                         if (ret.result == 1 || ret.code == "WO_EXP-103")
                         {
-                            LogManage.WriteLog(Model.AccessLog.AllLogType.ConSync.ToString(), string.Format("新增设备{0}-{1}", name, (ret.code + ret.msg)), dbNameDesc);
-                            LogManage.WriteLog(Model.AccessLog.AllLogType.ConSync.ToString(), string.Format("新增设备{0}-{1}成功", name, tag), dbNameDesc);
+                            LogManage.WriteLog(AccessLog.AllLogType.ConSync.ToString(), string.Format("新增设备{0}-{1}", name, (ret.code + ret.msg)), dbNameDesc);
+                            LogManage.WriteLog(AccessLog.AllLogType.ConSync.ToString(), string.Format("新增设备{0}-{1}成功", name, tag), dbNameDesc);
                             if (PushDevicEnable(name, tag))
                             {
                                 PushDevicStausUpdate(rID, 0, col_status, col_updatetime);
                                 PushCNTTimes(name);
-                                LogManage.WriteLog(Model.AccessLog.AllLogType.ConSync.ToString(), string.Format("新增设备{0}-{1}后启用设备成功", name, tag), dbNameDesc);
+                                LogManage.WriteLog(AccessLog.AllLogType.ConSync.ToString(), string.Format("新增设备{0}-{1}后启用设备成功", name, tag), dbNameDesc);
                             }
                             else
                             {
@@ -183,18 +184,18 @@ namespace BLL.WO
                             {
                                 token = GenToken(true);
                             }
-                            LogManage.WriteLog(Model.AccessLog.AllLogType.ConSync.ToString(), string.Format("新增设备{0}-{1}失败，信息如下:{2}", name, tag, (ret.code + ret.msg)), dbNameDesc);
+                            LogManage.WriteLog(AccessLog.AllLogType.ConSync.ToString(), string.Format("新增设备{0}-{1}失败，信息如下:{2}", name, tag, (ret.code + ret.msg)), dbNameDesc);
                         }
                     }
                     catch (Exception EX)
                     {
-                        LogManage.WriteLog(Model.AccessLog.AllLogType.ConSync.ToString(), string.Format("新增设备{0}-{1}异常，信息如下:{2}", name, tag, EX.Message), dbNameDesc);
+                        LogManage.WriteLog(AccessLog.AllLogType.ConSync.ToString(), string.Format("新增设备{0}-{1}异常，信息如下:{2}", name, tag, EX.Message), dbNameDesc);
                     }
                 }
             }
             catch (Exception EX)
             {
-                LogManage.WriteLog(Model.AccessLog.AllLogType.ConSync.ToString(), string.Format("新增设备异常，信息如下:{0}", EX.Message), dbNameDesc);
+                LogManage.WriteLog(AccessLog.AllLogType.ConSync.ToString(), string.Format("新增设备异常，信息如下:{0}", EX.Message), dbNameDesc);
             }
         }
 
@@ -233,7 +234,7 @@ namespace BLL.WO
                             {
                                 PushDevicStausUpdate(rID, 1, col_status, col_updatetime);
                                 PushCNTTimes(name);
-                                LogManage.WriteLog(Model.AccessLog.AllLogType.ConSync.ToString(), string.Format("修改设备{0}-{1}成功", name, tag), dbNameDesc);
+                                LogManage.WriteLog(AccessLog.AllLogType.ConSync.ToString(), string.Format("修改设备{0}-{1}成功", name, tag), dbNameDesc);
                             }
                         }
                         else
@@ -246,18 +247,18 @@ namespace BLL.WO
                             {
                                 PushDevicStausUpdateAndTime(rID, -1, col_status, col_updatetime);
                             }
-                            LogManage.WriteLog(Model.AccessLog.AllLogType.ConSync.ToString(), string.Format("修改设备{0}-{1}失败，信息如下:{2}", name, tag, ret.msg), dbNameDesc);
+                            LogManage.WriteLog(AccessLog.AllLogType.ConSync.ToString(), string.Format("修改设备{0}-{1}失败，信息如下:{2}", name, tag, ret.msg), dbNameDesc);
                         }
                     }
                     catch (Exception EX)
                     {
-                        LogManage.WriteLog(Model.AccessLog.AllLogType.ConSync.ToString(), string.Format("修改设备{0}-{1}异常，信息如下:{2}", name, tag, EX.Message), dbNameDesc);
+                        LogManage.WriteLog(AccessLog.AllLogType.ConSync.ToString(), string.Format("修改设备{0}-{1}异常，信息如下:{2}", name, tag, EX.Message), dbNameDesc);
                     }
                 }
             }
             catch (Exception EX)
             {
-                LogManage.WriteLog(Model.AccessLog.AllLogType.ConSync.ToString(), string.Format("修改设备异常，信息如下:{0}", EX.Message), dbNameDesc);
+                LogManage.WriteLog(AccessLog.AllLogType.ConSync.ToString(), string.Format("修改设备异常，信息如下:{0}", EX.Message), dbNameDesc);
             }
         }
 
@@ -294,7 +295,7 @@ namespace BLL.WO
                             if (PushDevicDisable(name, tag))
                             {
                                 PushDevicStausUpdate(rID, 2, col_status, col_updatetime);
-                                LogManage.WriteLog(Model.AccessLog.AllLogType.ConSync.ToString(), string.Format("删除设备{0}-{1}成功", name, tag), dbNameDesc);
+                                LogManage.WriteLog(AccessLog.AllLogType.ConSync.ToString(), string.Format("删除设备{0}-{1}成功", name, tag), dbNameDesc);
                             }
                         }
                         else
@@ -303,18 +304,18 @@ namespace BLL.WO
                             {
                                 PushDevicStausUpdate(rID, -1, col_status, col_updatetime);
                             }
-                            LogManage.WriteLog(Model.AccessLog.AllLogType.ConSync.ToString(), string.Format("删除设备{0}-{1}失败，信息如下:{2}", name, tag, ret.msg), dbNameDesc);
+                            LogManage.WriteLog(AccessLog.AllLogType.ConSync.ToString(), string.Format("删除设备{0}-{1}失败，信息如下:{2}", name, tag, ret.msg), dbNameDesc);
                         }
                     }
                     catch (Exception EX)
                     {
-                        LogManage.WriteLog(Model.AccessLog.AllLogType.ConSync.ToString(), string.Format("删除设备{0}-{1}异常，信息如下:{2}", name, tag, EX.Message), dbNameDesc);
+                        LogManage.WriteLog(AccessLog.AllLogType.ConSync.ToString(), string.Format("删除设备{0}-{1}异常，信息如下:{2}", name, tag, EX.Message), dbNameDesc);
                     }
                 }
             }
             catch (Exception EX)
             {
-                LogManage.WriteLog(Model.AccessLog.AllLogType.ConSync.ToString(), string.Format("删除设备异常，信息如下:{0}", EX.Message), dbNameDesc);
+                LogManage.WriteLog(AccessLog.AllLogType.ConSync.ToString(), string.Format("删除设备异常，信息如下:{0}", EX.Message), dbNameDesc);
             }
         }
 
@@ -351,13 +352,13 @@ namespace BLL.WO
                     }
                     catch (Exception EX)
                     {
-                        LogManage.WriteLog(Model.AccessLog.AllLogType.ConSync.ToString(), string.Format("更新设备{0}连接时间异常，信息如下:{1}", deviceKeys, EX.Message), dbNameDesc);
+                        LogManage.WriteLog(AccessLog.AllLogType.ConSync.ToString(), string.Format("更新设备{0}连接时间异常，信息如下:{1}", deviceKeys, EX.Message), dbNameDesc);
                     }
                 }
             }
             catch (Exception EX)
             {
-                LogManage.WriteLog(Model.AccessLog.AllLogType.ConSync.ToString(), string.Format("更新设备连接时间异常，信息如下:{0}", EX.Message), dbNameDesc);
+                LogManage.WriteLog(AccessLog.AllLogType.ConSync.ToString(), string.Format("更新设备连接时间异常，信息如下:{0}", EX.Message), dbNameDesc);
             }
         }
         /// <summary>
@@ -378,16 +379,16 @@ namespace BLL.WO
                 if (ret.result == 1 || ret.code == "WO_EXP-105")
                 {
                     isSucces = true;
-                    LogManage.WriteLog(Model.AccessLog.AllLogType.ConSync.ToString(), string.Format("设备{0}-{1}启用成功", name, tag), dbNameDesc);
+                    LogManage.WriteLog(AccessLog.AllLogType.ConSync.ToString(), string.Format("设备{0}-{1}启用成功", name, tag), dbNameDesc);
                 }
                 else
                 {
-                    LogManage.WriteLog(Model.AccessLog.AllLogType.ConSync.ToString(), string.Format("设备{0}-{1}启用失败，信息如下:{2}", name, tag, ret.msg), dbNameDesc);
+                    LogManage.WriteLog(AccessLog.AllLogType.ConSync.ToString(), string.Format("设备{0}-{1}启用失败，信息如下:{2}", name, tag, ret.msg), dbNameDesc);
                 }
             }
             catch (Exception EX)
             {
-                LogManage.WriteLog(Model.AccessLog.AllLogType.ConSync.ToString(), string.Format("设备{0}-{1}启用异常，信息如下:{2}", name, tag, EX.Message), dbNameDesc);
+                LogManage.WriteLog(AccessLog.AllLogType.ConSync.ToString(), string.Format("设备{0}-{1}启用异常，信息如下:{2}", name, tag, EX.Message), dbNameDesc);
             }
             return isSucces;
         }
@@ -409,16 +410,16 @@ namespace BLL.WO
                 if (ret.result == 1)
                 {
                     isSucces = true;
-                    LogManage.WriteLog(Model.AccessLog.AllLogType.ConSync.ToString(), string.Format("设备{0}-{1}禁用成功", name, tag), dbNameDesc);
+                    LogManage.WriteLog(AccessLog.AllLogType.ConSync.ToString(), string.Format("设备{0}-{1}禁用成功", name, tag), dbNameDesc);
                 }
                 else
                 {
-                    LogManage.WriteLog(Model.AccessLog.AllLogType.ConSync.ToString(), string.Format("设备{0}-{1}禁用失败，信息如下:{2}", name, tag, ret.msg), dbNameDesc);
+                    LogManage.WriteLog(AccessLog.AllLogType.ConSync.ToString(), string.Format("设备{0}-{1}禁用失败，信息如下:{2}", name, tag, ret.msg), dbNameDesc);
                 }
             }
             catch (Exception EX)
             {
-                LogManage.WriteLog(Model.AccessLog.AllLogType.ConSync.ToString(), string.Format("设备{0}-{1}禁用异常，信息如下:{2}", name, tag, EX.Message), dbNameDesc);
+                LogManage.WriteLog(AccessLog.AllLogType.ConSync.ToString(), string.Format("设备{0}-{1}禁用异常，信息如下:{2}", name, tag, EX.Message), dbNameDesc);
             }
             return isSucces;
         }
@@ -926,20 +927,20 @@ namespace BLL.WO
                                 {
                                     //人员已经新增，照片失败时修改本地数据库；WO生成人员GUID,提示影响比对的错误信息；;WO平台已经存在人员,无完成人员创建中状态，提示影响比对的错误信息
                                     PushEmpStausUpdate(rID, -1, col_status, col_updatetime, col_wo_guid, retc.data.guid, col_wo_error, imageerror, col_errortimes);
-                                    LogManage.WriteLog(Model.AccessLog.AllLogType.ConSync.ToString(), string.Format("新增人员{0}-{1}成功,照片失败：{2}", name, tag, imageerror), dbNameDesc);
+                                    LogManage.WriteLog(AccessLog.AllLogType.ConSync.ToString(), string.Format("新增人员{0}-{1}成功,照片失败：{2}", name, tag, imageerror), dbNameDesc);
                                 }
                                 else
                                 {
                                     //人员已经新增 上传照片成功时修改本地数据库；WO生成人员GUID;WO平台已经存在人员 无完成人员创建中状态，且无失败信息
                                     PushEmpStausUpdate(rID, 0, col_status, col_updatetime, col_wo_guid, retc.data.guid, col_errortimes);
-                                    LogManage.WriteLog(Model.AccessLog.AllLogType.ConSync.ToString(), string.Format("新增人员{0}-{1}成功", name, tag), dbNameDesc);
+                                    LogManage.WriteLog(AccessLog.AllLogType.ConSync.ToString(), string.Format("新增人员{0}-{1}成功", name, tag), dbNameDesc);
                                 }
                             }
                             else
                             {
                                 //无照片时修改本地数据库；WO生成人员GUID;WO平台已经存在人员,未完成人员创建中状态，无失败信息
                                 PushEmpStausUpdate(rID, 0, col_status, col_updatetime, col_wo_guid, retc.data.guid, col_errortimes);
-                                LogManage.WriteLog(Model.AccessLog.AllLogType.ConSync.ToString(), string.Format("新增人员{0}-{1}成功", name, tag), dbNameDesc);
+                                LogManage.WriteLog(AccessLog.AllLogType.ConSync.ToString(), string.Format("新增人员{0}-{1}成功", name, tag), dbNameDesc);
                             }
                         }
                         else
@@ -950,14 +951,14 @@ namespace BLL.WO
                             }
                             //新增人员失败且提示影响比对的错误信息；WO未生成人员GUID；;P平台提示比对影响的错误信息，无完成人员创建中状态
                             PushEmpStausUpdate(rID, -1, col_status, col_updatetime, col_wo_guid, "", col_wo_error, retc.msg, col_errortimes);
-                            LogManage.WriteLog(Model.AccessLog.AllLogType.ConSync.ToString(), string.Format("新增人员{0}-{1}失败，信息如下:{2}", name, tag, retc.msg), dbNameDesc);
+                            LogManage.WriteLog(AccessLog.AllLogType.ConSync.ToString(), string.Format("新增人员{0}-{1}失败，信息如下:{2}", name, tag, retc.msg), dbNameDesc);
                         }
 
                     }
                     catch (Exception EX)
                     {
                         //WO平台无人员；；未完成人员创建中状态，且无失败信息
-                        LogManage.WriteLog(Model.AccessLog.AllLogType.ConSync.ToString(), string.Format("新增人员{0}-{1}异常，信息如下:{2}", name, tag, EX.Message), dbNameDesc);
+                        LogManage.WriteLog(AccessLog.AllLogType.ConSync.ToString(), string.Format("新增人员{0}-{1}异常，信息如下:{2}", name, tag, EX.Message), dbNameDesc);
                     }
                 }
 
@@ -965,7 +966,7 @@ namespace BLL.WO
             catch (Exception EX)
             {
                 //IBMS上传服务异常（大概率是sql操作异常）
-                LogManage.WriteLog(Model.AccessLog.AllLogType.ConSync.ToString(), string.Format("新增人员异常，信息如下:{0}", EX.Message), dbNameDesc);
+                LogManage.WriteLog(AccessLog.AllLogType.ConSync.ToString(), string.Format("新增人员异常，信息如下:{0}", EX.Message), dbNameDesc);
             }
         }
 
@@ -981,13 +982,13 @@ namespace BLL.WO
                 if (ret.result == 1) isSucces = true;
                 else
                 {
-                    LogManage.WriteLog(Model.AccessLog.AllLogType.ConSync.ToString(), string.Format("新增人员但是照片失败时删除人员{0}-{1}失败，信息如下:{2}", name, tag, ret.msg), dbNameDesc);
+                    LogManage.WriteLog(AccessLog.AllLogType.ConSync.ToString(), string.Format("新增人员但是照片失败时删除人员{0}-{1}失败，信息如下:{2}", name, tag, ret.msg), dbNameDesc);
 
                 }
             }
             catch (Exception EX)
             {
-                LogManage.WriteLog(Model.AccessLog.AllLogType.ConSync.ToString(), string.Format("新增人员但是照片失败时删除人员{0}-{1}异常，信息如下:{2}", name, tag, EX.Message), dbNameDesc);
+                LogManage.WriteLog(AccessLog.AllLogType.ConSync.ToString(), string.Format("新增人员但是照片失败时删除人员{0}-{1}异常，信息如下:{2}", name, tag, EX.Message), dbNameDesc);
             }
             return isSucces;
         }
@@ -1164,7 +1165,7 @@ namespace BLL.WO
                                 //人员修改成功，修改本地数据库为成功；WO生成人员GUID；WO平台存在唯一人员,不需要人员修改中状态，不需要提示失败信息
                                 PushEmpStausUpdate(rID, 1, col_status, col_updatetime, col_wo_guid, DevEmpGUID, col_wo_error, "", col_errortimes);
                             }
-                            LogManage.WriteLog(Model.AccessLog.AllLogType.ConSync.ToString(), string.Format("修改人员{0}-{1}成功", name, tag), dbNameDesc);
+                            LogManage.WriteLog(AccessLog.AllLogType.ConSync.ToString(), string.Format("修改人员{0}-{1}成功", name, tag), dbNameDesc);
                         }
                         else
                         {
@@ -1174,21 +1175,21 @@ namespace BLL.WO
                                 PushEmpStausUpdate(rID, -1, col_status, col_updatetime, col_wo_guid, DevEmpGUID, col_wo_error, retc.msg, col_errortimes);
 
                             }
-                            LogManage.WriteLog(Model.AccessLog.AllLogType.ConSync.ToString(), string.Format("修改人员{0}-{1}失败，信息如下:{2}", name, tag, retc.msg), dbNameDesc);
+                            LogManage.WriteLog(AccessLog.AllLogType.ConSync.ToString(), string.Format("修改人员{0}-{1}失败，信息如下:{2}", name, tag, retc.msg), dbNameDesc);
 
                         }
 
                     }
                     catch (Exception EX)
                     {
-                        LogManage.WriteLog(Model.AccessLog.AllLogType.ConSync.ToString(), string.Format("修改人员{0}-{1}异常，信息如下:{2}", name, tag, EX.Message), dbNameDesc);
+                        LogManage.WriteLog(AccessLog.AllLogType.ConSync.ToString(), string.Format("修改人员{0}-{1}异常，信息如下:{2}", name, tag, EX.Message), dbNameDesc);
                     }
                 }
             }
             catch (Exception EX)
             {
                 //IBMS上传服务异常（大概率是sql操作异常）
-                LogManage.WriteLog(Model.AccessLog.AllLogType.ConSync.ToString(), string.Format("修改人员异常，信息如下:{0}", EX.Message), dbNameDesc);
+                LogManage.WriteLog(AccessLog.AllLogType.ConSync.ToString(), string.Format("修改人员异常，信息如下:{0}", EX.Message), dbNameDesc);
             }
         }
         /// <summary>
@@ -1333,7 +1334,7 @@ namespace BLL.WO
                                 //人员修改成功，修改本地数据库为成功；WO生成人员GUID；WO平台存在唯一人员,不需要人员修改中状态，不需要提示失败信息
                                 PushEmpStausUpdate(rID, 1, col_status, col_updatetime, col_wo_guid, DevEmpGUID, col_wo_error, "", col_errortimes);
                             }
-                            LogManage.WriteLog(Model.AccessLog.AllLogType.ConSync.ToString(), string.Format("上传网点用户时修改人员{0}-{1}成功，信息如下:{2}", name, tag, retc.msg), dbNameDesc);
+                            LogManage.WriteLog(AccessLog.AllLogType.ConSync.ToString(), string.Format("上传网点用户时修改人员{0}-{1}成功，信息如下:{2}", name, tag, retc.msg), dbNameDesc);
                         }
                         else
                         {
@@ -1342,20 +1343,20 @@ namespace BLL.WO
                                 //WO平台无人员；；未完成人员修改中状态，提示影响比对的错误信息
                                 PushEmpStausUpdate(rID, -1, col_status, col_updatetime, col_wo_guid, DevEmpGUID, col_wo_error, retc.msg, col_errortimes);
                             }
-                            LogManage.WriteLog(Model.AccessLog.AllLogType.ConSync.ToString(), string.Format("修改人员{0}-{1}失败，信息如下:{2}", name, tag, retc.msg), dbNameDesc);
+                            LogManage.WriteLog(AccessLog.AllLogType.ConSync.ToString(), string.Format("修改人员{0}-{1}失败，信息如下:{2}", name, tag, retc.msg), dbNameDesc);
                         }
 
                     }
                     catch (Exception EX)
                     {
-                        LogManage.WriteLog(Model.AccessLog.AllLogType.ConSync.ToString(), string.Format("修改人员{0}-{1}异常，信息如下:{2}", name, tag, EX.Message), dbNameDesc);
+                        LogManage.WriteLog(AccessLog.AllLogType.ConSync.ToString(), string.Format("修改人员{0}-{1}异常，信息如下:{2}", name, tag, EX.Message), dbNameDesc);
                     }
                 }
             }
             catch (Exception EX)
             {
                 //IBMS上传服务异常（大概率是sql操作异常）
-                LogManage.WriteLog(Model.AccessLog.AllLogType.ConSync.ToString(), string.Format("修改人员异常，信息如下:{0}", EX.Message), dbNameDesc);
+                LogManage.WriteLog(AccessLog.AllLogType.ConSync.ToString(), string.Format("修改人员异常，信息如下:{0}", EX.Message), dbNameDesc);
             }
         }
 
@@ -1424,7 +1425,7 @@ namespace BLL.WO
                             //修改状态成功并清理成功GUID
                             PushEmpStausUpdate(rID, 2, col_status, col_updatetime, col_errortimes);
                             PushEmpEmptyWOID(rID, col_wo_guid, col_errortimes);
-                            LogManage.WriteLog(Model.AccessLog.AllLogType.ConSync.ToString(), string.Format("删除人员{0}-{1}成功", name, tag), dbNameDesc);
+                            LogManage.WriteLog(AccessLog.AllLogType.ConSync.ToString(), string.Format("删除人员{0}-{1}成功", name, tag), dbNameDesc);
                         }
                         else
                         {
@@ -1432,18 +1433,18 @@ namespace BLL.WO
                             {
                                 PushEmpStausUpdate(rID, -1, col_status, col_updatetime, col_errortimes);
                             }
-                            LogManage.WriteLog(Model.AccessLog.AllLogType.ConSync.ToString(), string.Format("删除人员{0}-{1}失败，信息如下:{2}", name, tag, ret.msg), dbNameDesc);
+                            LogManage.WriteLog(AccessLog.AllLogType.ConSync.ToString(), string.Format("删除人员{0}-{1}失败，信息如下:{2}", name, tag, ret.msg), dbNameDesc);
                         }
                     }
                     catch (Exception EX)
                     {
-                        LogManage.WriteLog(Model.AccessLog.AllLogType.ConSync.ToString(), string.Format("删除人员{0}-{1}异常，信息如下:{2}", name, tag, EX.Message), dbNameDesc);
+                        LogManage.WriteLog(AccessLog.AllLogType.ConSync.ToString(), string.Format("删除人员{0}-{1}异常，信息如下:{2}", name, tag, EX.Message), dbNameDesc);
                     }
                 }
             }
             catch (Exception EX)
             {
-                LogManage.WriteLog(Model.AccessLog.AllLogType.ConSync.ToString(), string.Format("删除人员异常，信息如下:{0}", EX.Message), dbNameDesc);
+                LogManage.WriteLog(AccessLog.AllLogType.ConSync.ToString(), string.Format("删除人员异常，信息如下:{0}", EX.Message), dbNameDesc);
             }
         }
         #endregion
@@ -1491,7 +1492,7 @@ namespace BLL.WO
             }
             catch (Exception EX)
             {
-                LogManage.WriteLog(Model.AccessLog.AllLogType.ConSync.ToString(), string.Format("清除人员-{0}-{1}信息缓存异常，信息如下:{2}", name, personGuid, EX.Message), dbNameDesc);
+                LogManage.WriteLog(AccessLog.AllLogType.ConSync.ToString(), string.Format("清除人员-{0}-{1}信息缓存异常，信息如下:{2}", name, personGuid, EX.Message), dbNameDesc);
             }
         }
 
@@ -1513,16 +1514,16 @@ namespace BLL.WO
                 if (result.result == 1)
                 {
 
-                    LogManage.WriteLog(Model.AccessLog.AllLogType.ConSync.ToString(), string.Format("查询人员{0}成功", name), dbNameDesc);
+                    LogManage.WriteLog(AccessLog.AllLogType.ConSync.ToString(), string.Format("查询人员{0}成功", name), dbNameDesc);
                 }
                 else
                 {
-                    LogManage.WriteLog(Model.AccessLog.AllLogType.ConSync.ToString(), string.Format("查询人员{0}失败，信息如下:{1}", name, result.msg), dbNameDesc);
+                    LogManage.WriteLog(AccessLog.AllLogType.ConSync.ToString(), string.Format("查询人员{0}失败，信息如下:{1}", name, result.msg), dbNameDesc);
                 }
             }
             catch (Exception EX)
             {
-                LogManage.WriteLog(Model.AccessLog.AllLogType.ConSync.ToString(), string.Format("查询人员{0}异常，信息如下:{1}", name, EX.Message), dbNameDesc);
+                LogManage.WriteLog(AccessLog.AllLogType.ConSync.ToString(), string.Format("查询人员{0}异常，信息如下:{1}", name, EX.Message), dbNameDesc);
             }
             return result;
         }
@@ -1552,7 +1553,7 @@ namespace BLL.WO
                         }
                         else
                         {
-                            LogManage.WriteLog(Model.AccessLog.AllLogType.ConSync.ToString(), string.Format("{0}-{1}实时照异常，可能是为'无'的照片，请完善好照片后在上传；", name, tag), dbNameDesc);
+                            LogManage.WriteLog(AccessLog.AllLogType.ConSync.ToString(), string.Format("{0}-{1}实时照异常，可能是为'无'的照片，请完善好照片后在上传；", name, tag), dbNameDesc);
                             imageerror = "无实时照";
                             return ret;
                         }
@@ -1560,7 +1561,7 @@ namespace BLL.WO
                     else
                     {
                         imageerror = "无实时照";
-                        LogManage.WriteLog(Model.AccessLog.AllLogType.ConSync.ToString(), string.Format("{0}-{1}无实时照，请完善好后在上传；", name, tag), dbNameDesc);
+                        LogManage.WriteLog(AccessLog.AllLogType.ConSync.ToString(), string.Format("{0}-{1}无实时照，请完善好后在上传；", name, tag), dbNameDesc);
                         return ret;
                     }
 
@@ -1574,7 +1575,7 @@ namespace BLL.WO
                     else
                     {
                         imageerror = "无实时照";
-                        LogManage.WriteLog(Model.AccessLog.AllLogType.ConSync.ToString(), string.Format("{0}-{1}实时照异常，可能是为'无'的照片，请完善好照片后在上传；", name, tag), dbNameDesc);
+                        LogManage.WriteLog(AccessLog.AllLogType.ConSync.ToString(), string.Format("{0}-{1}实时照异常，可能是为'无'的照片，请完善好照片后在上传；", name, tag), dbNameDesc);
                         return ret;
                     }
                 }
@@ -1587,20 +1588,20 @@ namespace BLL.WO
                 if (ret1.result == 1)
                 {
                     ret = true;
-                    LogManage.WriteLog(Model.AccessLog.AllLogType.ConSync.ToString(), string.Format("上传{0}-{1}实时照成功", name, tag), dbNameDesc);
+                    LogManage.WriteLog(AccessLog.AllLogType.ConSync.ToString(), string.Format("上传{0}-{1}实时照成功", name, tag), dbNameDesc);
                 }
                 else if (ret1.code == "PP_EXP-3029" || ret1.msg == "more than 3 face for a admit")
                 {
                     imageerror = "照片已上传WO平台";
                     ret = true;
-                    LogManage.WriteLog(Model.AccessLog.AllLogType.ConSync.ToString(), string.Format("上传{0}-{1} 照片已上传WO平台，{2}:{3}", name, tag, ret1.code, ret1.msg), dbNameDesc);
+                    LogManage.WriteLog(AccessLog.AllLogType.ConSync.ToString(), string.Format("上传{0}-{1} 照片已上传WO平台，{2}:{3}", name, tag, ret1.code, ret1.msg), dbNameDesc);
                 }
                 else
                 {
                     //WO_EXP-3002 上传照片存在异常情况：图片不符合要求（支持jpg/jpeg/bmp格式，大小小于1M）
                     //WO_EXP-3010 人脸检测无人脸
                     imageerror = ret1.msg;
-                    LogManage.WriteLog(Model.AccessLog.AllLogType.ConSync.ToString(), string.Format("上传{0}-{1}实时照失败，信息如下:{2}", name, tag, ret1.msg), dbNameDesc);
+                    LogManage.WriteLog(AccessLog.AllLogType.ConSync.ToString(), string.Format("上传{0}-{1}实时照失败，信息如下:{2}", name, tag, ret1.msg), dbNameDesc);
 
                 }
                 //无论上传行动成功还是失败都要重新清理缓存
@@ -1608,7 +1609,7 @@ namespace BLL.WO
             }
             catch (Exception EX)
             {
-                LogManage.WriteLog(Model.AccessLog.AllLogType.ConSync.ToString(), string.Format("上传{0}-{1}实时照异常，信息如下:{2}", name, tag, EX.Message), dbNameDesc);
+                LogManage.WriteLog(AccessLog.AllLogType.ConSync.ToString(), string.Format("上传{0}-{1}实时照异常，信息如下:{2}", name, tag, EX.Message), dbNameDesc);
             }
             return ret;
         }
@@ -1639,7 +1640,7 @@ namespace BLL.WO
             }
             catch (Exception EX)
             {
-                LogManage.WriteLog(Model.AccessLog.AllLogType.ConSync.ToString(), string.Format("修改人员时删除全部人员照片{0}异常，信息如下:{1}", name, EX.Message), dbNameDesc);
+                LogManage.WriteLog(AccessLog.AllLogType.ConSync.ToString(), string.Format("修改人员时删除全部人员照片{0}异常，信息如下:{1}", name, EX.Message), dbNameDesc);
 
             }
             return succes;
@@ -1666,7 +1667,7 @@ namespace BLL.WO
                 if (ret1.result == 1)
                 {
                     ret = true;
-                    LogManage.WriteLog(Model.AccessLog.AllLogType.ConSync.ToString(), string.Format("删除人员{0}照片成功", name), dbNameDesc);
+                    LogManage.WriteLog(AccessLog.AllLogType.ConSync.ToString(), string.Format("删除人员{0}照片成功", name), dbNameDesc);
                 }
                 else
                 {
@@ -1674,12 +1675,12 @@ namespace BLL.WO
                     {
                         ret = true;
                     }
-                    LogManage.WriteLog(Model.AccessLog.AllLogType.ConSync.ToString(), string.Format("删除人员{0}照片失败，信息如下:{1}", name, ret1.msg), dbNameDesc);
+                    LogManage.WriteLog(AccessLog.AllLogType.ConSync.ToString(), string.Format("删除人员{0}照片失败，信息如下:{1}", name, ret1.msg), dbNameDesc);
                 }
             }
             catch (Exception EX)
             {
-                LogManage.WriteLog(Model.AccessLog.AllLogType.ConSync.ToString(), string.Format("删除人员{0}照片异常，信息如下:{1}", name, EX.Message), dbNameDesc);
+                LogManage.WriteLog(AccessLog.AllLogType.ConSync.ToString(), string.Format("删除人员{0}照片异常，信息如下:{1}", name, EX.Message), dbNameDesc);
             }
             return ret;
         }
@@ -1703,7 +1704,7 @@ namespace BLL.WO
                 if (ret1.result == 1)
                 {
                     ret = true;
-                    LogManage.WriteLog(Model.AccessLog.AllLogType.ConSync.ToString(), string.Format("人员{0}超过3张照片，删除其中一张照片成功", name), dbNameDesc);
+                    LogManage.WriteLog(AccessLog.AllLogType.ConSync.ToString(), string.Format("人员{0}超过3张照片，删除其中一张照片成功", name), dbNameDesc);
                 }
                 else
                 {
@@ -1711,12 +1712,12 @@ namespace BLL.WO
                     {
                         ret = true;
                     }
-                    LogManage.WriteLog(Model.AccessLog.AllLogType.ConSync.ToString(), string.Format("人员{0}超过3张照片，删除其中一张照片失败，信息如下:{1}", name, ret1.msg), dbNameDesc);
+                    LogManage.WriteLog(AccessLog.AllLogType.ConSync.ToString(), string.Format("人员{0}超过3张照片，删除其中一张照片失败，信息如下:{1}", name, ret1.msg), dbNameDesc);
                 }
             }
             catch (Exception EX)
             {
-                LogManage.WriteLog(Model.AccessLog.AllLogType.ConSync.ToString(), string.Format("人员{0}超过3张照片，删除其中一张照片异常，信息如下:{1}", name, EX.Message), dbNameDesc);
+                LogManage.WriteLog(AccessLog.AllLogType.ConSync.ToString(), string.Format("人员{0}超过3张照片，删除其中一张照片异常，信息如下:{1}", name, EX.Message), dbNameDesc);
             }
             return ret;
         }
@@ -1746,7 +1747,7 @@ namespace BLL.WO
                 }
                 catch (Exception EX)
                 {
-                    LogManage.WriteLog(Model.AccessLog.AllLogType.ConSync.ToString(), string.Format("设备{0}-{1}执行指令异常，信息如下:{2}", deviceOne.machine_sn, deviceOne.MachineAlias, EX.Message), dbNameDesc);
+                    LogManage.WriteLog(AccessLog.AllLogType.ConSync.ToString(), string.Format("设备{0}-{1}执行指令异常，信息如下:{2}", deviceOne.machine_sn, deviceOne.MachineAlias, EX.Message), dbNameDesc);
                 }
             }
         }
@@ -1822,7 +1823,7 @@ namespace BLL.WO
                 }
                 catch (Exception EX)
                 {
-                    LogManage.WriteLog(Model.AccessLog.AllLogType.ConSync.ToString(), string.Format("设备{0}-{1}执行指令ID为{2}异常，信息如下:{3}", sn, name, comid, EX.Message), dbNameDesc);
+                    LogManage.WriteLog(AccessLog.AllLogType.ConSync.ToString(), string.Format("设备{0}-{1}执行指令ID为{2}异常，信息如下:{3}", sn, name, comid, EX.Message), dbNameDesc);
                 }
             }
         }
@@ -1928,7 +1929,7 @@ namespace BLL.WO
                 }
                 catch (Exception EX)
                 {
-                    LogManage.WriteLog(Model.AccessLog.AllLogType.ConSync.ToString(), string.Format("获取设备信息异常，信息如下:{0}", EX.Message), dbNameDesc);
+                    LogManage.WriteLog(AccessLog.AllLogType.ConSync.ToString(), string.Format("获取设备信息异常，信息如下:{0}", EX.Message), dbNameDesc);
                 }
             }
 
@@ -2150,7 +2151,7 @@ namespace BLL.WO
                 if (personGuid == "" && error != "" && UP_Status_WO != 1)
                 {
                     Updata(-100, comid, "人员未新增到WO平台" + (error == "" ? "" : ",人员新增错误:" + error));
-                    LogManage.WriteLog(Model.AccessLog.AllLogType.ConSync.ToString(), string.Format("新增设备{0}-{1}上传指定用户{2}失败，原因如下:人员未新增到WO平台", sn, name, login_name), dbNameDesc);
+                    LogManage.WriteLog(AccessLog.AllLogType.ConSync.ToString(), string.Format("新增设备{0}-{1}上传指定用户{2}失败，原因如下:人员未新增到WO平台", sn, name, login_name), dbNameDesc);
                     return;
                 }
                 //人员未上传且错误为空时等待一次循环
@@ -2180,7 +2181,7 @@ namespace BLL.WO
                     {
                         Updata(1, comid, "人员注册成功，但是WO平台无照片");
                     }
-                    LogManage.WriteLog(Model.AccessLog.AllLogType.ConSync.ToString(), string.Format("设备{0}-{1}上传指定用户{2}成功", sn, name, login_name), dbNameDesc);
+                    LogManage.WriteLog(AccessLog.AllLogType.ConSync.ToString(), string.Format("设备{0}-{1}上传指定用户{2}成功", sn, name, login_name), dbNameDesc);
                 }
                 else
                 {
@@ -2193,14 +2194,14 @@ namespace BLL.WO
                     else
                     {
                         Updata(-100, comid, ret1.msg + (error == "" ? "" : ",人员新增错误:" + error));
-                        LogManage.WriteLog(Model.AccessLog.AllLogType.ConSync.ToString(), string.Format("新增设备{0}-{1}上传指定用户{2}失败，URL:{3},错误信息如下:{4}", sn, name, login_name, apiurl, ret1.msg), dbNameDesc);
+                        LogManage.WriteLog(AccessLog.AllLogType.ConSync.ToString(), string.Format("新增设备{0}-{1}上传指定用户{2}失败，URL:{3},错误信息如下:{4}", sn, name, login_name, apiurl, ret1.msg), dbNameDesc);
                     }
                 }
             }
             catch (Exception EX)
             {
                 Updata(-100, comid, "指令执行异常");
-                LogManage.WriteLog(Model.AccessLog.AllLogType.ConSync.ToString(), string.Format("新增设备{0}-{1}上传指定用户{2}异常，URL:{3},错误信息如下:{4}", sn, name, login_name, apiurl, EX.Message), dbNameDesc);
+                LogManage.WriteLog(AccessLog.AllLogType.ConSync.ToString(), string.Format("新增设备{0}-{1}上传指定用户{2}异常，URL:{3},错误信息如下:{4}", sn, name, login_name, apiurl, EX.Message), dbNameDesc);
             }
         }
 
@@ -2218,22 +2219,22 @@ namespace BLL.WO
                 string jstring = string.Format(@"{{""deviceKey"":""{0}"",""recognitionType"":""{1}"",""startTime"":""{2}"",""endTime"":""{3}""}}", sn, 1, dr["start"].ToString(), dr["endtime"].ToString());
                 string ret = PostData(apiurl, "POST", jstring, token);
                 ReturnObj ret1 = JsonConvert.DeserializeObject<ReturnObj>(ret);
-                LogManage.WriteLog11(Model.AccessLog.AllLogType.ConSync.ToString(), string.Format("设备{0} \r\n URL:{1}  \r\n JSON: {2}", sn, apiurl, jstring));
+                LogManage.WriteLog11(AccessLog.AllLogType.ConSync.ToString(), string.Format("设备{0} \r\n URL:{1}  \r\n JSON: {2}", sn, apiurl, jstring));
                 if (ret1.result == 1)
                 {
                     Updata(1, comid, "重采记录指令已通知WO平台");
-                    LogManage.WriteLog(Model.AccessLog.AllLogType.ConSync.ToString(), string.Format("设备{0}-重采记录指令已通知WO平台", sn), dbNameDesc);
+                    LogManage.WriteLog(AccessLog.AllLogType.ConSync.ToString(), string.Format("设备{0}-重采记录指令已通知WO平台", sn), dbNameDesc);
                 }
                 else
                 {
                     Updata(-100, comid, ret1.msg);
-                    LogManage.WriteLog(Model.AccessLog.AllLogType.ConSync.ToString(), string.Format("设备{0}-重采记录指令通知WO平台失败，URL:{1},错误信息如下:{2}", sn, apiurl, ret1.msg), dbNameDesc);
+                    LogManage.WriteLog(AccessLog.AllLogType.ConSync.ToString(), string.Format("设备{0}-重采记录指令通知WO平台失败，URL:{1},错误信息如下:{2}", sn, apiurl, ret1.msg), dbNameDesc);
                 }
             }
             catch (Exception EX)
             {
                 Updata(-100, comid, "指令执行异常");
-                LogManage.WriteLog(Model.AccessLog.AllLogType.ConSync.ToString(), string.Format("设备{0}-重采记录指令通知WO平台异常，URL:{1},错误信息如下:{2}", sn, apiurl, EX.Message), dbNameDesc);
+                LogManage.WriteLog(AccessLog.AllLogType.ConSync.ToString(), string.Format("设备{0}-重采记录指令通知WO平台异常，URL:{1},错误信息如下:{2}", sn, apiurl, EX.Message), dbNameDesc);
             }
         }
         /// <summary>
@@ -2259,7 +2260,7 @@ namespace BLL.WO
                 if (DevEmpGUID == "" && error != "")
                 {
                     Updata(-100, comid, "人员未新增到WO平台" + (error == "" ? "" : ",人员新增错误:" + error));
-                    LogManage.WriteLog(Model.AccessLog.AllLogType.ConSync.ToString(), string.Format("新增设备{0}-{1}删除指定用户{2}失败，原因如下:人员未新增到WO平台", sn, name, login_name), dbNameDesc);
+                    LogManage.WriteLog(AccessLog.AllLogType.ConSync.ToString(), string.Format("新增设备{0}-{1}删除指定用户{2}失败，原因如下:人员未新增到WO平台", sn, name, login_name), dbNameDesc);
                     return;
                 }
                 ret = PostData(apiurl, "DELETE", jsonItem, token);
@@ -2268,19 +2269,19 @@ namespace BLL.WO
                 if (ret1.result == 1)
                 {
                     Updata(1, comid, "指令执行成功");
-                    LogManage.WriteLog(Model.AccessLog.AllLogType.ConSync.ToString(), string.Format("设备{0}-{1}删除指定用户{2}成功, {3}", sn, name, login_name, apiurl), dbNameDesc);
+                    LogManage.WriteLog(AccessLog.AllLogType.ConSync.ToString(), string.Format("设备{0}-{1}删除指定用户{2}成功, {3}", sn, name, login_name, apiurl), dbNameDesc);
                 }
                 else
                 {
                     //删除人员失败将指令状态改为-100
                     Updata(-100, comid, ret1.msg + (error == "" ? "" : ",人员新增错误:" + error));
-                    LogManage.WriteLog(Model.AccessLog.AllLogType.ConSync.ToString(), string.Format("新增设备{0}-{1}删除指定用户{2}失败，信息如下:{3}, {4}", sn, name, login_name, ret1.msg, apiurl), dbNameDesc);
+                    LogManage.WriteLog(AccessLog.AllLogType.ConSync.ToString(), string.Format("新增设备{0}-{1}删除指定用户{2}失败，信息如下:{3}, {4}", sn, name, login_name, ret1.msg, apiurl), dbNameDesc);
                 }
             }
             catch (Exception EX)
             {
                 Updata(-100, comid, "指令执行异常");
-                LogManage.WriteLog(Model.AccessLog.AllLogType.ConSync.ToString(), string.Format("新增设备{0}-{1}删除指定用户{2}异常，信息如下:{3}", sn, name, login_name, EX.Message), dbNameDesc);
+                LogManage.WriteLog(AccessLog.AllLogType.ConSync.ToString(), string.Format("新增设备{0}-{1}删除指定用户{2}异常，信息如下:{3}", sn, name, login_name, EX.Message), dbNameDesc);
 
             }
 
@@ -2302,18 +2303,18 @@ namespace BLL.WO
                 if (ret1.result == 1)
                 {
                     Updata(1, comid, "指令执行成功");
-                    LogManage.WriteLog(Model.AccessLog.AllLogType.ConSync.ToString(), string.Format("设备{0}-{1}删除全部用户成功", sn, name), dbNameDesc);
+                    LogManage.WriteLog(AccessLog.AllLogType.ConSync.ToString(), string.Format("设备{0}-{1}删除全部用户成功", sn, name), dbNameDesc);
                 }
                 else
                 {
                     Updata(-100, comid, ret1.msg);
-                    LogManage.WriteLog(Model.AccessLog.AllLogType.ConSync.ToString(), string.Format("新增设备{0}-{1}删除全部用户失败，信息如下:{2}", sn, name, ret1.msg), dbNameDesc);
+                    LogManage.WriteLog(AccessLog.AllLogType.ConSync.ToString(), string.Format("新增设备{0}-{1}删除全部用户失败，信息如下:{2}", sn, name, ret1.msg), dbNameDesc);
                 }
             }
             catch (Exception EX)
             {
                 Updata(-100, comid, "指令执行异常");
-                LogManage.WriteLog(Model.AccessLog.AllLogType.ConSync.ToString(), string.Format("新增设备{0}-{1}删除全部用户异常，信息如下:{2}", sn, name, EX.Message), dbNameDesc);
+                LogManage.WriteLog(AccessLog.AllLogType.ConSync.ToString(), string.Format("新增设备{0}-{1}删除全部用户异常，信息如下:{2}", sn, name, EX.Message), dbNameDesc);
             }
         }
 
@@ -2434,20 +2435,20 @@ namespace BLL.WO
                         {
                             break;
                         }
-                        LogManage.WriteLog(Model.AccessLog.AllLogType.ConSync.ToString(), string.Format("获取设备{0}-{1}授权用户成功", sn, name), dbNameDesc);
+                        LogManage.WriteLog(AccessLog.AllLogType.ConSync.ToString(), string.Format("获取设备{0}-{1}授权用户成功", sn, name), dbNameDesc);
                     }
                     else
                     {
                         isSucceedUser = false;
                         succedMsg = ret.msg;
-                        LogManage.WriteLog(Model.AccessLog.AllLogType.ConSync.ToString(), string.Format("获取设备{0}-{1}授权用户失败，信息如下:{2}", sn, name, ret.msg), dbNameDesc);
+                        LogManage.WriteLog(AccessLog.AllLogType.ConSync.ToString(), string.Format("获取设备{0}-{1}授权用户失败，信息如下:{2}", sn, name, ret.msg), dbNameDesc);
                     }
                 }
                 catch (Exception EX)
                 {
                     isSucceedUser = false;
                     succedMsg = "指令执行异常";
-                    LogManage.WriteLog(Model.AccessLog.AllLogType.ConSync.ToString(), string.Format("获取设备{0}-{1}授权用户异常，信息如下:{2}", sn, name, EX.Message), dbNameDesc);
+                    LogManage.WriteLog(AccessLog.AllLogType.ConSync.ToString(), string.Format("获取设备{0}-{1}授权用户异常，信息如下:{2}", sn, name, EX.Message), dbNameDesc);
                     break;
                 }
             }
@@ -2455,12 +2456,12 @@ namespace BLL.WO
             if (isSucceedUser)
             {
                 Updata(1, comid, "指令执行成功");
-                LogManage.WriteLog(Model.AccessLog.AllLogType.ConSync.ToString(), string.Format("获取设备{0}-{1}授权用户成功", sn, name), dbNameDesc);
+                LogManage.WriteLog(AccessLog.AllLogType.ConSync.ToString(), string.Format("获取设备{0}-{1}授权用户成功", sn, name), dbNameDesc);
             }
             else
             {
                 Updata(-100, comid, succedMsg);
-                LogManage.WriteLog(Model.AccessLog.AllLogType.ConSync.ToString(), string.Format("新增设备{0}-{1}删除全部用户失败，信息如下:{2}", sn, name, succedMsg), dbNameDesc);
+                LogManage.WriteLog(AccessLog.AllLogType.ConSync.ToString(), string.Format("新增设备{0}-{1}删除全部用户失败，信息如下:{2}", sn, name, succedMsg), dbNameDesc);
             }
         }
 
@@ -2481,18 +2482,18 @@ namespace BLL.WO
                 if (ret1.result == 1)
                 {
                     Updata(1, comid, "指令执行成功");
-                    LogManage.WriteLog(Model.AccessLog.AllLogType.ConSync.ToString(), string.Format("设备{0}-{1}重启成功", sn, name), dbNameDesc);
+                    LogManage.WriteLog(AccessLog.AllLogType.ConSync.ToString(), string.Format("设备{0}-{1}重启成功", sn, name), dbNameDesc);
                 }
                 else
                 {
                     Updata(-100, comid, ret1.msg);
-                    LogManage.WriteLog(Model.AccessLog.AllLogType.ConSync.ToString(), string.Format("新增设备{0}-{1}重启失败，信息如下:{2}", sn, name, ret1.msg), dbNameDesc);
+                    LogManage.WriteLog(AccessLog.AllLogType.ConSync.ToString(), string.Format("新增设备{0}-{1}重启失败，信息如下:{2}", sn, name, ret1.msg), dbNameDesc);
                 }
             }
             catch (Exception EX)
             {
                 Updata(-100, comid, "指令执行异常");
-                LogManage.WriteLog(Model.AccessLog.AllLogType.ConSync.ToString(), string.Format("新增设备{0}-{1}重启异常，信息如下:{2}", sn, name, EX.Message), dbNameDesc);
+                LogManage.WriteLog(AccessLog.AllLogType.ConSync.ToString(), string.Format("新增设备{0}-{1}重启异常，信息如下:{2}", sn, name, EX.Message), dbNameDesc);
             }
         }
 
@@ -2531,18 +2532,18 @@ namespace BLL.WO
                         if (ret1.result == 1)
                         {
                             Updata(1, comid, "指令执行成功");
-                            LogManage.WriteLog(Model.AccessLog.AllLogType.ConSync.ToString(), string.Format("设备{0}-{1}远程开门成功", sn, name), dbNameDesc);
+                            LogManage.WriteLog(AccessLog.AllLogType.ConSync.ToString(), string.Format("设备{0}-{1}远程开门成功", sn, name), dbNameDesc);
                         }
                         else
                         {
                             Updata(-100, comid, ret1.msg);
-                            LogManage.WriteLog(Model.AccessLog.AllLogType.ConSync.ToString(), string.Format("新增设备{0}-{1}远程开门失败，信息如下:{2}", sn, name, ret1.msg), dbNameDesc);
+                            LogManage.WriteLog(AccessLog.AllLogType.ConSync.ToString(), string.Format("新增设备{0}-{1}远程开门失败，信息如下:{2}", sn, name, ret1.msg), dbNameDesc);
                         }
                     }
                     catch (Exception EX)
                     {
                         Updata(-100, comid, "指令执行异常");
-                        LogManage.WriteLog(Model.AccessLog.AllLogType.ConSync.ToString(), string.Format("新增设备{0}-{1}远程开门异常，信息如下:{2}", sn, name, EX.Message), dbNameDesc);
+                        LogManage.WriteLog(AccessLog.AllLogType.ConSync.ToString(), string.Format("新增设备{0}-{1}远程开门异常，信息如下:{2}", sn, name, EX.Message), dbNameDesc);
                     }
                 }
             }
@@ -2821,7 +2822,7 @@ namespace BLL.WO
             }
             catch (Exception EX)
             {
-                LogManage.WriteLog(Model.AccessLog.AllLogType.ConSync.ToString(), string.Format("PushEmpStausUpdate1 异常，Sql:{0}信息如下:{1}", strSql, EX.Message), dbNameDesc);
+                LogManage.WriteLog(AccessLog.AllLogType.ConSync.ToString(), string.Format("PushEmpStausUpdate1 异常，Sql:{0}信息如下:{1}", strSql, EX.Message), dbNameDesc);
             }
         }
         /// <summary>
@@ -2839,7 +2840,7 @@ namespace BLL.WO
             }
             catch (Exception EX)
             {
-                LogManage.WriteLog(Model.AccessLog.AllLogType.ConSync.ToString(), string.Format("PushEmpStausUpdate1 异常，Sql:{0}信息如下:{1}", strSql, EX.Message), dbNameDesc);
+                LogManage.WriteLog(AccessLog.AllLogType.ConSync.ToString(), string.Format("PushEmpStausUpdate1 异常，Sql:{0}信息如下:{1}", strSql, EX.Message), dbNameDesc);
             }
         }
 
@@ -2870,7 +2871,7 @@ namespace BLL.WO
             }
             catch (Exception EX)
             {
-                LogManage.WriteLog(Model.AccessLog.AllLogType.ConSync.ToString(), string.Format("PushEmpStausUpdate2 异常，Sql:{0}信息如下:{1}", strSql, EX.Message), dbNameDesc);
+                LogManage.WriteLog(AccessLog.AllLogType.ConSync.ToString(), string.Format("PushEmpStausUpdate2 异常，Sql:{0}信息如下:{1}", strSql, EX.Message), dbNameDesc);
             }
         }
         /// <summary>
@@ -2902,7 +2903,7 @@ namespace BLL.WO
             }
             catch (Exception EX)
             {
-                LogManage.WriteLog(Model.AccessLog.AllLogType.ConSync.ToString(), string.Format("PushEmpStausUpdate3 异常，Sql:{0}信息如下:{1}", strSql, EX.Message), dbNameDesc);
+                LogManage.WriteLog(AccessLog.AllLogType.ConSync.ToString(), string.Format("PushEmpStausUpdate3 异常，Sql:{0}信息如下:{1}", strSql, EX.Message), dbNameDesc);
             }
         }
         /// <summary>
@@ -2920,7 +2921,7 @@ namespace BLL.WO
             }
             catch (Exception EX)
             {
-                LogManage.WriteLog(Model.AccessLog.AllLogType.ConSync.ToString(), string.Format("PushEmpStausUpdate4 异常，Sql:{0}信息如下:{1}", strSql, EX.Message), dbNameDesc);
+                LogManage.WriteLog(AccessLog.AllLogType.ConSync.ToString(), string.Format("PushEmpStausUpdate4 异常，Sql:{0}信息如下:{1}", strSql, EX.Message), dbNameDesc);
             }
         }
         #endregion
@@ -2946,21 +2947,21 @@ namespace BLL.WO
                     var ret = JsonConvert.DeserializeObject<ReturnObjInfo<EmpData>>(str);
                     if (ret.result == 1)
                     {
-                        LogManage.WriteLog(Model.AccessLog.AllLogType.ConSync.ToString(), "设置回调成功"+urlBack, dbNameDesc);
+                        LogManage.WriteLog(AccessLog.AllLogType.ConSync.ToString(), "设置回调成功"+urlBack, dbNameDesc);
                     }
                     else
                     {
-                        LogManage.WriteLog(Model.AccessLog.AllLogType.ConSync.ToString(), string.Format("设置回调{1}失败，信息如下:{0}", ret.msg,urlBack), dbNameDesc);
+                        LogManage.WriteLog(AccessLog.AllLogType.ConSync.ToString(), string.Format("设置回调{1}失败，信息如下:{0}", ret.msg,urlBack), dbNameDesc);
                     }
                 }
                 catch (Exception EX)
                 {
-                    LogManage.WriteLog(Model.AccessLog.AllLogType.ConSync.ToString(), string.Format("设置回调{1}异常，信息如下:{0}", EX.Message,urlBack), dbNameDesc);
+                    LogManage.WriteLog(AccessLog.AllLogType.ConSync.ToString(), string.Format("设置回调{1}异常，信息如下:{0}", EX.Message,urlBack), dbNameDesc);
                 }
             }
             catch (Exception EX)
             {
-                LogManage.WriteLog(Model.AccessLog.AllLogType.ConSync.ToString(), string.Format("设置回调异常，信息如下:{0}", EX.Message));
+                LogManage.WriteLog(AccessLog.AllLogType.ConSync.ToString(), string.Format("设置回调异常，信息如下:{0}", EX.Message));
             }
         }
         #endregion

@@ -5,6 +5,7 @@ using System;
 
 namespace BLL.velvaRo
 {
+    using AccessLog = Model.AccessLog;
     public class JKMTools
     {
         public static void ValidFace(Model.LTPCache mac, JKMType JKMTType, int interType, string HRServerPhotoPath, Model.velvaRo.BackInfo bakinfo, EventInfo info, ref Model.velvaRo.EventBackInfoJKM ret)
@@ -1363,7 +1364,7 @@ namespace BLL.velvaRo
                         ret.isOpenRelay = false;
                         
                         machineYzList.Add(Model.EnumYzType.FaceYz, sj, "STRANGERBABY", "陌生人", info.temperature, ret.isOpenRelay, info.img);
-                        LogManage.WriteLog11(Model.AccessLog.AllLogType.FK.ToString(),
+                        LogManage.WriteLog11(AccessLog.AllLogType.FK.ToString(),
                        string.Format("非法用户,禁止通行-callbackHealthFJM-{0}:{1}", mac.machine_sn,body));
                         return;
                     }
@@ -1618,7 +1619,7 @@ namespace BLL.velvaRo
                         ret.displayModContent = "非法用户,禁止通行";
                         ret.isOpenRelay = false;
 
-                        LogManage.WriteLog11(Model.AccessLog.AllLogType.FK.ToString(),
+                        LogManage.WriteLog11(AccessLog.AllLogType.FK.ToString(),
                             string.Format("非法用户,禁止通行-callbackHealthFJM-{0}:{1}", mac.machine_sn, body));
                         return;
                     }
@@ -1783,7 +1784,7 @@ namespace BLL.velvaRo
                             {
                                 ret.ttsModContent = String.Format("身份证登记有误");
                                 ret.displayModContent = "身份证登记有误";
-                                LogManage.WriteLog11(Model.AccessLog.AllLogType.FK.ToString(),
+                                LogManage.WriteLog11(AccessLog.AllLogType.FK.ToString(),
                             string.Format("身份证登记有误-{0}:{1},body:{2} ", data.name, data.idNumber, body));
                             } else
                             {
@@ -1791,7 +1792,7 @@ namespace BLL.velvaRo
                                 ret.displayModContent = "陌生人禁止进出";
                                 if (mac.machine_sn == "E03C1CB2CAED5502")
                                 {
-                                    LogManage.WriteLog11(Model.AccessLog.AllLogType.FK.ToString(),
+                                    LogManage.WriteLog11(AccessLog.AllLogType.FK.ToString(),
                                         string.Format("ValidFaceFKHL_BS,body:{0} ", body));
                                 }
                             }
@@ -2227,7 +2228,7 @@ namespace BLL.velvaRo
                             ret.displayModContent = string.Format("校验失败禁止通行");
                             ret.isOpenRelay = false;
 
-                            LogManage.WriteLog(Model.AccessLog.AllLogType.FK.ToString(), "健康码请求失败:" + message);
+                            LogManage.WriteLog(AccessLog.AllLogType.FK.ToString(), "健康码请求失败:" + message);
                             return;
                         }
 
@@ -2396,7 +2397,7 @@ namespace BLL.velvaRo
                         ret.displayModContent = string.Format("校验失败禁止通行");
                         ret.isOpenRelay = false;
 
-                        LogManage.WriteLog(Model.AccessLog.AllLogType.FK.ToString(), "健康码请求失败:" + message);
+                        LogManage.WriteLog(AccessLog.AllLogType.FK.ToString(), "健康码请求失败:" + message);
                     }
 
                 }
