@@ -88,20 +88,11 @@ namespace BLL.Tests
             return c.DoFinal(data);
         }
 
-        /// <summary>
-        /// Runs in an AppDomain of its own: outside a web host, Mono's HttpRuntime (behind the cache)
-        /// switches ConfigurationManager to the web configuration, which holds no settings here.
-        /// </summary>
+        /// <summary>Runs in an AppDomain of its own (Isolated.Run).</summary>
         [Fact]
         public void E7SM4JDD_EncryptsTheRequestAndDecryptsTheReply()
         {
-            AppDomain d = AppDomain.CreateDomain("jdd", null, AppDomain.CurrentDomain.SetupInformation);
-            try { d.DoCallBack(Jdd); } finally { AppDomain.Unload(d); }
-        }
-
-        static void Jdd()
-        {
-            try { JddChecks(); } catch (Exception ex) { throw new Exception(ex.ToString()); }
+            Isolated.Run(JddChecks);
         }
 
         static void JddChecks()

@@ -5,7 +5,7 @@ using Xunit;
 namespace BLL.Tests
 {
     /// <summary>The canteen bill replay (Global timer B4) run in-process on the test database, in an AppDomain of its own
-    /// whose settings are read before the cache is touched (see HousekeepingTests).</summary>
+    /// (Isolated.Run).</summary>
     public class CanteenReplayTests
     {
         static object Sql(string sql, string v) => DBUtility.DbHelperSQL.GetSingle(sql, new SqlParameter("@v", v));
@@ -13,13 +13,7 @@ namespace BLL.Tests
         [Fact]
         public void DoTaskBooksABillParkedTodayAndRefusesOneBeyondTheBalance()
         {
-            AppDomain d = AppDomain.CreateDomain("t10", null, AppDomain.CurrentDomain.SetupInformation);
-            try { d.DoCallBack(Replay); } finally { AppDomain.Unload(d); }
-        }
-
-        static void Replay()
-        {
-            try { ReplayBody(); } catch (Exception ex) { throw new Exception(ex.ToString()); }
+            Isolated.Run(ReplayBody);
         }
 
         static void ReplayBody()

@@ -11,26 +11,12 @@ using Xunit;
 namespace BLL.Tests
 {
     /// <summary>
-    /// The Global.asax timer methods, each called directly, against the SQL stand-in. Each test runs in an AppDomain
-    /// of its own: once HttpRuntime (behind the cache) is touched outside a web host, Mono's ConfigurationManager
-    /// returns no settings, so what needs a setting runs before the cache is first touched.
+    /// The Global.asax timer methods, each called directly, against the SQL stand-in; each test in an AppDomain of its
+    /// own (Isolated.Run).
     /// </summary>
     public class HousekeepingTests
     {
-        static void InDomain(CrossAppDomainDelegate body)
-        {
-            AppDomain d = AppDomain.CreateDomain("hk", null, AppDomain.CurrentDomain.SetupInformation);
-            try { d.DoCallBack(new Job { Body = body }.Run); } finally { AppDomain.Unload(d); }
-        }
-
-        [Serializable]
-        class Job
-        {
-            public CrossAppDomainDelegate Body;
-            public void Run() { try { Body(); } catch (Exception ex) { throw new Exception(ex.ToString()); } }
-        }
-
-        /// <summary>Settings read before the cache is touched, as the site's Web.config gives them.</summary>
+        /// <summary>The site's mode (Web.config's SiteAndAttendance) put into the cache, as the site does.</summary>
         static void Settings()
         {
             Assert.NotNull(DbHelperSQL.connectionString);
@@ -41,7 +27,7 @@ namespace BLL.Tests
         static object One(string sql, string v) => DbHelperSQL.GetSingle(sql, new SqlParameter("@v", v));
 
         [Fact]
-        public void DealKqJl_MovesTheStagedRecordsAndPhotosOfADatabaseThatReceivedRecords() => InDomain(() =>
+        public void DealKqJl_MovesTheStagedRecordsAndPhotosOfADatabaseThatReceivedRecords() => Isolated.Run(() =>
         {
             Settings();
             string badge = "T17-" + DateTime.Now.Ticks % 1000000000;
@@ -58,7 +44,7 @@ namespace BLL.Tests
 
         /// <summary>The heartbeat's UpdateIp stores the device's address; UpdateConTime writes CNTTimes of a device that called in.</summary>
         [Fact]
-        public void UpdateConTime_WritesCNTTimesAndUpdateIpStoresTheNewAddress() => InDomain(() =>
+        public void UpdateConTime_WritesCNTTimesAndUpdateIpStoresTheNewAddress() => Isolated.Run(() =>
         {
             string sn = "T17-" + DateTime.Now.Ticks % 1000000000;
             DbHelperSQL.ExecuteSql("insert into Machines(machine_sn,Area,devType,inout,InSchool,IP,edition,Deleted) values(@v,'7',110,0,0,'10.0.0.1','v1',0)", new SqlParameter("@v", sn));
@@ -75,7 +61,7 @@ namespace BLL.Tests
 
         /// <summary>The B3 flush: a queued face is saved with its FKUserDetail row, a queued log line lands in SysLog.</summary>
         [Fact]
-        public void OneMinuteFlush_SavesTheQueuedFaceAndWritesTheQueuedLogToSysLog() => InDomain(() =>
+        public void OneMinuteFlush_SavesTheQueuedFaceAndWritesTheQueuedLogToSysLog() => Isolated.Run(() =>
         {
             string id = "35017" + DateTime.Now.Ticks % 10000000000000;
             FKUserDetail.WriteData("127.0.0.1", id, "张三", "", Convert.ToBase64String(new byte[] { 0xFF, 0xD8, 0xFF, 0xD9 }), "", new Model.LTPCache { SiteAndAttendance = "2" });

@@ -1,7 +1,8 @@
 using System;
-using System.Data.SqlClient;
 using System.Net;
 using Xunit;
+
+using static BLL.Tests.Isolated;
 
 namespace BLL.Tests
 {
@@ -9,45 +10,19 @@ namespace BLL.Tests
     /// stubs/Clouds/WoCloud.cs (started by start.sh; its host name reaches it through App.config's defaultProxy).</summary>
     public class TorvoZaWoTests
     {
-        /// <summary>Runs in an AppDomain of its own, the settings read before the cache is first touched (see HousekeepingTests).</summary>
-        static void InDomain(CrossAppDomainDelegate body)
+        /// <summary>The settings the WO work reads, and the cache's mode.</summary>
+        static void Settings()
         {
-            AppDomain d = AppDomain.CreateDomain("t14", null, AppDomain.CurrentDomain.SetupInformation);
-            try { d.DoCallBack(new Job { Body = body }.Run); } finally { AppDomain.Unload(d); }
-        }
-
-        [Serializable]
-        class Job
-        {
-            public CrossAppDomainDelegate Body;
-            public void Run()
-            {
-                try
-                {
-                    Assert.NotNull(DBUtility.DbHelperSQL.connectionString);
-                    Assert.NotNull(LogManage.listLog);
-                    Assert.NotNull(WebRequest.DefaultWebProxy.GetProxy(new Uri("http://wo-api.uni-ubi.com/")));
-                    LTP.Common.DataCache.SetCache("SiteAndAttendance", "1", DateTime.Now.AddHours(6), TimeSpan.Zero);
-                    Body();
-                }
-                catch (Exception ex) { throw new Exception(ex.ToString()); }
-            }
-        }
-
-        static object Sql(string sql, params object[] v)
-        {
-            using (var c = new SqlConnection(DBUtility.DbHelperSQL.connectionString))
-            {
-                c.Open();
-                var cmd = new SqlCommand(sql, c);
-                for (int i = 0; i < v.Length; i++) cmd.Parameters.AddWithValue("@p" + i, v[i]);
-                return cmd.ExecuteScalar();
-            }
+            Assert.NotNull(DBUtility.DbHelperSQL.connectionString);
+            Assert.NotNull(LogManage.listLog);
+            Assert.NotNull(WebRequest.DefaultWebProxy.GetProxy(new Uri("http://wo-api.uni-ubi.com/")));
+            LTP.Common.DataCache.SetCache("SiteAndAttendance", "1", DateTime.Now.AddHours(6), TimeSpan.Zero);
         }
 
         [Fact]
-        public void MacTimeTimerWritesTheLastSeenTimeOfAFlaggedTerminal() => InDomain(() =>
+        public void MacTimeTimerWritesTheLastSeenTimeOfAFlaggedTerminal() => Isolated.Run(() =>
         {
+            Settings();
             string sn = "T14-MT-" + DateTime.Now.Ticks;
             Sql("INSERT INTO Machines (machine_sn, Deleted) VALUES (@p0, 0)", sn);
             MacTime.AddMacTime(new Model.LTPCache { machine_sn = sn });
@@ -56,8 +31,9 @@ namespace BLL.Tests
         });
 
         [Fact]
-        public void WoSyncPushesADeviceAndAPersonWithItsFaceThenAuthorisesThePersonAndOpensTheDoor() => InDomain(() =>
+        public void WoSyncPushesADeviceAndAPersonWithItsFaceThenAuthorisesThePersonAndOpensTheDoor() => Isolated.Run(() =>
         {
+            Settings();
             string sn = "T14-WO-" + DateTime.Now.Ticks;
             Sql("INSERT INTO DeptInfo (DeptID, DeptName, ParentID, Deleted) VALUES (@p0, @p1, 0, 0)", (int)(DateTime.Now.Ticks % 100000000), sn);
             Sql("INSERT INTO Machines (machine_sn, MachineAlias, Area, devType, devTypeUse, inout, InSchool, Deleted) VALUES (@p0, @p0, '1', 110, '0', 0, 0, 0)", sn);

@@ -1,8 +1,7 @@
 using System;
-using System.Configuration;
-using System.Data.SqlClient;
-using System.Reflection;
 using Xunit;
+
+using static BLL.Tests.Isolated;
 
 namespace BLL.Tests
 {
@@ -10,38 +9,6 @@ namespace BLL.Tests
     /// through its message handling DevRequest.DevHeart; and the Fleck server, which nothing in the site starts.</summary>
     public class WebSocketTerminalTests
     {
-        /// <summary>In an AppDomain of its own where, unlike in the others (see HousekeepingTests), the settings stay readable
-        /// after the cache (HttpRuntime) is touched: Mono's configuration system is put back once HttpRuntime replaced it.</summary>
-        static void InDomain(CrossAppDomainDelegate body)
-        {
-            AppDomain d = AppDomain.CreateDomain("t16", null, AppDomain.CurrentDomain.SetupInformation);
-            try { d.DoCallBack(new Job { Body = body }.Run); } finally { AppDomain.Unload(d); }
-        }
-
-        [Serializable]
-        class Job
-        {
-            public CrossAppDomainDelegate Body;
-            public void Run()
-            {
-                FieldInfo f = typeof(ConfigurationManager).GetField("configSystem", BindingFlags.Static | BindingFlags.NonPublic);
-                object own = f.GetValue(null), cache = System.Web.HttpRuntime.Cache;
-                f.SetValue(null, own);
-                try { Body(); } catch (Exception ex) { throw new Exception(ex.ToString()); }
-            }
-        }
-
-        static object Sql(string sql, params object[] v)
-        {
-            using (var c = new SqlConnection(DBUtility.DbHelperSQL.connectionString))
-            {
-                c.Open();
-                var cmd = new SqlCommand(sql, c);
-                for (int i = 0; i < v.Length; i++) cmd.Parameters.AddWithValue("@p" + i, v[i]);
-                return cmd.ExecuteScalar();
-            }
-        }
-
         static string Heart(string json)
         {
             string ret = "";
@@ -50,7 +17,7 @@ namespace BLL.Tests
         }
 
         [Fact]
-        public void RalsatiaRegisterHeartbeatCommandAnswerAndUpload() => InDomain(() =>
+        public void RalsatiaRegisterHeartbeatCommandAnswerAndUpload() => Isolated.Run(() =>
         {
             string sn = "T16-R-" + DateTime.Now.Ticks % 1000000000, kqh = sn + "-P";
             DAL.cache.IniSql("", "2"); // the columns the site adds when it first lists its terminals (KqJLLS_temp.temperature ...)
@@ -75,7 +42,7 @@ namespace BLL.Tests
         });
 
         [Fact]
-        public void FleckServerAnswersARegisterToEveryOpenSocket() => InDomain(() =>
+        public void FleckServerAnswersARegisterToEveryOpenSocket() => Isolated.Run(() =>
         {
             string sn = "T16-F-" + DateTime.Now.Ticks % 1000000000;
             Sql("INSERT INTO Machines (machine_sn, Area, devType, inout, InSchool, Deleted) VALUES (@p0, 1, 103, 0, 0, 0)", sn);
