@@ -55,8 +55,10 @@ SELECT SCOPE_IDENTITY()", Pwd));
     static string Device(string use = "11", string qy = "T10Q")
     {
         string sn = "T10-" + DateTime.Now.Ticks + "-" + ++seq;
-        Sql(string.Format(@"INSERT INTO Machines (machine_sn, MachineAlias, devType, devTypeUse, inout, Deleted, PZNO, FeeRuleID) VALUES (@v, @v, 200, '{0}', 0, 0, '{2}', {1})
-INSERT INTO cyDEVICE (JH, MacID, DeviceNO, PZNO, bak) SELECT ISNULL(MAX(JH), 0) + 1, 1, @v, '{2}', @v FROM cyDEVICE", use, RuleId, qy), sn);
+        // the canteen row first: a terminal listing that runs in between (another test's unknown device reloads it) then
+        // finds the terminal with its canteen, not without one for the five minutes its cyDEVICE lookup is cached
+        Sql(string.Format(@"INSERT INTO cyDEVICE (JH, MacID, DeviceNO, PZNO, bak) SELECT ISNULL(MAX(JH), 0) + 1, 1, @v, '{2}', @v FROM cyDEVICE
+INSERT INTO Machines (machine_sn, MachineAlias, devType, devTypeUse, inout, Deleted, PZNO, FeeRuleID) VALUES (@v, @v, 200, '{0}', 0, 0, '{2}', {1})", use, RuleId, qy), sn);
         return sn;
     }
 
