@@ -114,8 +114,22 @@ public class TorvoZaTests
         Assert.Equal("14", Sql("SELECT IC FROM MachineEmp WHERE machine_sn = @p0 AND Kaoqinhao = @p1", sn, k));
         Assert.Equal(1, Records(sn, k));
         Assert.Equal(taken, Convert.ToDateTime(Sql("SELECT CheckTime FROM (SELECT BadgeNumber, CheckTime FROM KqJLLS_temp UNION ALL SELECT BadgeNumber, CheckTime FROM KqJLLS) t WHERE BadgeNumber = @p0", k)));
-        queue(105); // a registration without a face ends at its third step and lets the next one through
-        Assert.Contains("\"interfaceName\":\"personcreate\"", poll());
+        // a registration without a face ends at its third step and lets the next one through; this one has a face that
+        // the management system holds under BSPath, which reaches the GD-V8 terminal embedded as base64
+        string url = "/Resources/RsEmpPhoto/T14/" + k + ".png", file = AppDomain.CurrentDomain.BaseDirectory + "/../../../../../data/bs" + url;
+        Directory.CreateDirectory(Path.GetDirectoryName(file));
+        File.WriteAllBytes(file, Convert.FromBase64String(Png));
+        Sql("INSERT INTO RsEmpPhoto (EmpID, ImageUrl) SELECT EmpId, @p1 FROM EmpInfo WHERE Kaoqinhao = @p0", k, url);
+        queue(105);
+        string task = poll();
+        Assert.Contains("\"interfaceName\":\"personcreate\"", task);
+        for (int step = 0; step < 3; step++)
+        {
+            Post("/torvoZa/taskInfoResult.ashx", "{\"deviceKey\":\"" + sn + "\",\"taskNo\":\"" + Regex.Match(task, "\"taskNo\":\"(\\d+)\"").Groups[1].Value + "\",\"result\":\"{\\\"result\\\":1,\\\"success\\\":true}\"}");
+            task = poll();
+        }
+        Assert.Contains("\"interfaceName\":\"facecreate\"", task);
+        Assert.Contains("\"imgBase64\":\"" + Png + "\"", task);
     }
 
     [Fact]
