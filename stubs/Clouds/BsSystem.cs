@@ -11,6 +11,7 @@ public static class BsSystem
 {
     static readonly ConcurrentDictionary<string, (string ecode, byte[] face)> Faces = new();
     static readonly string Folder = Path.GetFullPath(Path.Combine(AppContext.BaseDirectory, "../../../../../data/bs"));
+    static readonly FileExtensionContentTypeProvider Types = new();
 
     public static void Map(WebApplication app)
     {
@@ -28,7 +29,7 @@ public static class BsSystem
         app.MapGet("/{**path}", (string path) =>
         {
             string file = Path.Combine(Folder, path.TrimStart('/'));
-            return File.Exists(file) ? Results.File(file, new FileExtensionContentTypeProvider().TryGetContentType(file, out var t) ? t : "application/octet-stream") : Results.NotFound();
+            return File.Exists(file) ? Results.File(file, Types.TryGetContentType(file, out var t) ? t : "application/octet-stream") : Results.NotFound();
         });
     }
 }

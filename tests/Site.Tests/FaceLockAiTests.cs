@@ -118,7 +118,7 @@ public class FaceLockAiTests
         Assert.Equal("{\"result\":1,\"msg\":\"成功\",\"data\":null,\"lib_id\":0}", hat(int.Parse(N)));
         string pic = One("select AlarmPicture1 from AIAlarm a join Machines m on a.MachineID=m.ID where m.machine_sn=@a and m.devType=79 and a.AlarmType='安全帽检测预警'", box + "_3");
         Assert.Equal("/Resources/AI/" + N + "_1700000000_1.JPEG", pic);
-        Assert.True(File.Exists(AppDomain.CurrentDomain.BaseDirectory + "/../../../../../data/ai" + pic)); // start.sh's photo root
+        Assert.True(File.Exists(Data + "/ai" + pic)); // start.sh's photo root
         // a speaker of this channel gets the alarm's text
         One("insert into BroDev(deviceId,AIMacIDS) values(@a,@b)", "T15-S" + N, "0," + One("select ID from Machines where machine_sn=@a", box + "_3"));
         hat(int.Parse(N) + 1);

@@ -94,17 +94,18 @@ public class TorvoZaTests
         Action<int> queue = c => Sql("INSERT INTO MachineOperComm (MachineID, machine_sn, EmpID, EmpName, kaoqinhao, CommandNum, OperSing) SELECT m.ID, m.machine_sn, e.EmpId, e.Name, e.Kaoqinhao, @p2, 0 FROM Machines m, EmpInfo e WHERE m.machine_sn = @p0 AND e.Kaoqinhao = @p1", sn, k, c);
         foreach (int c in new[] { 150, 151, 152, 102, 133, 105, 111, 106, 107, 119, 114, 100, 201 }) queue(c);
         Func<string> poll = () => Post("/torvoZa/taskInfo.asmx", "{\"deviceKey\":\"" + sn + "\"}");
+        Func<string, string, string> answer = (task, data) => Post("/torvoZa/taskInfoResult.ashx", "{\"deviceKey\":\"" + sn + "\",\"taskNo\":\""
+            + Regex.Match(task, "\"taskNo\":\"(\\d+)\"").Groups[1].Value + "\",\"result\":\"" + Q("{'result':1,'success':true,'msg':''" + data + "}").Replace("\"", "\\\"") + "\"}");
         var sent = new List<string>();
         var tasks = new Queue<string>(new[] { poll(), poll() }); // a task handed out and not yet answered is not sent again
         while (tasks.Count > 0)
         {
-            string t = tasks.Dequeue(), no = Regex.Match(t, "\"taskNo\":\"(\\d+)\"").Groups[1].Value, name = Regex.Match(t, "\"interfaceName\":\"(\\w+)\"").Groups[1].Value;
+            string t = tasks.Dequeue(), name = Regex.Match(t, "\"interfaceName\":\"(\\w+)\"").Groups[1].Value;
             sent.Add(name + Regex.Match(t, "switchMode\":(\\d)").Groups[1].Value);
             string data = name == "information" ? ",'data':{'version':'GD-V8.2','personCount':9,'ip':'127.0.0.9'}"
                 : name == "personfindByPage" ? ",'data':{'pageInfo':{'index':0,'length':500,'size':1},'personInfos':[{'id':'" + k + "','idcardNum':'14','iDNumber':''}]}"
                 : name == "newFindRecords" ? ",'data':{'pageInfo':{'index':0,'length':50,'size':1},'records':[{'personId':'" + k + "','temperature':'36.6','time':'" + takenMs + "'}]}" : "";
-            string result = Q("{'result':1,'success':true,'msg':''" + data + "}").Replace("\"", "\\\"");
-            Assert.Equal("{\"result\":true}", Post("/torvoZa/taskInfoResult.ashx", "{\"deviceKey\":\"" + sn + "\",\"taskNo\":\"" + no + "\",\"result\":\"" + result + "\"}"));
+            Assert.Equal("{\"result\":true}", answer(t, data));
             string next = tasks.Count == 0 ? poll() : "";
             if (Regex.IsMatch(next, "\"taskNo\":\"\\d")) tasks.Enqueue(next);
         }
@@ -116,20 +117,16 @@ public class TorvoZaTests
         Assert.Equal(taken, Convert.ToDateTime(Sql("SELECT CheckTime FROM (SELECT BadgeNumber, CheckTime FROM KqJLLS_temp UNION ALL SELECT BadgeNumber, CheckTime FROM KqJLLS) t WHERE BadgeNumber = @p0", k)));
         // a registration without a face ends at its third step and lets the next one through; this one has a face that
         // the management system holds under BSPath, which reaches the GD-V8 terminal embedded as base64
-        string url = "/Resources/RsEmpPhoto/T14/" + k + ".png", file = AppDomain.CurrentDomain.BaseDirectory + "/../../../../../data/bs" + url;
+        string url = "/Resources/RsEmpPhoto/T14/" + k + ".png", file = Data + "/bs" + url;
         Directory.CreateDirectory(Path.GetDirectoryName(file));
         File.WriteAllBytes(file, Convert.FromBase64String(Png));
         Sql("INSERT INTO RsEmpPhoto (EmpID, ImageUrl) SELECT EmpId, @p1 FROM EmpInfo WHERE Kaoqinhao = @p0", k, url);
         queue(105);
-        string task = poll();
-        Assert.Contains("\"interfaceName\":\"personcreate\"", task);
-        for (int step = 0; step < 3; step++)
-        {
-            Post("/torvoZa/taskInfoResult.ashx", "{\"deviceKey\":\"" + sn + "\",\"taskNo\":\"" + Regex.Match(task, "\"taskNo\":\"(\\d+)\"").Groups[1].Value + "\",\"result\":\"{\\\"result\\\":1,\\\"success\\\":true}\"}");
-            task = poll();
-        }
-        Assert.Contains("\"interfaceName\":\"facecreate\"", task);
-        Assert.Contains("\"imgBase64\":\"" + Png + "\"", task);
+        string step = poll();
+        Assert.Contains("\"interfaceName\":\"personcreate\"", step);
+        for (int i = 0; i < 3; i++) { answer(step, ""); step = poll(); }
+        Assert.Contains("\"interfaceName\":\"facecreate\"", step);
+        Assert.Contains("\"imgBase64\":\"" + Png + "\"", step);
     }
 
     [Fact]
