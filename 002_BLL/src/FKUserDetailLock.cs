@@ -242,7 +242,8 @@ namespace BLL
                     {
                         System.IO.File.Delete(file);
                     }
-                    img.Save(file, System.Drawing.Imaging.ImageFormat.Jpeg);
+                    // through a managed stream: native GDI+ would take the backslashes as part of the file name
+                    using (var fs = System.IO.File.Create(file)) img.Save(fs, System.Drawing.Imaging.ImageFormat.Jpeg);
                     img.Dispose();
                     returnurl = urlpath;
                 }

@@ -59,16 +59,22 @@ namespace BLL.Tests
             Assert.False(MacTime.dicMac[sn].update);
         });
 
-        /// <summary>The B3 flush: a queued face is saved with its FKUserDetail row, a queued log line lands in SysLog.</summary>
+        /// <summary>The B3 flush: a queued face and ID photo are saved with their FKUserDetail row, a queued log line lands in SysLog.</summary>
         [Fact]
         public void OneMinuteFlush_SavesTheQueuedFaceAndWritesTheQueuedLogToSysLog() => Isolated.Run(() =>
         {
             string id = "35017" + DateTime.Now.Ticks % 10000000000000;
-            FKUserDetail.WriteData("127.0.0.1", id, "张三", "", Convert.ToBase64String(new byte[] { 0xFF, 0xD8, 0xFF, 0xD9 }), "", new Model.LTPCache { SiteAndAttendance = "2" });
+            // the ID photo the terminal serves on its port 8090: stubs/Clouds answers there with the files under data/bs
+            string zj = "/T17/" + id + ".png", bs = AppDomain.CurrentDomain.BaseDirectory + "/../../../../../data/bs";
+            Directory.CreateDirectory(bs + "/T17");
+            File.WriteAllBytes(bs + zj, Convert.FromBase64String("iVBORw0KGgoAAAANSUhEUgAAABAAAAAQCAIAAACQkWg2AAAAFUlEQVR42mNgWMVAGhrVMKph+GoAAGJMqgF7Car7AAAAAElFTkSuQmCC"));
+            FKUserDetail.WriteData("127.0.0.1", id, "张三", zj, Convert.ToBase64String(new byte[] { 0xFF, 0xD8, 0xFF, 0xD9 }), "", new Model.LTPCache { SiteAndAttendance = "2" });
             FKUserDetail.WriteData();
-            string url = "/Resources/RsEmpPhoto/FKUserDetail/" + id + ".jpg";
-            Assert.Equal(url, One("select ImageUrl from FKUserDetail where Shenfenzheng=@v", id));
-            Assert.True(File.Exists(ConfigurationManager.AppSettings["BSPath"] + url));
+            string url = "/Resources/RsEmpPhoto/FKUserDetail/" + id;
+            Assert.Equal(url + ".jpg", One("select ImageUrl from FKUserDetail where Shenfenzheng=@v", id));
+            Assert.True(File.Exists(ConfigurationManager.AppSettings["BSPath"] + url + ".jpg"));
+            Assert.Equal(url + "ZJ.jpg", One("select ImageZJUrl from FKUserDetail where Shenfenzheng=@v", id));
+            Assert.True(File.Exists(ConfigurationManager.AppSettings["BSPath"] + url + "ZJ.jpg"));
             Assert.Empty(FKUserDetail.listLog);
             Settings();
             LogManage.WriteLog("T17", "T17 log " + id);
