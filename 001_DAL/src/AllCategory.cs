@@ -94,9 +94,9 @@ namespace DAL
             {
                 try
                 {
-                    // Because of the inner join, a category with no matching detail rows keeps its
-                    // previous ZCLTotal.
-                    String sql2 = "UPDATE AllCategory SET ZCLTotal=b.n\r\n                FROM AllCategory a\r\n                INNER JOIN (SELECT park_id,COUNT(*) AS n FROM tb_ParkCarDetail WHERE intout=0 GROUP BY park_id\r\n                ) b ON a.CategoryID=b.park_id\r\n                WHERE a.GroupName='ParkType' AND a.Deleted=0 \r\n                UPDATE AllCategory SET LCLTotal= CLTotal-ZCLTotal  WHERE GroupName='ParkType' AND Deleted=0";
+                    // Because of the left join, a category with no matching detail rows gets a
+                    // ZCLTotal of 0.
+                    String sql2 = "UPDATE a SET ZCLTotal=ISNULL(b.n,0)\r\n                FROM " + this.ThisDBName + "AllCategory a\r\n                LEFT JOIN (SELECT park_id,COUNT(*) AS n FROM " + this.ThisDBName + "tb_ParkCarDetail WHERE intout=0 GROUP BY park_id\r\n                ) b ON a.CategoryID=b.park_id\r\n                WHERE a.GroupName='ParkType' AND a.Deleted=0 \r\n                UPDATE " + this.ThisDBName + "AllCategory SET LCLTotal= CLTotal-ZCLTotal  WHERE GroupName='ParkType' AND Deleted=0";
                     DbHelperSQL.ExecuteSql(sql2);
                 }
                 catch (Exception) { }
