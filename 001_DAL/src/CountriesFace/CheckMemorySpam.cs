@@ -142,6 +142,8 @@ namespace DAL.CountriesFace
                 {
                     _sql = "update Device set AccessTime=GETDATE() where DeviceNumber=@DeviceNumber and DeleteState=1 ";
                     DbHelperSQL.ExecuteSql(_sql, new SqlParameter("@DeviceNumber", _m.device.DeviceNumber));
+                    _m.update = false;
+                    _m.dte = DateTime.Now;
                 }
 
             }
