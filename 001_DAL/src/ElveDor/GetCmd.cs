@@ -61,11 +61,12 @@ namespace DAL.ElveDor
                 if (Mac.GetCacheHasCommad(SiteAndAttendance, int.Parse(_LTPCacheInfo.cam_id), DBName))
                 {
                     string sql = string.Format(@"SELECT top {2}  mp.EmpID, mp.ID AS comid,mp.EmpName AS name,mc.produceType,mp.HasAdd,
-                mp.CommandNum,mc.park_id,mc.cam_id,mc.token,CONVERT(VARCHAR(16), mp.Start_date,120) AS Start_date,CONVERT(VARCHAR(16), mp.End_date,120) AS End_date,
-                ef.Status,mp.Chepai ,EF.Shenfenzheng,
-                ef.FK,isnull(ef.ShoujiHaoma,'')  AS ShoujiHaoma,'白名单' as chepaitype
+                mp.CommandNum,mc.park_id,mp.park_code,mc.cam_id,mc.token,CONVERT(VARCHAR(16), mp.Start_date,120) AS Start_date,CONVERT(VARCHAR(16), mp.End_date,120) AS End_date,
+                ef.Status,mp.Chepai ,EF.Shenfenzheng, ef.RuzhiRq,ef.LiZhiRq,
+                ef.FK,isnull(ef.ShoujiHaoma,'')  AS ShoujiHaoma,'白名单' as chepaitype,H.CategoryCode AS lane_code
                 FROM {0}dbo.tb_iocar_cmd mp 
                 INNER JOIN {0}dbo.tb_iocar_dev mc ON mp.MachineID=mc.ID
+                left JOIN {0}dbo.AllCategory H ON H.CategoryID=mc.lane_id AND H.GroupName='ParkLane'
                 left JOIN {0}dbo.EmpInfo ef  ON mp.EmpID=ef.EmpId 
                 WHERE mc.produceType=1 AND  mc.deleted=0  and mc.cam_id='{1}'  and mp.OperSing=0
                 order by  mp.ID", DBName == "" ? "" : DBName + ".", SqlText(_LTPCacheInfo.cam_id), TOPcount, LTPCacheInfo.DeptID);
@@ -92,7 +93,7 @@ namespace DAL.ElveDor
                     ef.Status,mp.Chepai ,EF.Shenfenzheng, ef.RuzhiRq,ef.LiZhiRq,
                     ef.FK,isnull(ef.ShoujiHaoma,'')  AS ShoujiHaoma,ef.chepaitype
                     FROM {0}dbo.tb_iocar_cmd mp 
-                    INNER JOIN dbo.tb_iocar_dev mc ON mp.MachineID=mc.ID
+                    INNER JOIN {0}dbo.tb_iocar_dev mc ON mp.MachineID=mc.ID
                     INNER JOIN {0}dbo.AllCategory F ON F.CategoryID=mp.park_id AND F.GroupName='ParkType'
                     left JOIN {0}dbo.EmpInfo ef  ON mp.EmpID=ef.EmpId 
                     WHERE mc.produceType=1 AND F.deleted=0  and mp.cam_id='{1}'  and mp.OperSing=0
