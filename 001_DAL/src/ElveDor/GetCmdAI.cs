@@ -118,7 +118,7 @@ namespace DAL.ElveDor
                     ef.Status,mp.Chepai ,EF.Shenfenzheng, ef.RuzhiRq,ef.LiZhiRq,
                     ef.FK,isnull(ef.ShoujiHaoma,'')  AS ShoujiHaoma,ef.chepaitype
                     FROM {0}dbo.tb_iocar_cmd mp 
-                    INNER JOIN dbo.tb_iocar_dev mc ON mp.MachineID=mc.ID
+                    INNER JOIN {0}dbo.tb_iocar_dev mc ON mp.MachineID=mc.ID
                     INNER JOIN {0}dbo.AllCategory F ON F.CategoryID=mp.park_id AND F.GroupName='ParkType'
                     left JOIN {0}dbo.EmpInfo ef  ON mp.EmpID=ef.EmpId 
                     WHERE mc.produceType=2 AND F.deleted=0  and mp.cam_id=@cam_id  and mp.OperSing=0
@@ -153,7 +153,7 @@ namespace DAL.ElveDor
                         mp.CommandNum,mp.park_id,F.CategoryCode as park_code,mc.cam_id,isnull(F.M3,'') AS token,CONVERT(VARCHAR(16), mp.Start_date,120) AS Start_date,CONVERT(VARCHAR(16), mp.End_date,120) AS End_date,
                         ef.Status,mp.Chepai ,EF.Shenfenzheng, ef.RuzhiRq,ef.LiZhiRq,
                         ef.FK,isnull(ef.ShoujiHaoma,'')  AS ShoujiHaoma,ef.chepaitype,mc.lane_id,H.CategoryCode AS lane_code,H.CategoryName AS lane_name
-                        FROM dbo.tb_iocar_cmd mp 
+                        FROM {0}dbo.tb_iocar_cmd mp 
                         INNER JOIN {0}dbo.tb_iocar_dev mc ON mp.MachineID=mc.ID
                         INNER JOIN {0}dbo.AllCategory F ON F.CategoryID=mp.park_id AND F.GroupName='ParkType'
                         INNER JOIN {0}dbo.AllCategory H ON H.CategoryID=mc.lane_id AND H.GroupName='ParkLane'
@@ -263,10 +263,9 @@ namespace DAL.ElveDor
                 {
 
                     comid = dsCards[iRow]["comid"].ToString().Trim();
-                    park_code = dsCards[iRow]["park_code"].ToString().Trim();
-
                     try
                     {
+                        park_code = dsCards[iRow]["park_code"].ToString().Trim();
 
                         root = new Model.GarbeNix.white_vip.Root();
                         root.service_name = "white_vip";
@@ -389,10 +388,9 @@ namespace DAL.ElveDor
                 {
 
                     comid = dsCards[iRow]["comid"].ToString().Trim();
-                    park_code = dsCards[iRow]["park_code"].ToString().Trim();
-
                     try
                     {
+                        park_code = dsCards[iRow]["park_code"].ToString().Trim();
 
                         root = new Model.GarbeNix.white_vip.Root();
                         root.service_name = "white_vip";
@@ -612,7 +610,7 @@ namespace DAL.ElveDor
                         ret = JsonConvert.DeserializeObject<Model.GarbeNix.RequestBackBase>(ret_json);
 
 
-                        if (ret.state == 0)
+                        if (ret.state == 1)
                         {
                             Updata(1, comid, "远程关闸成功");
                         }
