@@ -569,9 +569,9 @@ where  F.Deleted=0 and A.OperSing=0 AND A.DoType=1
                 string strSql = "";
                 try
                 {
-                    strSql = string.Format(@"IF NOT EXISTS (SELECT * FROM sys.objects WHERE object_id = OBJECT_ID(N'tb_iocar_dev_sn') AND type in (N'u'))  )
+                    strSql = string.Format(@"IF NOT EXISTS (SELECT * FROM sys.objects WHERE object_id = OBJECT_ID(N'tb_iocar_dev_sn') AND type in (N'u'))
 	                    BEGIN
-		                   CREATE TABLE  {0}dbo.tb_iocar_dev
+		                   CREATE TABLE  {0}dbo.tb_iocar_dev_sn
                             (
                             id INT NOT NULL IDENTITY,
                             cam_id VARCHAR(36) NOT NULL DEFAULT(''),
