@@ -105,10 +105,10 @@ namespace DAL.ElveDor
         {
             try
             {
-                // The table name carries no ThisDBName prefix, so this updates tb_iocar_history in
-                // the connection's default database. ioTime must equal the stored value exactly,
+                // The table name carries the ThisDBName prefix, so this updates tb_iocar_history in
+                // the same database as AddByWebSerId. ioTime must equal the stored value exactly,
                 // and every row with this plate and time gets HasIn=1.
-                string strSql = "UPDATE tb_iocar_history SET HasIn=1 WHERE CarPlate=@CarPlate AND ioTime=@ioTime ";
+                string strSql = string.Format("UPDATE {0}tb_iocar_history SET HasIn=1 WHERE CarPlate=@CarPlate AND ioTime=@ioTime ", ThisDBName);
                 SqlParameter[] parameters = {
                          new SqlParameter("@CarPlate", SqlDbType.VarChar,50),
                         new SqlParameter("@ioTime", SqlDbType.DateTime)
