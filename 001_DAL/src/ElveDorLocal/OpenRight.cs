@@ -247,7 +247,7 @@ namespace DAL.ElveDorLocal
             {
                 DBUtility.LogManage.WriteLogMitenix(Model.AccessLog.AllLogType.ElveDorDebug.ToString(), "白名单通行权限异常:" + err.Message + err.StackTrace);
                 gpio_event = new Gpio_dataItem1() { action = "on", ionum = "io1" };
-                GetJson(ref led1, led1, led2, led3, gpio_event);
+                GetJson(ref ledVoicJson, led1, led2, led3, gpio_event);
             }
         }
         public static void GetRight(Model.tb_iocar_emp info, Model.ElveDor.tb_iocar_dev devInfo, Model.ElveDor.tb_iocar_dev devAll, ref Model.tb_iocar_history DevregInfo, ref string ledVoicJson, ref bool needJF, ref int needBefore)
@@ -694,7 +694,7 @@ namespace DAL.ElveDorLocal
             {
                 DBUtility.LogManage.WriteLogMitenix(Model.AccessLog.AllLogType.ElveDorDebug.ToString(), "通行权限异常:" + err.Message + err.StackTrace);
                 gpio_event = new Gpio_dataItem1() { action = "on", ionum = "io1" };
-                GetJson(ref led1, led1, led2, led3, gpio_event);
+                GetJson(ref ledVoicJson, led1, led2, led3, gpio_event);
             }
         }
 
