@@ -551,7 +551,7 @@ namespace DAL
                             }
                         }
 
-                        e.passtime = "";
+                        e.passtime = e.passtime ?? "";
                         lstAddempsItem.Add(e);
                     }
 
@@ -699,7 +699,7 @@ namespace DAL
                         }
                     }
 
-                    e.passtime = "";
+                    e.passtime = e.passtime ?? "";
                     lstAddempsItem.Add(e);
                 }
 

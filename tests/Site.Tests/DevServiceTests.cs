@@ -76,6 +76,7 @@ public class DevServiceTests
         Assert.Contains(Q("'addemps':[{'comid':'" + add + "','empid':"), r);
         Assert.Contains(Q("'ic':'0000012345'"), r);
         Assert.Contains(Q("'face_template':'AQID'"), r);
+        Assert.Contains(Q("'passtime':'00:00:00,23:59:59'"), r); // no time group: the whole day
         Post("/DevService/FeedBack.ashx", Q("{'sn':'" + sn + "','content':{'addemps':[{'comid':'" + add + "','comtype':'105','result':'0','msg':'ok'}]}}"));
         Assert.Equal(1, State(add));
     }
