@@ -188,7 +188,7 @@ namespace DAL.MegVii
                     }
                     RootList.password = "";
                     int right = int.Parse(dr[0]["MachineRight"].ToString());
-                    if (right == 0)
+                    if (right == 0 || right == 1)
                     {
                         RootList.is_admin = false;
                     }
@@ -296,7 +296,7 @@ namespace DAL.MegVii
 
                     RootList.password = "";
                     int right = int.Parse(dr[0]["MachineRight"].ToString());
-                    if (right == 0)
+                    if (right == 0 || right == 1)
                     {
                         RootList.is_admin = false;
                     }
