@@ -65,7 +65,7 @@ namespace DAL.PkModel
                     ef.Status,mp.Chepai ,EF.Shenfenzheng, ef.RuzhiRq,ef.LiZhiRq,
                     ef.FK,isnull(ef.ShoujiHaoma,'')  AS ShoujiHaoma,ef.chepaitype
                     FROM {0}dbo.tb_iocar_cmd mp 
-                    INNER JOIN dbo.tb_iocar_dev mc ON mp.MachineID=mc.ID
+                    INNER JOIN {0}dbo.tb_iocar_dev mc ON mp.MachineID=mc.ID
                     INNER JOIN {0}dbo.AllCategory F ON F.CategoryID=mp.park_id AND F.GroupName='ParkType'
                     left JOIN {0}dbo.EmpInfo ef  ON mp.EmpID=ef.EmpId 
                     WHERE F.deleted=0  and mp.cam_id=@cam_id  and mp.OperSing=0
@@ -96,7 +96,7 @@ namespace DAL.PkModel
                         mp.CommandNum,mp.park_id,mp.park_code,mc.cam_id,isnull(F.M3,'') AS token,CONVERT(VARCHAR(16), mp.Start_date,120) AS Start_date,CONVERT(VARCHAR(16), mp.End_date,120) AS End_date,
                         ef.Status,mp.Chepai ,EF.Shenfenzheng, ef.RuzhiRq,ef.LiZhiRq,
                         ef.FK,isnull(ef.ShoujiHaoma,'')  AS ShoujiHaoma,ef.chepaitype,mc.lane_id,H.CategoryCode AS lane_code
-                        FROM dbo.tb_iocar_cmd mp 
+                        FROM {0}dbo.tb_iocar_cmd mp 
                         INNER JOIN {0}dbo.tb_iocar_dev mc ON mp.MachineID=mc.ID
                         INNER JOIN {0}dbo.AllCategory F ON F.CategoryID=mp.park_id AND F.GroupName='ParkType'
                         INNER JOIN {0}dbo.AllCategory H ON H.CategoryID=mc.lane_id AND H.GroupName='ParkLane'
