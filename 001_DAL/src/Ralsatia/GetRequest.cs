@@ -86,7 +86,7 @@ namespace DAL.Ralsatia
                 string strSql = string.Format(
                     @" SELECT top 1  mp.EmpID, mp.ID AS comid,mp.CommandNum AS comtype ,mp.EmpName AS name,mc.devType,mp.CommandNum,mp.machine_sn,mp.remark,
                 ef.Status,mp.kaoqinhao AS user_id,ef.cardnumber AS ic,EF.Shenfenzheng AS id_card,ma.Password,CASE ISNULL(ma.MachineRight,1) WHEN 2 THEN 1  WHEN 3 THEN 2  WHEN 4 THEN 3  ELSE 1 END AS MachineRight, 
-                r.ByteData AS face_template,'' as finger_template,ma.yzfs AS enroll_type,
+                r.ByteData AS face_template,'' as finger_template,ma.yzfs AS enroll_type,ef.EmpPhotoNow,
                 '' as start,'' as endtime,
                 isnull(TimeID,1) as TimeID,CONVERT(VARCHAR(8),bTime1,108) as bTime1,CONVERT(VARCHAR(8),bTime2,108) as bTime2,CONVERT(VARCHAR(8),bTime3,108) as bTime3,
                 CONVERT(VARCHAR(8),eTime1,108) as eTime1,CONVERT(VARCHAR(8),eTime2,108) as eTime2,CONVERT(VARCHAR(8),eTime3,108) as eTime3,ef.FK,mc.edition, isnull(ef.ShoujiHaoma,'') AS phone
