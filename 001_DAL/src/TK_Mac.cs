@@ -27,7 +27,7 @@ namespace DAL
 		public bool Exists(int ID,string Name)
 		{
 			StringBuilder strSql=new StringBuilder();
-			strSql.Append("select count(1) from TK_Mac");
+			strSql.Append("select count(1) from " + ThisDBName + "TK_Mac");
 			strSql.Append(" where ");
 			strSql.Append("( (ID != @ID and ID>0) OR @ID=0) and  Name = @Name ");
 			SqlParameter[] parameters = {
@@ -46,7 +46,7 @@ namespace DAL
 		public int  Add(Model.TK_Mac model)
 		{
 			StringBuilder strSql=new StringBuilder();
-			strSql.Append("insert into TK_Mac(");
+			strSql.Append("insert into " + ThisDBName + "TK_Mac(");
 			strSql.Append("Code,Name,IP,Port,MachineID,Floors,Remark");
 			strSql.Append(") values (");
 			strSql.Append("@Code,@Name,@IP,@Port,@MachineID,@Floors,@Remark");
@@ -85,7 +85,7 @@ namespace DAL
 		public bool Update(Model.TK_Mac model)
 		{
 			StringBuilder strSql=new StringBuilder();
-			strSql.Append("update TK_Mac set ");
+			strSql.Append("update " + ThisDBName + "TK_Mac set ");
 			strSql.Append(" Code = @Code , ");
 			strSql.Append(" Name = @Name , ");
 			strSql.Append(" IP = @IP , ");
@@ -122,7 +122,7 @@ namespace DAL
 		{
 			
 			StringBuilder strSql=new StringBuilder();
-			strSql.Append("delete from TK_Mac ");
+			strSql.Append("delete from " + ThisDBName + "TK_Mac ");
 			strSql.Append(" where ID=@ID");
 			SqlParameter[] parameters = {
 					new SqlParameter("@ID", SqlDbType.Int,4)			};
@@ -188,7 +188,7 @@ namespace DAL
 			
 			StringBuilder strSql=new StringBuilder();
 			strSql.Append("select ID, Code, Name, IP, Port, MachineID, Floors, Remark  ");
-			strSql.Append("  from TK_Mac ");
+			strSql.Append("  from " + ThisDBName + "TK_Mac ");
 			strSql.Append(" where ID=@ID");
 			SqlParameter[] parameters = {
 					new SqlParameter("@ID", SqlDbType.Int,4)			};
@@ -243,7 +243,7 @@ namespace DAL
 		{
 			StringBuilder strSql=new StringBuilder();
 			strSql.Append("select * ");
-			strSql.Append(" FROM TK_Mac ");
+			strSql.Append(" FROM " + ThisDBName + "TK_Mac ");
 			if(strWhere.Trim()!="")
 			{
 				strSql.Append(" where "+strWhere);
