@@ -24,9 +24,9 @@ namespace DAL
         public bool AddOrUpdate(Model.TK_MacCmd model)
 		{
 			StringBuilder strSql=new StringBuilder();
-			strSql.Append("IF NOT EXISTS (SELECT * FROM TK_MacCmd WHERE EmpID=@EmpID AND  MacID=@MacID AND  CommandNum=@CommandNum) ");
+			strSql.Append("IF NOT EXISTS (SELECT * FROM " + ThisDBName + "TK_MacCmd WHERE EmpID=@EmpID AND  MacID=@MacID AND  CommandNum=@CommandNum) ");
             strSql.Append("begin ");
-			strSql.Append("insert into TK_MacCmd(");
+			strSql.Append("insert into " + ThisDBName + "TK_MacCmd(");
 			strSql.Append("Remark,CreaterName,EmpID,MacID,CommandNum,CommandName,CreaterID,CreaterTime,OperSing");
 			strSql.Append(") values (");
 			strSql.Append("@Remark,@CreaterName,@EmpID,@MacID,@CommandNum,@CommandName,@CreaterID,@CreaterTime,@OperSing");
@@ -35,7 +35,7 @@ namespace DAL
             strSql.Append("end ");
             strSql.Append("else ");
             strSql.Append("begin ");
-            strSql.Append("update TK_MacCmd set ");
+            strSql.Append("update " + ThisDBName + "TK_MacCmd set ");
             strSql.Append(" Remark = @Remark , ");
             strSql.Append(" CreaterName = @CreaterName , ");
             strSql.Append(" EmpID = @EmpID , ");
@@ -74,7 +74,7 @@ namespace DAL
 		public int  Add(Model.TK_MacCmd model)
 		{
 			StringBuilder strSql=new StringBuilder();
-			strSql.Append("insert into TK_MacCmd(");
+			strSql.Append("insert into " + ThisDBName + "TK_MacCmd(");
 			strSql.Append("Remark,CreaterName,EmpID,MacID,CommandNum,CommandName,CreaterID,CreaterTime,OperTime,OperSing");
 			strSql.Append(") values (");
 			strSql.Append("@Remark,@CreaterName,@EmpID,@MacID,@CommandNum,@CommandName,@CreaterID,@CreaterTime,@OperTime,@OperSing");
@@ -118,7 +118,7 @@ namespace DAL
 		public bool Update(Model.TK_MacCmd model)
 		{
 			StringBuilder strSql=new StringBuilder();
-			strSql.Append("update TK_MacCmd set ");
+			strSql.Append("update " + ThisDBName + "TK_MacCmd set ");
 			strSql.Append(" Remark = @Remark , ");
 			strSql.Append(" CreaterName = @CreaterName , ");
 			strSql.Append(" EmpID = @EmpID , ");
@@ -169,7 +169,7 @@ namespace DAL
                 return false;
             }
             StringBuilder strSql = new StringBuilder();
-            strSql.Append("update TK_MacCmd set ");
+            strSql.Append("update " + ThisDBName + "TK_MacCmd set ");
             strSql.Append(" CreaterName = @CreaterName , ");
             strSql.Append(" CreaterID = @CreaterID , ");
             strSql.Append(" CreaterTime = getdate() , ");
@@ -197,7 +197,7 @@ namespace DAL
 		{
 			
 			StringBuilder strSql=new StringBuilder();
-			strSql.Append("delete from TK_MacCmd ");
+			strSql.Append("delete from " + ThisDBName + "TK_MacCmd ");
 			strSql.Append(" where ID=@ID");
 			SqlParameter[] parameters = {
 					new SqlParameter("@ID", SqlDbType.Int,4)			};
@@ -225,7 +225,7 @@ namespace DAL
 				return false;
 			}
 			StringBuilder strSql=new StringBuilder();
-			strSql.Append("delete from TK_MacCmd ");
+			strSql.Append("delete from " + ThisDBName + "TK_MacCmd ");
 			strSql.Append(" where ID in ("+idNames + ")  ");
 			int rows=DbHelperSQL.ExecuteSql(strSql.ToString(), paramList.ToArray());
 			if (rows > 0)
@@ -263,7 +263,7 @@ namespace DAL
 			
 			StringBuilder strSql=new StringBuilder();
 			strSql.Append("select ID, Remark, CreaterName, EmpID, MacID, CommandNum, CommandName, CreaterID, CreaterTime, OperTime, OperSing  ");
-			strSql.Append("  from TK_MacCmd ");
+			strSql.Append("  from " + ThisDBName + "TK_MacCmd ");
 			strSql.Append(" where ID=@ID");
 			SqlParameter[] parameters = {
 					new SqlParameter("@ID", SqlDbType.Int,4)			};
@@ -330,7 +330,7 @@ namespace DAL
 		{
 			StringBuilder strSql=new StringBuilder();
 			strSql.Append("select * ");
-			strSql.Append(" FROM TK_MacCmd ");
+			strSql.Append(" FROM " + ThisDBName + "TK_MacCmd ");
 			if(strWhere.Trim()!="")
 			{
 				strSql.Append(" where "+strWhere);
