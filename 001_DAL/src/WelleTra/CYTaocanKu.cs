@@ -30,7 +30,7 @@ namespace DAL.WelleTra
         /// </summary>
         public Model.WelleTra.CYTaocanKu GetModel(int ID)
         {
-            var dm=GetModelCache60().Where(c => c.Id.Equals(ID)).FirstOrDefault();
+            var dm=(GetModelCache60() ?? new List<Model.WelleTra.CYTaocanKu>()).Where(c => c.Id.Equals(ID)).FirstOrDefault();
             return null;
         }
 
