@@ -31,10 +31,10 @@ namespace DAL.WelleTra
         /// <returns></returns>
         public decimal GenYK(int empid, string cc, string bcjcRq)
         {
-            // This text has no {0} placeholder, so ThisDBName is never applied and dbo.cyBill1Days
-            // is read from the connection's database. The window is the 31 days up to the current
+            // cyBill1Days is read from the database given to the constructor, as in the other
+            // queries. The window is the 31 days up to the current
             // server time, and types 11 and 12 both count.
-            StringBuilder strSql = new StringBuilder(string.Format(@"SELECT SUM(je) AS je FROM dbo.cyBill1Days  WHERE empid=@empid AND rq>=GETDATE()-31  AND  type BETWEEN 11 and 12 AND cc=@cc AND  bcjcRq=@bcjcRq ", ThisDBName));
+            StringBuilder strSql = new StringBuilder(string.Format(@"SELECT SUM(je) AS je FROM {0}cyBill1Days  WHERE empid=@empid AND rq>=GETDATE()-31  AND  type BETWEEN 11 and 12 AND cc=@cc AND  bcjcRq=@bcjcRq ", ThisDBName));
             SqlParameter[] parameters = {
 					    new SqlParameter("@empid",SqlDbType.Int){ Value = empid },                                            
                                             new SqlParameter("@cc",SqlDbType.VarChar,20){ Value = cc },
