@@ -133,7 +133,7 @@ namespace DAL.WelleTra
         {
             StringBuilder strSql = new StringBuilder();
             strSql.AppendFormat("select  top 1 c.empid,e.DeptID,e.Name,e.Kaoqinhao,e.Gonghao,c.KH,c.State,c.YJ,c.CardLevel,c.FKDate,c.yxrq,c.ssje,c.zsje,c.khje,c.SXF,c.Glkh,c.Lsh,c.YE,c.bak,c.yj2,c.id,c.STid,c.BZYE,c.LastJCTime,c.CardName,c.bzyxq from {0}cyCard c\r\n                  INNER JOIN {0}EmpInfo e ON c.empid=e.EmpId", ThisDBName);
-            strSql.Append(" where  empid=@empid ");
+            strSql.Append(" where  c.empid=@empid ");
             SqlParameter[] parameters =
                 {
 					new SqlParameter("@empid", SqlDbType.Int)
