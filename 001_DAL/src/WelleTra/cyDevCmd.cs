@@ -295,7 +295,7 @@ namespace DAL.WelleTra
 
                     // The payment blocks are built only when this condition holds. Otherwise
                     // weixin and zfb stay null and are rewritten to {} after serialization.
-                    if (LTPCacheInfo.smCyFaceFeeRule.wx_enable || LTPCacheInfo.smCyFaceFeeRule.wx_enable)
+                    if (LTPCacheInfo.smCyFaceFeeRule.wx_enable || LTPCacheInfo.smCyFaceFeeRule.zfb_enable)
                     {
                         SysParam smCyBLL = new SysParam(LTPCacheInfo.DBName);
                         Dictionary<string, string> dictionary = smCyBLL.GetParaDictionary(22);
@@ -578,7 +578,7 @@ namespace DAL.WelleTra
                     returnData.sign = DBUtility.Util.GetMD5LowerCode(string.Format("{0}{1}{2}", returnData.time, returnData.noncestr, LTPCacheInfo.smCyFaceFeeRule.admin_pwd));
                     returnData.transaction_id = string.Join(",", asList.ToArray());
 
-                    if (LTPCacheInfo.smCyFaceFeeRule.wx_enable || LTPCacheInfo.smCyFaceFeeRule.wx_enable)
+                    if (LTPCacheInfo.smCyFaceFeeRule.wx_enable || LTPCacheInfo.smCyFaceFeeRule.zfb_enable)
                     {
                         SysParam smCyBLL = new SysParam(LTPCacheInfo.DBName);
                         Dictionary<string, string> dictionary = smCyBLL.GetParaDictionary(22);
