@@ -30,7 +30,7 @@ namespace DAL
         public bool Exists(int ID,string Sn)
         {
             StringBuilder strSql = new StringBuilder();
-            strSql.Append("select count(1) from t_carInOutBefore");
+            strSql.Append("select count(1) from " + ThisDBName + "t_carInOutBefore");
             strSql.Append(" where ");
             strSql.Append("( (ID != @ID and ID>0) OR @ID=0) and  Sn = @Sn ");
             SqlParameter[] parameters = {
@@ -451,7 +451,7 @@ namespace DAL
         {
 
             StringBuilder strSql = new StringBuilder();
-            strSql.Append("delete from t_carInOutBefore ");
+            strSql.Append("delete from " + ThisDBName + "t_carInOutBefore ");
             strSql.Append(" where ID=@ID");
             SqlParameter[] parameters = {
 					new SqlParameter("@ID", SqlDbType.Int,4)			};
@@ -487,7 +487,7 @@ namespace DAL
                 idParameters.Add(new SqlParameter(idName, SqlDbType.Int, 4) { Value = id });
             }
             StringBuilder strSql = new StringBuilder();
-            strSql.Append("delete from t_carInOutBefore ");
+            strSql.Append("delete from " + ThisDBName + "t_carInOutBefore ");
             strSql.Append(" where ID in (" + string.Join(",", idNames) + ")  ");
             int rows = DbHelperSQL.ExecuteSql(strSql.ToString(), idParameters.ToArray());
             if (rows > 0)
@@ -509,7 +509,7 @@ namespace DAL
 
             StringBuilder strSql = new StringBuilder();
             strSql.Append(@"SELECT * FROM (
-            SELECT ROW_NUMBER()OVER(PARTITION BY plateNumber ORDER BY ID desc) AS n,* FROM dbo.t_carInOutBefore WHERE plateNumber=@plateNumber
+            SELECT ROW_NUMBER()OVER(PARTITION BY plateNumber ORDER BY ID desc) AS n,* FROM " + (string.IsNullOrEmpty(ThisDBName) ? "dbo." : ThisDBName) + @"t_carInOutBefore WHERE plateNumber=@plateNumber
             ) t WHERE t.n=1 ");
             SqlParameter[] parameters = {
 					new SqlParameter("@plateNumber", SqlDbType.VarChar,50)			};
@@ -539,7 +539,7 @@ namespace DAL
 
             StringBuilder strSql = new StringBuilder();
             strSql.Append("select ID, outTime, parkingId, plateNumber, token, inImgUrl, inPlateImgUrl, outImgUrl, outPlateImgUrl, queryFeeUrl, paySuccessUrl, EmpID, gateControlUrl, queryFeeJson, paySuccessJson, gateControlJson, totalFee, payFee, payTime, order_id, outer_order_id, orderId_mitenix, Gonghao, addtime1, addtime2, cam_id_in,cam_id_out, ledVoicBeforeJson, ledVoicAfterJson, inIDStr, outIDStr, Name, inID, inLaneId, inTime, outID, outLaneId,applayMF  ");
-            strSql.Append("  from t_carInOutBefore ");
+            strSql.Append("  from " + ThisDBName + "t_carInOutBefore ");
             strSql.Append(" where ID=@ID");
             SqlParameter[] parameters = {
 					new SqlParameter("@ID", SqlDbType.Int,4)			};
