@@ -60,7 +60,7 @@ namespace DAL
 			strSql.Append("ImgName=@ImgName,");
 			strSql.Append("ImgUrl=@ImgUrl,");
 			strSql.Append("ID=@ID");
-			strSql.Append(" where DataID=@DataID and nodeName=@nodeName and nodeflag=@nodeflag and nodeaddr=@nodeaddr and CarPlate=@CarPlate and ioTime=@ioTime and ImgName=@ImgName and ImgUrl=@ImgUrl and ID=@ID ");
+			strSql.Append(" where ID=@ID ");
 			SqlParameter[] parameters = {
 					new SqlParameter("@DataID", SqlDbType.UniqueIdentifier,16),
 					new SqlParameter("@nodeName", SqlDbType.VarChar,50),
