@@ -100,7 +100,7 @@ namespace BLL.BRINEZA
                         mac.FromTable = dt.Rows[0]["FromTable"].ToString();
                         mac.devTypeUse = dt.Rows[0]["devTypeUse"].ToString();
                         mac.ID = int.Parse(dt.Rows[0]["ID"].ToString());
-                        if (DBUtility.Util.WebCustom == WebCustom.quadarel.ToString() && dt.Rows[0]["FKZYAddress"].ToString() != "")
+                        if (DBUtility.Util.WebCustom == WebCustom.quadarel.ToString() && dt.Columns.Contains("FKZYAddress") && dt.Rows[0]["FKZYAddress"].ToString() != "")
                         {
                             mac.FKZYAddress = int.Parse(dt.Rows[0]["FKZYAddress"].ToString());
                         }
