@@ -335,7 +335,7 @@ namespace BLL.BRINEZA
                     if (SiteAndAttendance == "1")
                     {
                         //特殊版本，识图图片按单位号.日期 来存放
-                        savePath = string.Format(@"\Resources\AI\{0}\{1}", AIAlarmModel.CheckTime.ToString("yyyyMMdd"), macZJ.DeptID);
+                        savePath = string.Format(@"\Resources\AI\{0}\{1}", macZJ.DeptID, AIAlarmModel.CheckTime.ToString("yyyyMMdd"));
                         _savePath = string.Format(@"\Resources\AI\{0}\{1}\" + flieName, macZJ.DeptID, AIAlarmModel.CheckTime.ToString("yyyyMMdd"));
                     }
                     else if (SiteAndAttendance == "3" || SiteAndAttendance == "4")
