@@ -127,14 +127,17 @@ namespace BLL
                 // Reads only the in-memory map, so staff changed since the last GetDBEmpList pass
                 // are not seen. -1 means the database has not been loaded or the number is
                 // unknown.
-                if (dicEmpList.ContainsKey(_mac.DBName))
+                lock (EmpInfoLoack.objLock)
                 {
-                    Dictionary<string, int> dicEmpTemp = dicEmpList[_mac.DBName];
-                    if (dicEmpTemp.ContainsKey(Kaoqinhao))
+                    if (dicEmpList.ContainsKey(_mac.DBName))
                     {
-                        return dicEmpTemp[Kaoqinhao];
+                        Dictionary<string, int> dicEmpTemp = dicEmpList[_mac.DBName];
+                        if (dicEmpTemp.ContainsKey(Kaoqinhao))
+                        {
+                            return dicEmpTemp[Kaoqinhao];
+                        }
+                        return -1;
                     }
-                    return -1;
                 }
                 return -1;
             }
