@@ -143,14 +143,14 @@ namespace BLL
                     if (!string.IsNullOrEmpty(mac.CustomCode))
                     {
                         dir = bsPath + "\\Resources\\RsEmpPhoto\\FKUserDetail" + "\\" + mac.CustomCode;
-                        urlpath = "/Resources/RsEmpPhoto/JKM/" + mac.CustomCode;
+                        urlpath = "/Resources/RsEmpPhoto/FKUserDetail/" + mac.CustomCode;
                     }
                     else
                     {
                         if (mac.SiteAndAttendance == "1")
                         {
                             dir = bsPath + "\\Resources\\RsEmpPhoto\\FKUserDetail" + "\\" + mac.DeptID.ToString();
-                            urlpath = "/Resources/RsEmpPhoto/JKM/" + mac.DeptID.ToString();
+                            urlpath = "/Resources/RsEmpPhoto/FKUserDetail/" + mac.DeptID.ToString();
 
                         }
                         else
@@ -204,14 +204,14 @@ namespace BLL
                 if (!string.IsNullOrEmpty(mac.CustomCode))
                 {
                     dir = bsPath + "\\Resources\\RsEmpPhoto\\FKUserDetail" + "\\" + mac.CustomCode;
-                    urlpath = "/Resources/RsEmpPhoto/JKM/" + mac.CustomCode;
+                    urlpath = "/Resources/RsEmpPhoto/FKUserDetail/" + mac.CustomCode;
                 }
                 else
                 {
                     if (mac.SiteAndAttendance == "1")
                     {
                         dir = bsPath + "\\Resources\\RsEmpPhoto\\FKUserDetail" + "\\" + mac.DeptID.ToString();
-                        urlpath = "/Resources/RsEmpPhoto/JKM/" + mac.DeptID.ToString();
+                        urlpath = "/Resources/RsEmpPhoto/FKUserDetail/" + mac.DeptID.ToString();
 
                     }
                     else
