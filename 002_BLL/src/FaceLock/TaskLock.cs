@@ -204,15 +204,18 @@ namespace BLL.FaceLock
 
                         // Tallies how many items each pool thread has run, keyed by the thread's
                         // hash code.
-                        if (!HashCount.ContainsKey(Thread.CurrentThread.GetHashCode()))
+                        lock (HashCount.SyncRoot)
                         {
-                            HashCount.Add(Thread.CurrentThread.GetHashCode(), 0);
+                            if (!HashCount.ContainsKey(Thread.CurrentThread.GetHashCode()))
+                            {
+                                HashCount.Add(Thread.CurrentThread.GetHashCode(), 0);
+                            }
+                            HashCount[Thread.CurrentThread.GetHashCode()] = (int)HashCount[Thread.CurrentThread.GetHashCode()] + 1;
                         }
-                        HashCount[Thread.CurrentThread.GetHashCode()] = (int)HashCount[Thread.CurrentThread.GetHashCode()] + 1;
                     }
                     catch (Exception)
                     {
-                        return;
+                        // The tally is only a statistic; a failure here does not stop the device work.
                     }
                     #endregion
 
