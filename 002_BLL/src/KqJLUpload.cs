@@ -49,6 +49,7 @@ namespace BLL
                     if (EmpID > 0)
                     {
                         Name = workerName;
+                        strGonghao = workerCode ?? "";
                         string strUpdEmpGonghao = string.Format(@"UPDATE EmpInfo SET Memo=Gonghao, Gonghao='{0}',Kaoqinhao='{0}' WHERE EmpId={1} and   DeptID={2}", (workerCode ?? "").Replace("'", "''"), EmpID, mac.DeptID);
 
                         DbHelperSQL.ExecuteSql(strUpdEmpGonghao);
@@ -57,7 +58,7 @@ namespace BLL
                 if (EmpID > 0)
                 {
                     Items_New.Add(new AcceptLogsItem() { photo = "", photoes = photoes.Substring(23, photoes.Length - 23), recog_time = dtNow.ToString("yyyy-MM-dd HH:mm:ss"), recog_type = 1, sn = mac.machine_sn, temperature = "0", user_id = strGonghao });
-                    AddJL(mac, Items_New, EmpID, strGonghao, Name, SiteAndAttendance, HRServerPhotoPath, ref strImgName);
+                    AddJL(mac, Items_New, EmpID, ShenfenZheng, Name, SiteAndAttendance, HRServerPhotoPath, ref strImgName);
                 }
             }
             catch (Exception)
@@ -399,7 +400,7 @@ namespace BLL
                                             {
                                                 string psqlCLTemp = string.Concat("insert into [" + mac.DBName + @"].dbo.[KqJLLS_temp] (BadgeNumber,CheckTime,CheckType,NerifyCode,MachineID,AreaID,machine_sn,flag,everyday,temperature)
                                 values ('{0}','{1}',0,4,{2},{3},'{4}',0,{5},{6})");
-                                                string glSqlCLTemp = string.Format(psqlCLTemp, repsonsedata.user_id, repsonsedata.recog_time, mac.ID, mac.Area, mac.machine_sn, System.DateTime.Now.ToString("yyyyMMdd"), repsonsedata.temperature);
+                                                string glSqlCLTemp = string.Format(psqlCLTemp, repsonsedata.user_id, repsonsedata.recog_time, mac.ID, mac.Area, mac.machine_sn, dttmp.ToString("yyyyMMdd"), repsonsedata.temperature);
 
                                                 DbHelperSQL.ExecuteSql(glSqlCLTemp);
                                                 isClink = true;
@@ -411,7 +412,7 @@ namespace BLL
                                                 string psqlCLTemp = @"insert into [" + mac.DBName + @"].dbo.[KqJLLS_temp] (BadgeNumber,CheckTime,CheckType,NerifyCode,MachineID,AreaID,machine_sn,flag,everyday,photopath,photoname,temperature)
                                                     values ('{0}','{1}',0,4,{2},{3},'{4}',0,{5},'{6}','{7}',{8})";
                                                 string glsql = string.Format(psqlCLTemp, repsonsedata.user_id, repsonsedata.recog_time, mac.ID, mac.Area,
-                                               mac.machine_sn, System.DateTime.Now.ToString("yyyyMMdd"), strPath, strImgName, repsonsedata.temperature);
+                                               mac.machine_sn, dttmp.ToString("yyyyMMdd"), strPath, strImgName, repsonsedata.temperature);
 
                                                 LogManage.WriteLog(Model.AccessLog.AllLogType.TEST.ToString(), glsql);
 
