@@ -118,7 +118,10 @@ namespace BLL
                         // In mode "1" the edition column is never written.
                         if (!string.IsNullOrWhiteSpace(macTime.mac.edition)&& SiteAndAttendance != "1")
                         {
-                            sql = "UPDATE dbo.Machines SET edition=@edition WHERE machine_sn=@machine_sn AND Deleted=0";
+                            if (SiteAndAttendance == "3" || SiteAndAttendance == "4")
+                                sql = string.Format("UPDATE [{0}].dbo.Machines SET edition=@edition WHERE machine_sn=@machine_sn AND Deleted=0", (macTime.mac.DBName ?? "").Replace("]", "]]"));
+                            else
+                                sql = "UPDATE dbo.Machines SET edition=@edition WHERE machine_sn=@machine_sn AND Deleted=0";
                             DBUtility.DbHelperSQL.ExecuteSql(sql, new SqlParameter("@edition", macTime.mac.edition), new SqlParameter("@machine_sn", macTime.mac.machine_sn ?? ""));
                         }
                         dicMac[sn].update = false;
