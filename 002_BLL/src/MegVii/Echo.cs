@@ -123,9 +123,9 @@ namespace BLL.MegVii
                         {
                             json = string.Format("{{\"random\":{0}}}", qrcodeinfo.random);
                             GetRetStr(json, qrcodeinfo, ref strBack);
+                            Send(strBack);
                             var optd = JsonConvert.DeserializeObject<Login>(qrcodeinfo.Body);
                             GetRandom(optd.serial_no, qrcodeinfo.random);
-                            Send(strBack);
                         }
                         break;
                     case "login":
