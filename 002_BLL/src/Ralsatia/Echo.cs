@@ -22,7 +22,7 @@ namespace BLL.Ralsatia
             }
 
             string msg = e.Data;//收到消息
-            if (string.IsNullOrWhiteSpace(sn) || msg == "test")
+            if (msg == "test")
             {
                 return;
             }
