@@ -56,6 +56,8 @@ namespace BLL
                 {
                     if (clientWebSocket.State != System.Net.WebSockets.WebSocketState.Open)
                     {
+                        clientWebSocket.Dispose();
+                        clientWebSocket = new System.Net.WebSockets.ClientWebSocket();
                         clientWebSocket.ConnectAsync(serverUri, CancellationToken.None).Wait();
                     }
                     if (clientWebSocket.State == System.Net.WebSockets.WebSocketState.Open)
