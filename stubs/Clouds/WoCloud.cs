@@ -120,7 +120,7 @@ public static class WoCloud
             var content = all.Skip((index - 1) * length).Take(length).Select(p => new
             {
                 personName = p.name, personGuid = p.guid, deviceName = d.name, deviceKey = d.deviceKey, deviceType = 1, recType = d.recType, type = 1, state = 1,
-                faceOutputs = p.faces.Select(f => new { personGuid = p.guid, faceGuid = f.guid, f.faceUrl, state = 3, msg = "" })
+                faceOutputs = p.faces.Select(f => new { personGuid = p.guid, faceGuid = f.guid, f.faceUrl, state = 2, msg = "" })
             });
             return Ok(new { total = all.Count, content, index, length, size = (all.Count + length - 1) / length });
         });

@@ -483,7 +483,7 @@ namespace BLL.WO
                     }
 
                     ReturnObj _ReturnObj = JsonConvert.DeserializeObject<ReturnObj>(ret);
-                    if (_ReturnObj != null)
+                    if (_ReturnObj != null && _ReturnObj.result == 1 && !string.IsNullOrEmpty(_ReturnObj.data))
                     {
                         retString = _ReturnObj.data;
                         LTP.Common.DataCache.SetCache(strcachekey, _ReturnObj.data, DateTime.Now.AddHours(6), TimeSpan.Zero);
@@ -1773,7 +1773,7 @@ namespace BLL.WO
                     sn = dr["machine_sn"].ToString();
                     name = dr["MachineAlias"].ToString();
                     error = dr["UP_Error_WO"].ToString();
-                    UP_Status_WO = int.Parse(dr["UP_Status_WO"].ToString());
+                    int.TryParse(dr["UP_Status_WO"].ToString(), out UP_Status_WO);
                     personGuid = dr["EmpCard"].ToString();
                     CommandNum = int.Parse(dr["CommandNum"].ToString());
                     comid = int.Parse(dr["comid"].ToString()); //获取指令流水号 根据此号更新信息
@@ -2401,7 +2401,7 @@ namespace BLL.WO
                                 }
                                 if (face_url != null && face_url.Count > 0)
                                 {
-                                    var face_urls = face_url.Where(c => c.state == 3).ToList();
+                                    var face_urls = face_url.Where(c => c.state == 2).ToList();
                                     //存在照片
                                     if (face_urls.Count > 0)
                                     {
@@ -2525,7 +2525,7 @@ namespace BLL.WO
                         if (CreaterTime < NowTime)
                         {
                             Updata(-100, comid, "开门指令已超时60秒");
-                            break;
+                            continue;
                         }
                         ret = PostData(apiurl, "POST", jsonbody, token);
                         ReturnObjInfo<MacData> ret1 = JsonConvert.DeserializeObject<ReturnObjInfo<MacData>>(ret);
@@ -2590,11 +2590,11 @@ namespace BLL.WO
             string sql = "";
             if (SiteAndAttendance.Equals("1"))
             {
-                sql = string.Format(@"UPDATE dbo.EmpInfo SET UP_Status_WO=-1, UP_Times_WO=0 WHERE EmpID={0} ", EmpID);
+                sql = string.Format(@"UPDATE dbo.EmpInfo SET UP_Status_WO=-1, UP_Times_WO=0, UP_GuID_WO='' WHERE EmpID={0} ", EmpID);
             }
             else
             {
-                sql = string.Format("UPDATE  {0}EmpInfo SET UP_Status_WO=-1, UP_Times_WO=0  WHERE EmpID={1} ", dbName, EmpID);
+                sql = string.Format("UPDATE  {0}EmpInfo SET UP_Status_WO=-1, UP_Times_WO=0, UP_GuID_WO=''  WHERE EmpID={1} ", dbName, EmpID);
             }
             return DbHelperSQL.ExecuteSql(sql);
         }
