@@ -60,11 +60,14 @@ namespace BLL.WO
                     // Per-thread use count keyed by the thread's hash code, in a Hashtable shared
                     // by concurrent items. A failure here returns early and skips the completion
                     // count at the end.
-                    if (!HashCount.ContainsKey(System.Threading.Thread.CurrentThread.GetHashCode())) //不存在则添加
+                    lock (HashCount.SyncRoot)
                     {
-                        HashCount.Add(System.Threading.Thread.CurrentThread.GetHashCode(), 0);
+                        if (!HashCount.ContainsKey(System.Threading.Thread.CurrentThread.GetHashCode())) //不存在则添加
+                        {
+                            HashCount.Add(System.Threading.Thread.CurrentThread.GetHashCode(), 0);
+                        }
+                        HashCount[System.Threading.Thread.CurrentThread.GetHashCode()] = (int)HashCount[System.Threading.Thread.CurrentThread.GetHashCode()] + 1;
                     }
-                    HashCount[System.Threading.Thread.CurrentThread.GetHashCode()] = (int)HashCount[System.Threading.Thread.CurrentThread.GetHashCode()] + 1;
                 }
                 catch (Exception)
                 {
@@ -143,9 +146,9 @@ namespace BLL.WO
                                         // this round.
                                         if (bll.token != "")
                                         {
-                                            // break leaves the whole row loop, not just this
-                                            // tenant; finally still releases the tenant lock.
-                                            if (!bll.HSUploadOpen(sn)) { break; }
+                                            // continue skips only this tenant; finally still
+                                            // releases the tenant lock.
+                                            if (!bll.HSUploadOpen(sn)) { continue; }
                                             bll.PushDevicAdd(); //添加设备
                                             bll.PushDevicUpdate(); //更新设置
                                             bll.PushDevicDelete(); //删除设备
@@ -172,9 +175,10 @@ namespace BLL.WO
                                             bll.SendMacCommand();
                                         }
                                     }
-                                    catch (Exception)
+                                    catch (Exception ex2)
                                     {
-
+                                        LogManage.WriteLog(Model.AccessLog.AllLogType.ERROR.ToString(), string.Format("启动{0}-{1}WO平台接口服务异常，exe3信息如下:{2}",
+                                      server_id, sn, ex2.Message + ex2.StackTrace), sn);
                                     }
                                     finally
                                     {
