@@ -572,6 +572,10 @@ namespace BLL.WelleTra
                         }
                         temp0.Add("!( " + t6 + " )");
                     }
+                    else
+                    {
+                        temp0.Add(subGS);
+                    }
                     #endregion
                 }
 
