@@ -62,10 +62,10 @@ namespace BLL
             {
                 //查询通行记录
                 string nodeflag = "";
-                // InOut 0 and 1 both filter on a matching nodeflag and then become 0, so the file
-                // name always ends in "_0" for them. Other values, such as 2, add no filter and
+                // InOut 0 and 1 each filter on a matching nodeflag and keep their number, so the file
+                // name ends in "_0" or "_1" for them. Other values, such as 2, add no filter and
                 // keep their number. For example, parkid "P1", recordid "R9" and InOut 1 give
-                // "P1_R9_0.jpg".
+                // "P1_R9_1.jpg".
                 if (InOut == 0)
                 {
                     nodeflag = "and nodeflag = 0";
@@ -74,7 +74,7 @@ namespace BLL
                 else if (InOut == 1)
                 {
                     nodeflag = "and nodeflag = 1";
-                    InOut = 0;
+                    InOut = 1;
                 }
                 // Single quotes in recordid are doubled so it stays inside the LIKE literal.
                 // dbNameStr is placed directly before the table name. Newest first, so row 0 is

@@ -70,7 +70,7 @@ public class ParkingCloudTests
         Api("{'api':'carOut','accessId':'T13B" + N + "','parkingId':'" + park + "','outLaneId':'" + lane + "','outTime':'2026-01-02 09:00:00','plateNumber':'" + plate + "'}");
         Api("{'api':'carInOutPic','accessId':'T13B" + N + "','parkingId':'" + park + "','direction':1,'imgUrl':'" + Cloud + "/mitenix/pic/" + plate + ".jpg'}");
         Assert.Equal("0|2026-01-02 08:00:00||T13出口", Row("select nodeflag,convert(varchar(19),ioTime,120),ImgName,nodeName from tb_iocar_history where WebSerId=@v", "T13A" + N));
-        Assert.Equal("1|" + park + "_T13B" + N + "_0.jpg|T13出口", Row("select nodeflag,ImgName,nodeName from tb_iocar_history where WebSerId=@v", "T13B" + N));
+        Assert.Equal("1|" + park + "_T13B" + N + "_1.jpg|T13出口", Row("select nodeflag,ImgName,nodeName from tb_iocar_history where WebSerId=@v", "T13B" + N));
 
         Assert.Equal("{\"code\":100,\"msg\":\"无有效的api\"}", Api("{'api':''}"));
         Assert.Equal("", Api("{'api':'nosuch'}"));
@@ -119,7 +119,7 @@ public class ParkingCloudTests
         Assert.Equal(parkId + "|127.0.0.2|2", Row("select park_id,cam_ip,produceType from tb_iocar_dev where cam_id=@v", "T13GD" + N));
         // entry and exit, each with its lane's name and photo
         Assert.Equal(plate + "|0|T13G口|" + pid + "_T13o" + N + "_0_1767312000_0.jpg", Row("select CarPlate,nodeflag,nodeName,ImgName from tb_iocar_history where WebSerId=@v", "T13o" + N + "_0_1767312000"));
-        Assert.Equal(plate + "|1|T13G口|" + pid + "_T13o" + N + "_1_1767312000_0.jpg", Row("select CarPlate,nodeflag,nodeName,ImgName from tb_iocar_history where WebSerId=@v", "T13o" + N + "_1_1767312000"));
+        Assert.Equal(plate + "|1|T13G口|" + pid + "_T13o" + N + "_1_1767312000_1.jpg", Row("select CarPlate,nodeflag,nodeName,ImgName from tb_iocar_history where WebSerId=@v", "T13o" + N + "_1_1767312000"));
         Assert.Equal("{\"park_id\":0,\"state\":0,\"errmsg\":\"无有效的api\"}", api("{'park_id':0}"));
         Assert.EndsWith("-----------242441AAC1911DB6E47A942A2B6477D5", Http.GetStringAsync(Site + "/GarbeNix/Token.ashx").Result);
     }
