@@ -208,7 +208,7 @@ namespace Model.WelleTra
             this.end_time = end_time;
             this.use_mode = use_mode;
             this.tmrtype = "0";
-            this.level = 0;
+            this.level = level;
             this.maxcount = maxcount;
             this.fixmoney = fixmoney;
             this.consume_type = consume_type;
