@@ -63,7 +63,7 @@ namespace Site_Interface.BRINEZA
                         else
                         {
                             List<Gdata> persons = personlib.GetPerLib(sn, ip, ref msg);
-                            if (persons.Count > 0 || persons != null)
+                            if (persons != null && persons.Count > 0)
                             {
                                 if (string.IsNullOrWhiteSpace(msg))
                                 {
