@@ -59,7 +59,7 @@ namespace Site_Interface.BRINEZA
                             else
                             {
                                 List<Gdata> persons = personlib.GetPerLib(sn, ip, ref msg);
-                                if (persons.Count > 0 || persons != null)
+                                if (persons != null && persons.Count > 0)
                                 {
                                     if (string.IsNullOrWhiteSpace(msg))
                                     {
@@ -96,7 +96,7 @@ namespace Site_Interface.BRINEZA
                                 }
                                 else
                                 {
-                                    if (persons.Count == 0 || persons == null)
+                                    if (persons == null || persons.Count == 0)
                                     {
                                         res = new Result(EnumResult.error, "请先维护人脸库");
                                         BLL.LogManage.WriteLog11("AI添加人脸库-HatDetection-ip", "请先维护人脸库");
