@@ -84,7 +84,7 @@ namespace Site_Interface.DevService
                                     path = savePath.TrimEnd('\\') + @"\Black\" + DateTime.Now.ToString("yyyyMMdd");
                                 }
 
-                                indName = DateTime.Now.ToString("yyyyMMddHHmmssfff");
+                                indName = DateTime.Now.ToString("yyyyMMddHHmmssfff") + "_" + Guid.NewGuid().ToString("N");
                                 filePath = path + @"\" + indName + ".JPEG";
 
                                 Image photo = DBUtility.Util.Base64StringToImage(Item.photoes, path, filePath);
