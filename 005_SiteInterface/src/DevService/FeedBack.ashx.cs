@@ -265,7 +265,7 @@ namespace Site_Interface.DevService
                                                     "  VALUES('{0}','{1}' ,'{2}','{3}','{4}',0,'127.0.0.1',{5})";
 
                                                     photopath2 = photopath1 + "\\" + DateTime.Now.ToString("yyyyMMdd");
-                                                    picName = DateTime.Now.ToString("yyyyMMddHHmmssfff") + "-" + downempsItem.user_id + ".JPEG";
+                                                    picName = DateTime.Now.ToString("yyyyMMddHHmmssfff") + "-" + SafeFileName(downempsItem.user_id) + ".JPEG";
                                                     pathStr = photopath2 + "\\" + picName;
                                                     var bmp1 = DBUtility.Util.Base64StringToImage(downempsItem.photo, photopath2, pathStr);
                                                     if (bmp1 != null)
@@ -288,7 +288,7 @@ namespace Site_Interface.DevService
                                                     "  VALUES('{0}','{1}' ,'{2}','{3}','{4}',0,'127.0.0.1')";
 
                                                     photopath2 = photopath1 + "\\" + DateTime.Now.ToString("yyyyMMdd");
-                                                    picName = DateTime.Now.ToString("yyyyMMddHHmmssfff") + "-" + downempsItem.user_id + ".JPEG";
+                                                    picName = DateTime.Now.ToString("yyyyMMddHHmmssfff") + "-" + SafeFileName(downempsItem.user_id) + ".JPEG";
                                                     pathStr = photopath2 + "\\" + picName;
                                                     var bmp1 = DBUtility.Util.Base64StringToImage(downempsItem.photo, photopath2, pathStr);
                                                     if (bmp1 != null)
@@ -312,7 +312,7 @@ namespace Site_Interface.DevService
                                                     string strsql1 = @"INSERT INTO [" + ltp.DBName + @"].dbo.[kqphotoes_temp]([badgenumber] ,[checktime] ,[photopath],[photoname],[machine_sn],[flag],[webip],temperature)  
                                                                             VALUES('{0}','{1}' ,'{2}','{3}','{4}',0,'127.0.0.1',{5})";
                                                     photopath2 = (photopath1.TrimEnd('\\')) + "\\" + ltp.CustomCode + "\\" + recogtime.ToString("yyyyMMdd");
-                                                    picName = ltp.DBName + "-" + recogtime.ToString("yyyyMMddHHmmssfff") + "-" + downempsItem.user_id + ".JPEG";
+                                                    picName = ltp.DBName + "-" + recogtime.ToString("yyyyMMddHHmmssfff") + "-" + SafeFileName(downempsItem.user_id) + ".JPEG";
                                                     pathStr = photopath2 + "\\" + picName;
                                                     var bmp1 = DBUtility.Util.Base64StringToImage(downempsItem.photo, photopath2, pathStr);
                                                     if (bmp1 != null)
@@ -427,6 +427,9 @@ namespace Site_Interface.DevService
                                 catch (Exception er)
                                 {
                                     BLL.LogManage.WriteLog(Model.AccessLog.AllLogType.FeedBack.ToString(), string.Format("【FeedBack】下载指定用户打卡记录异常：{0}", er.ToString()), ltp.DBName);
+                                    errMsg = er.Message;
+                                    comid = downempsItem.comid;
+                                    comidlb = false;
                                 }
                             }
                             //返回错误状态码的要放在最后，不然会被更新成成功状态非 -100
@@ -484,7 +487,10 @@ namespace Site_Interface.DevService
                                         continue;
                                     }
 
-                                    recogtime = DateTime.Parse(downjlItem.recog_time);
+                                    if (!string.IsNullOrEmpty(downjlItem.recog_time))
+                                    {
+                                        recogtime = DateTime.Parse(downjlItem.recog_time);
+                                    }
                                     assortiCompletedData = false;
 
 
@@ -523,7 +529,7 @@ namespace Site_Interface.DevService
                                                         "VALUES('{0}','{1}' ,'{2}','{3}','{4}',0,'127.0.0.1',{5})";
 
                                                         photopath2 = photopath1 + "\\" + DateTime.Now.ToString("yyyyMMdd");
-                                                        picName = DateTime.Now.ToString("yyyyMMddHHmmssfff") + "-" + downjlItem.user_id + ".JPEG";
+                                                        picName = DateTime.Now.ToString("yyyyMMddHHmmssfff") + "-" + SafeFileName(downjlItem.user_id) + ".JPEG";
                                                         pathStr = photopath2 + "\\" + picName;
                                                         var bmp1 = DBUtility.Util.Base64StringToImage(downjlItem.photo, photopath2, pathStr);
                                                         if (bmp1 != null)
@@ -547,7 +553,7 @@ namespace Site_Interface.DevService
                                                         string strsql1 = @"INSERT INTO [" + ltp.DBName + @"].dbo.[kqphotoes_temp]([badgenumber] ,[checktime] ,[photopath],[photoname],[machine_sn],[flag],[webip],temperature)  
                                                                             VALUES('{0}','{1}' ,'{2}','{3}','{4}',0,'127.0.0.1',{5})";
                                                         photopath2 = (photopath1.TrimEnd('\\')) + "\\" + ltp.CustomCode + "\\" + recogtime.ToString("yyyyMMdd");
-                                                        picName = ltp.DBName + "-" + recogtime.ToString("yyyyMMddHHmmssfff") + "-" + downjlItem.user_id + ".JPEG";
+                                                        picName = ltp.DBName + "-" + recogtime.ToString("yyyyMMddHHmmssfff") + "-" + SafeFileName(downjlItem.user_id) + ".JPEG";
                                                         pathStr = photopath2 + "\\" + picName;
                                                         var bmp1 = DBUtility.Util.Base64StringToImage(downjlItem.photo, photopath2, pathStr);
                                                         if (bmp1 != null)
@@ -648,7 +654,7 @@ namespace Site_Interface.DevService
                                                         {
                                                             photopath2 = (photopath1.TrimEnd('\\')) + "\\" + recogtime.ToString("yyyyMMdd");
                                                         }
-                                                        picName = ltp.DBName + "-" + recogtime.ToString("yyyyMMddHHmmssfff") + "-" + downjlItem.user_id + ".JPEG";
+                                                        picName = ltp.DBName + "-" + recogtime.ToString("yyyyMMddHHmmssfff") + "-" + SafeFileName(downjlItem.user_id) + ".JPEG";
                                                         pathStr = photopath2 + "\\" + picName;
                                                         var bmp1 = DBUtility.Util.Base64StringToImage(downjlItem.photo, photopath2, pathStr);
                                                         if (bmp1 != null)
@@ -729,6 +735,9 @@ namespace Site_Interface.DevService
                                 catch (Exception er)
                                 {
                                     BLL.LogManage.WriteLog(Model.AccessLog.AllLogType.FeedBack.ToString(), string.Format("【FeedBack】下载全部记录异常：{0}", er.ToString()), ltp.DBName);
+                                    errMsg = er.Message;
+                                    comid = downjlItem.comid;
+                                    comidlb = false;
                                 }
                             }
                             if (!comidlb)
@@ -1148,6 +1157,16 @@ namespace Site_Interface.DevService
         private static string SqlLiteral(string value)
         {
             return value == null ? null : value.Replace("'", "''");
+        }
+
+        private static string SafeFileName(string value)
+        {
+            if (value == null) return value;
+            foreach (char c in Path.GetInvalidFileNameChars())
+            {
+                value = value.Replace(c, '_');
+            }
+            return value;
         }
 
         public bool IsReusable
