@@ -56,7 +56,7 @@ namespace Site_Interface.FaceLock
                         }
                         catch (Exception ex)
                         {
-                            res = new Roots(EnumResult.Deny, ex.Message + ex.StackTrace);
+                            res = new Roots(EnumResult.Deny, "属性设置异常");
                             LogManage.WriteLog11("人脸锁", string.Format("设备-{0}属性设置异常:{1}", SN, ex.Message + ex.StackTrace));
                         }
                     }
