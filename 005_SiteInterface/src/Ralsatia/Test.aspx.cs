@@ -10,18 +10,25 @@ namespace Site_Interface.Ralsatia
 {
     public partial class Test : System.Web.UI.Page
     {
+        private static int started;
+        private static System.Timers.Timer timer;
+
         /// <summary>
-        /// Every load of the page adds another listener thread and another timer, and nothing here
-        /// stops them.
+        /// The first load of the page starts the listener thread and the timer; later loads reuse
+        /// them.
         /// </summary>
         protected void Page_Load(object sender, EventArgs e)
         {
+            if (Interlocked.CompareExchange(ref started, 1, 0) != 0)
+            {
+                return;
+            }
             //初始化socket，并开始接收消息
             System.Threading.Thread InitWebSocketThread = new Thread(new ThreadStart(StartListening));
             InitWebSocketThread.Start();
 
             //每隔12秒，检查websocket是否正常运行
-            System.Timers.Timer timer = new System.Timers.Timer(12000);
+            timer = new System.Timers.Timer(12000);
             timer.Elapsed += new ElapsedEventHandler(OnWsEvent);
             timer.Enabled = true;
            
