@@ -94,6 +94,7 @@ namespace Site_Interface.api
                 string data="";
                 bool isLogin = false;
                 int random = 0;
+                bool profileSent = false;
                 while (socket.State == WebSocketState.Open)
                 {
                   try
@@ -149,15 +150,15 @@ namespace Site_Interface.api
                         }
                         //返回内容
                         json = "";
-                        if (retJson != "")
+                        if (retStr != "")
                         {
-                            byte[] bytes = Encoding.UTF8.GetBytes(retJson);
+                            byte[] bytes = Encoding.UTF8.GetBytes(retStr);
                             var sendBuffer = new ArraySegment<byte>(bytes);
                             await socket.SendAsync(sendBuffer, WebSocketMessageType.Text, true, CancellationToken.None);
                             DBUtility.LogManage.WriteLog11("websocket 返回 ", retJson);
                         }
 
-                        if (socket.State != WebSocketState.Open||random<=0||!isLogin)
+                        if (socket.State != WebSocketState.Open||random<=0||!isLogin||profileSent)
                         {
                             continue;
                         }
@@ -165,12 +166,14 @@ namespace Site_Interface.api
                         byte[] profileBytes = Encoding.UTF8.GetBytes(ddd);
                         var sendBuffer2 = new ArraySegment<byte>(profileBytes);
                             await socket.SendAsync(sendBuffer2, WebSocketMessageType.Text, true, CancellationToken.None);
+                            profileSent = true;
                     }
                     }
                     catch(Exception ex)
                     {
 
                     DBUtility.LogManage.WriteLog11("websocket 消息处理异常 ", ex.Message + ex.StackTrace);
+                    json = "";
                     continue;
                     }
                 }
