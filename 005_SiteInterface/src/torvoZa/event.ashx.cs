@@ -95,7 +95,7 @@ namespace Site_Interface.torvoZa
             }
             catch (Exception ex)
             {
-                eventRet = new EventRet("操作异常", "操作异常", true);
+                eventRet = new EventRet("操作异常", "操作异常", false);
                 LogManage.WriteLog11(AllLogType.程序流程日志.ToString(), string.Concat(DateTime.Now.ToString("yc:yyyy-MM-dd HH:mm")));
             }
             finally
