@@ -56,7 +56,7 @@ public class VelvaRoTests
         Assert.Equal(1, Checks(sn, true));
 
         r = Post("/velvaRo/callBack.ashx?deviceKey=" + sn, Face("T7-nobody"));
-        Assert.Contains("\"ttsModContent\":\"非法用户,禁止通行\",\"displayModContent\":\"非法用户,禁止通行\",\"isOpenRelay\":false", r);
+        Assert.Contains("\"ttsModContent\":\"非法用户,禁止通行\",\"displayModContent\":\"非法用户,禁止通行\",\"isOpenRelay\":false,\"displayModColor\":\"red\"", r);
         Assert.Equal(1, Checks(sn, false));
     }
 
