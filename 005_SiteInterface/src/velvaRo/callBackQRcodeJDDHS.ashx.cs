@@ -77,7 +77,7 @@ namespace Site_Interface.velvaRo
 
                         sm4.SM4ExecuteByCache(fjQRcode, false, ref isStu, ref strOut, ref backRetJDD);
 
-                        if (isStu)
+                        if (isStu && backRetJDD.healthCode == (int)JKM_FJ_colorType.LV)
                         {
                             eventBackInfo.displayModColor =
                             EnumColor.green.ToString();
