@@ -89,7 +89,7 @@ namespace Site_Interface.velvaRo
                                 }
                                 else
                                 {
-                                    eventBackInfo.displayModColor = EnumColor.TongGuoLV.ToString();
+                                    eventBackInfo.displayModColor = EnumColor.RenYuanJinZhi.ToString();
                                     eventBackInfo.ttsModContent = "非法用户,禁止通行";
                                     eventBackInfo.displayModContent = "非法用户,禁止通行";
                                     eventBackInfo.isOpenRelay = false;//是否开门

@@ -80,7 +80,7 @@ namespace Site_Interface.velvaRo
                                 }
                                 else
                                 {
-                                    retInfo.displayModColor = EnumColor.Green.ToString();
+                                    retInfo.displayModColor = EnumColor.Red.ToString();
                                     retInfo.ttsModContent = "非法用户,禁止通行";
                                     retInfo.displayModContent = "非法用户,禁止通行";
                                     retInfo.isOpenRelay = false;

@@ -119,7 +119,7 @@ namespace Site_Interface.velvaRo
                                 }
                                 else
                                 {
-                                    eventBackInfo.displayModColor = EnumColor.绿色.ToString();
+                                    eventBackInfo.displayModColor = EnumColor.红色.ToString();
                                     eventBackInfo.ttsModContent = "非法用户,禁止通行";
                                     eventBackInfo.displayModContent = "非法用户,禁止通行";
                                     eventBackInfo.isOpenRelay = false;

@@ -122,7 +122,7 @@ namespace Site_Interface.velvaRo
                                 }
                                 else
                                 {
-                                    eventBackInfo.displayModColor = EnumColor.green.ToString();
+                                    eventBackInfo.displayModColor = EnumColor.red.ToString();
                                     eventBackInfo.ttsModContent = "非法用户,禁止通行";
                                     eventBackInfo.displayModContent = "非法用户,禁止通行";
                                     eventBackInfo.isOpenRelay = false;
