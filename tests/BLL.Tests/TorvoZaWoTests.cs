@@ -6,7 +6,7 @@ using static BLL.Tests.Isolated;
 
 namespace BLL.Tests
 {
-    /// <summary>Issue 14: the Global timers' work called in-process. The WO cloud is the stand-in of
+    /// <summary>The Global timers' work called in-process. The WO cloud is the stand-in of
     /// stubs/Clouds/WoCloud.cs (started by start.sh; its host name reaches it through App.config's defaultProxy).</summary>
     public class TorvoZaWoTests
     {

@@ -5,7 +5,7 @@ using static BLL.Tests.Isolated;
 
 namespace BLL.Tests
 {
-    /// <summary>Issue 16: the Ralsatia terminal channel, whose IIS handler Ralsatia/Message.ashx Mono cannot host, run
+    /// <summary>The Ralsatia terminal channel, whose IIS handler Ralsatia/Message.ashx Mono cannot host, run
     /// through its message handling DevRequest.DevHeart; and the Fleck server, which nothing in the site starts.</summary>
     public class WebSocketTerminalTests
     {

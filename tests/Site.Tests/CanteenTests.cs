@@ -8,7 +8,7 @@ using System.Text.RegularExpressions;
 using Xunit;
 using static SiteHost;
 
-// Canteen jobs (issue 10) against the started site in SiteAndAttendance mode 2: face charges (callBackCy,
+// Canteen jobs against the started site in SiteAndAttendance mode 2: face charges (callBackCy,
 // callBackCyHQ), the POS protocol (request/*). Each test gets devices and people of its own ("T10-...");
 // meal periods C001 06:00-09:00, C002 11:00-13:30, C003 17:00-19:00, C004 20:00-22:00; class 7 pays 5.00.
 public class CanteenTests

@@ -8,7 +8,7 @@ using System.Text;
 using Xunit;
 using static SiteHost;
 
-// Face terminals on the DevService protocol, attendance uploads and the root pages (issue 11) against the started site
+// Face terminals on the DevService protocol, attendance uploads and the root pages against the started site
 // (SiteAndAttendance 2); the terminal is played by plain POSTs. Rows are "T11-...".
 public class DevServiceTests
 {

@@ -7,7 +7,7 @@ using System.Threading;
 using Xunit;
 using static SiteHost;
 
-// Face locks and AI boxes (issue 15) against the started site: the face-lock timer (IsFace, every 30 s), FaceLock/*,
+// Face locks and AI boxes against the started site: the face-lock timer (IsFace, every 30 s), FaceLock/*,
 // BRINEZA/*, General1400Server/AIData and MegVii/SubscribePush. The lock cloud and the AI box are the stand-ins
 // stubs/Clouds/LockCloud.cs and AiBox.cs on 127.0.0.1:18080. Devices and people are "T15...".
 public class FaceLockAiTests

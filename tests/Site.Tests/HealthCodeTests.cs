@@ -5,7 +5,7 @@ using System.Text;
 using Xunit;
 using static SiteHost;
 
-// Health-code checks (issue 8) against the started site in SiteAndAttendance mode 2. Terminals and gates are played by
+// Health-code checks against the started site in SiteAndAttendance mode 2. Terminals and gates are played by
 // plain POSTs; the FJM/ZT platform (stubs/Clouds/FjmHealth.cs) and the JKM service (stubs/Clouds/JkmHealth.cs) on
 // 127.0.0.1:18080 are seeded with the people each test makes ("T8-...", ID numbers of their own).
 public class HealthCodeTests

@@ -8,7 +8,7 @@ using System.Threading;
 using Xunit;
 using static SiteHost;
 
-// Plate cameras and parking controllers (issue 12) against the started site (SiteAndAttendance 2, MitenixPayHurs 1,
+// Plate cameras and parking controllers against the started site (SiteAndAttendance 2, MitenixPayHurs 1,
 // MitenixPayFee 5): ElveDor/WebApi, BSApi, OnlyRecApi, CalFee, CalTimeTicker, TALDETO/*, parking/*. The camera is a
 // form POST; its LED/voice frames are GBK text in hex. Parks, cameras and plates are "T12...".
 public class ParkingCameraTests

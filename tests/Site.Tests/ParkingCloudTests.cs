@@ -10,7 +10,7 @@ using System.Web.Script.Serialization;
 using Xunit;
 using static SiteHost;
 
-// Cloud parking platforms (issue 13) against the started site: ElveDor/ParkApi, push/*, GarbeNix/*, the Mitenix
+// Cloud parking platforms against the started site: ElveDor/ParkApi, push/*, GarbeNix/*, the Mitenix
 // timer (MitenixOpen, every MitenixJonTime s) and the white-list TCP server (ChepaiTcpPort, ChepaiUpType 1).
 // The platform is the stand-in stubs/Clouds/Mitenix.cs on 127.0.0.1:18080. Parks and plates are "T13...".
 public class ParkingCloudTests

@@ -8,7 +8,7 @@ using System.Text.RegularExpressions;
 using Xunit;
 using static SiteHost;
 
-// Face terminals on the torvoZa protocol (issue 14) against the started site (SiteAndAttendance 2); the terminal is
+// Face terminals on the torvoZa protocol against the started site (SiteAndAttendance 2); the terminal is
 // played by plain POSTs, its own HTTP interface on :8090 by stubs/Clouds/FaceTerminal.cs. Rows are "T14-...".
 public class TorvoZaTests
 {

@@ -6,7 +6,7 @@ using System.Text;
 using Xunit;
 using static SiteHost;
 
-// Face and ID-card pass checks (issue 7) against the started site in SiteAndAttendance mode 2; the terminal is played
+// Face and ID-card pass checks against the started site in SiteAndAttendance mode 2; the terminal is played
 // by plain POSTs. Each test gets a terminal and people of its own ("T7-...").
 public class VelvaRoTests
 {

@@ -12,7 +12,7 @@ using WebSocketSharp;
 using Xunit;
 using static SiteHost;
 
-// WebSocket terminals (issue 16) against the servers of the started site (SiteAndAttendance 2): the QR/gate
+// WebSocket terminals against the servers of the started site (SiteAndAttendance 2): the QR/gate
 // terminal server Global starts on WSServicePort, the MegVii one on WSMegViiPort and the Ralsatia one that
 // Ralsatia/Test.aspx starts (RalsatiaWSUrl). The terminal is a websocket-sharp client. Rows are "T16-...".
 public class WebSocketTests
