@@ -608,18 +608,34 @@ class Session
     }
 
     // UPDATE T SET … FROM T a JOIN x b ON c WHERE w  →  UPDATE T AS a SET … FROM x b WHERE c AND w
+    // UPDATE a SET … names the target by its alias. A LEFT JOIN keeps the target rows without a match: the target
+    // joins a second copy of itself by rowid, and that copy carries the outer join (… FROM T a_ LEFT JOIN x b ON c).
     string UpdateFrom(List<Tok> t)
     {
         int f = -1, d = 0; for (int i = 0; i < t.Count; i++) { if (t[i].T == "(") d++; if (t[i].T == ")") d--; if (d == 0 && t[i].U == "FROM") { f = i; break; } }
         if (f < 0) return Sql(t, 0, t.Count);
-        int j = 1; var target = Target(Chain(t, ref j)).obj; int k = f + 1; var first = Target(Chain(t, ref k)).obj;
-        if (!first.Equals(target, StringComparison.OrdinalIgnoreCase) || k >= t.Count || t[k].K is not ('i' or 'q') || t[k].U is "INNER" or "JOIN" or "WHERE") return Sql(t, 0, t.Count);
-        var alias = t[k]; k++; if (t[k].U == "INNER") k++; if (t[k].U != "JOIN") return Sql(t, 0, t.Count); k++;
+        int j = 1; var target = Target(Chain(t, ref j)).obj; int k = f + 1; var first = Target(Chain(t, ref k)).obj; int firstEnd = k;
+        if (k >= t.Count || t[k].K is not ('i' or 'q') || t[k].U is "INNER" or "LEFT" or "JOIN" or "WHERE") return Sql(t, 0, t.Count);
+        var alias = t[k]; k++;
+        if (!first.Equals(target, StringComparison.OrdinalIgnoreCase) && !alias.T.Equals(target, StringComparison.OrdinalIgnoreCase)) return Sql(t, 0, t.Count);
+        bool left = t[k].U == "LEFT"; if (t[k].U is "INNER" or "LEFT") k++; if (left && t[k].U == "OUTER") k++; if (t[k].U != "JOIN") return Sql(t, 0, t.Count); k++;
         int on = k; d = 0; while (!(d == 0 && t[on].U == "ON")) { if (t[on].T == "(") d++; if (t[on].T == ")") d--; on++; }
         int wh = on; d = 0; while (wh < t.Count && !(d == 0 && t[wh].U == "WHERE")) { if (t[wh].T == "(") d++; if (t[wh].T == ")") d--; wh++; }
-        var nt = new List<Tok>(t.GetRange(0, j)) { new Tok { K = 'i', T = "AS" }, alias };
-        nt.AddRange(t.GetRange(j, f + 1 - j)); nt.AddRange(t.GetRange(k, on - k)); nt.Add(new Tok { K = 'i', T = "WHERE" }); nt.Add(new Tok { K = 'o', T = "(" }); nt.AddRange(t.GetRange(on + 1, wh - on - 1)); nt.Add(new Tok { K = 'o', T = ")" });
-        if (wh < t.Count) { nt.Add(new Tok { K = 'i', T = "AND" }); nt.Add(new Tok { K = 'o', T = "(" }); nt.AddRange(t.GetRange(wh + 1, t.Count - wh - 1)); nt.Add(new Tok { K = 'o', T = ")" }); }
+        var copy = new Tok { K = 'i', T = alias.T + "_" };
+        List<Tok> Part(int a, int n) => t.GetRange(a, n).Select((x, i) => left && x.T.Equals(alias.T, StringComparison.OrdinalIgnoreCase) && a + i + 1 < t.Count && t[a + i + 1].T == "." ? copy : x).ToList();
+        var nt = new List<Tok> { t[0] }; nt.AddRange(t.GetRange(f + 1, firstEnd - f - 1)); nt.Add(new Tok { K = 'i', T = "AS" }); nt.Add(alias);
+        nt.AddRange(t.GetRange(j, f + 1 - j));
+        if (left)
+        {
+            nt.AddRange(t.GetRange(f + 1, firstEnd - f - 1)); nt.Add(copy); nt.Add(new Tok { K = 'i', T = "LEFT" }); nt.Add(new Tok { K = 'i', T = "JOIN" });
+            nt.AddRange(t.GetRange(k, on - k)); nt.AddRange(Part(on, wh - on));
+            nt.AddRange(new[] { new Tok { K = 'i', T = "WHERE" }, alias, new Tok { K = 'o', T = "." }, new Tok { K = 'i', T = "rowid" }, new Tok { K = 'o', T = "=" }, copy, new Tok { K = 'o', T = "." }, new Tok { K = 'i', T = "rowid" } });
+        }
+        else
+        {
+            nt.AddRange(t.GetRange(k, on - k)); nt.Add(new Tok { K = 'i', T = "WHERE" }); nt.Add(new Tok { K = 'o', T = "(" }); nt.AddRange(t.GetRange(on + 1, wh - on - 1)); nt.Add(new Tok { K = 'o', T = ")" });
+        }
+        if (wh < t.Count) { nt.Add(new Tok { K = 'i', T = "AND" }); nt.Add(new Tok { K = 'o', T = "(" }); nt.AddRange(Part(wh + 1, t.Count - wh - 1)); nt.Add(new Tok { K = 'o', T = ")" }); }
         return Sql(nt, 0, nt.Count);
     }
 

@@ -200,4 +200,14 @@ public class CacheTests
         var row = DbHelperSQL.Query("select FeeRuleID,MacYzfs from Machines where ID=" + AddMachine("DT" + U(), "7")).Tables[0].Rows[0];
         Assert.Equal("-99|-1", row["FeeRuleID"] + "|" + row["MacYzfs"]);
     }
+
+    [Fact]
+    public void ParkRecount_AParkWhoseLastCarLeftHasAllItsSpacesFree()
+    {
+        int park = Convert.ToInt32(DbHelperSQL.GetSingle("insert into AllCategory(CategoryCode,CategoryName,GroupName,Deleted,CLTotal,ZCLTotal,LCLTotal) values(@v,@v,'ParkType',0,10,3,7);select @@IDENTITY",
+            new SqlParameter("@v", U())));
+        DbHelperSQL.ExecuteSql("insert into tb_ParkCarDetail(park_id,intout,Chepai) values(" + park + ",1,'T-A')");
+        var p = DAL.ElveDorLocal.ParkCarDetail.GetPark("", park.ToString());
+        Assert.Equal("0|10", p.ZCLTotal + "|" + p.LCLTotal);
+    }
 }
