@@ -108,20 +108,15 @@ namespace BLL
                     {
                         // Modes "3" and "4" update the device's own database. The ']' characters
                         // in its name are doubled so the name stays inside the brackets.
-                        if (SiteAndAttendance == "3" || SiteAndAttendance == "4")
-                            sql = string.Format("UPDATE [{0}].dbo.Machines SET CNTTimes=GETDATE() WHERE machine_sn=@machine_sn AND Deleted=0", (macTime.mac.DBName ?? "").Replace("]", "]]"));
-                        else
-                            sql = "UPDATE dbo.Machines SET CNTTimes=GETDATE() WHERE machine_sn=@machine_sn AND Deleted=0";
+                        string db = SiteAndAttendance == "3" || SiteAndAttendance == "4" ? "[" + (macTime.mac.DBName ?? "").Replace("]", "]]") + "]." : "";
+                        sql = "UPDATE " + db + "dbo.Machines SET CNTTimes=GETDATE() WHERE machine_sn=@machine_sn AND Deleted=0";
                         // If a statement throws, the catch skips the flag reset below. The device
                         // stays flagged and is written again on the next run.
                         DBUtility.DbHelperSQL.ExecuteSql(sql, new SqlParameter("@machine_sn", macTime.mac.machine_sn ?? ""));
                         // In mode "1" the edition column is never written.
                         if (!string.IsNullOrWhiteSpace(macTime.mac.edition)&& SiteAndAttendance != "1")
                         {
-                            if (SiteAndAttendance == "3" || SiteAndAttendance == "4")
-                                sql = string.Format("UPDATE [{0}].dbo.Machines SET edition=@edition WHERE machine_sn=@machine_sn AND Deleted=0", (macTime.mac.DBName ?? "").Replace("]", "]]"));
-                            else
-                                sql = "UPDATE dbo.Machines SET edition=@edition WHERE machine_sn=@machine_sn AND Deleted=0";
+                            sql = "UPDATE " + db + "dbo.Machines SET edition=@edition WHERE machine_sn=@machine_sn AND Deleted=0";
                             DBUtility.DbHelperSQL.ExecuteSql(sql, new SqlParameter("@edition", macTime.mac.edition), new SqlParameter("@machine_sn", macTime.mac.machine_sn ?? ""));
                         }
                         dicMac[sn].update = false;
