@@ -623,11 +623,12 @@ class Session
         int wh = on; d = 0; while (wh < t.Count && !(d == 0 && t[wh].U == "WHERE")) { if (t[wh].T == "(") d++; if (t[wh].T == ")") d--; wh++; }
         var copy = new Tok { K = 'i', T = alias.T + "_" };
         List<Tok> Part(int a, int n) => t.GetRange(a, n).Select((x, i) => left && x.T.Equals(alias.T, StringComparison.OrdinalIgnoreCase) && a + i + 1 < t.Count && t[a + i + 1].T == "." ? copy : x).ToList();
-        var nt = new List<Tok> { t[0] }; nt.AddRange(t.GetRange(f + 1, firstEnd - f - 1)); nt.Add(new Tok { K = 'i', T = "AS" }); nt.Add(alias);
+        var table = t.GetRange(f + 1, firstEnd - f - 1);
+        var nt = new List<Tok> { t[0] }; nt.AddRange(table); nt.Add(new Tok { K = 'i', T = "AS" }); nt.Add(alias);
         nt.AddRange(t.GetRange(j, f + 1 - j));
         if (left)
         {
-            nt.AddRange(t.GetRange(f + 1, firstEnd - f - 1)); nt.Add(copy); nt.Add(new Tok { K = 'i', T = "LEFT" }); nt.Add(new Tok { K = 'i', T = "JOIN" });
+            nt.AddRange(table); nt.Add(copy); nt.Add(new Tok { K = 'i', T = "LEFT" }); nt.Add(new Tok { K = 'i', T = "JOIN" });
             nt.AddRange(t.GetRange(k, on - k)); nt.AddRange(Part(on, wh - on));
             nt.AddRange(new[] { new Tok { K = 'i', T = "WHERE" }, alias, new Tok { K = 'o', T = "." }, new Tok { K = 'i', T = "rowid" }, new Tok { K = 'o', T = "=" }, copy, new Tok { K = 'o', T = "." }, new Tok { K = 'i', T = "rowid" } });
         }
