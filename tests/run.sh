@@ -19,7 +19,10 @@ curl -s -o /dev/null -d '{"sn":"-"}' http://127.0.0.1:${SITE_PORT:-8080}/DevServ
 RUNNER=${NUGET_PACKAGES:-$HOME/.nuget/packages}/xunit.runner.console/2.9.3/tools/net48/xunit.console.exe
 pass=0; fail=0; rc=0
 for dll in tests/*/bin/Debug/net48/*.Tests.dll; do
-  out=$(mono "$RUNNER" "$dll" -noshadow 2>&1); r=$?
+  out=$(timeout 600 mono "$RUNNER" "$dll" -noshadow 2>&1); r=$?
+  # Mono can hang unloading the runner's test domain once the tests are done (its timer thread aborted mid-sort):
+  # such an assembly runs once more
+  [ $r -eq 124 ] && { out=$(timeout 600 mono "$RUNNER" "$dll" -noshadow 2>&1); r=$?; }
   echo "$out"
   [ $r -ne 0 ] && rc=1
   t=$(echo "$out" | grep -oE 'Total: [0-9]+, Errors: [0-9]+, Failed: [0-9]+' | tail -1)
