@@ -55,6 +55,9 @@ public class ParkingCloudTests
         // the device is filed under its park's CategoryID and keeps its lane
         string laneId = Row("select CategoryID from AllCategory where GroupName='ParkLane' and CategoryCode=@v", lane);
         Assert.Equal(parkId + "|" + laneId + "|T13cam|1", Row("select park_id,lane_id,cam_name,produceType from tb_iocar_dev where cam_id=@v", "T13D" + N));
+        // a device on a lane not pushed yet files that lane, named by its code, under its park, direction unknown
+        Api("{'api':'device','parkingId':'" + park + "','laneId':'" + lane + "N','deviceName':'T13cam2','deviceIp':'127.0.0.1','deviceId':'T13E" + N + "','token':'tk'}");
+        Assert.Equal(lane + "N|" + park + "|", Row("select CategoryName,M1,M2 from AllCategory where GroupName='ParkLane' and CategoryCode=@v", lane + "N"));
 
         // pre-entry and pre-exit notices: one row with the platform's calls stored; photos on both
         Api("{'api':'carInBefore','id':" + N + "1,'parkingId':" + N + ",'inLaneId':1,'inTime':'" + DateTime.Now.AddHours(-1).ToString("yyyy-MM-dd HH:mm:ss") + "','plateNumber':'" + plate + "','token':'tk'}");

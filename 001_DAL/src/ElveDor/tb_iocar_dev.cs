@@ -208,9 +208,9 @@ namespace DAL.ElveDor
                 strSql.Append(string.Format(@"INSERT INTO " + ThisDBName + "AllCategory(CategoryCode, CategoryName, GroupName, Remark,M1,M2) VALUES(@CategoryCode,@CategoryName,'ParkLane','车场通道自动生成',@M1,@M2);select @@IDENTITY"));
                 SqlParameter[] laneParameters = {
                     new SqlParameter("@CategoryCode", ToText(DevregInfo.laneId)),
-                    new SqlParameter("@CategoryName", ""),
-                    new SqlParameter("@M1", ToText(DevregInfo.laneId)),
-                    new SqlParameter("@M2", ToText(DevregInfo.parkingId))
+                    new SqlParameter("@CategoryName", ToText(DevregInfo.laneId)),
+                    new SqlParameter("@M1", ToText(DevregInfo.parkingId)),
+                    new SqlParameter("@M2", "")
                     };
                 object objParkType = DbHelperSQL.GetSingle(strSql.ToString(), laneParameters);//车道
                 if (objParkType == null) { return null; }
