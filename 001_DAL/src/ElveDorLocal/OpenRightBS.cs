@@ -288,7 +288,7 @@ namespace DAL.ElveDorLocal
                     action = "on",
                     ionum = "io1"
                 };
-                GetJson(ref ledshow1,
+                GetJson(ref ledVoicJson,
                 ledshow1,
                 ledshow2,
                 voice,
@@ -581,7 +581,7 @@ namespace DAL.ElveDorLocal
                     action = "on",
                     ionum = "io1"
                 };
-                GetJson(ref ledshow1,
+                GetJson(ref ledVoicJson,
                 ledshow1,
                 ledshow2,
                 voice,
