@@ -234,6 +234,8 @@ namespace BLL
         {
 
             string str = "";
+            // This packet's own database prefix: the field is shared with the other clients and the heartbeat workers.
+            string dbNameStr = "";
             string result = System.Text.Encoding.UTF8.GetString(bufData);
             if (result == "test")
             {
@@ -306,19 +308,19 @@ namespace BLL
                             {
                                 if ((hartbeatBody.result_code == 0 && hartbeatBody.message == "删除固定车成功") || (hartbeatBody.result_code == 0 && hartbeatBody.message == "注册固定车成功") || (hartbeatBody.result_code == 0 && hartbeatBody.message == "修改固定车成功"))//成功
                                 {
-                                    strSql = string.Format("update {0}EmpInfo set {6} = '{1}',UP_Status_chepai_1 = 1 ,{2}=1, {3} = getdate() where  {5} = '{4}'", dbNameStr, SqlText(hartbeatBody.card_id), col_status, col_updatetime, SqlText(hartbeatBody.car_number), callSoft, col_id);
+                                    strSql = string.Format("update {0}EmpInfo set {6} = '{1}'," + (isCheChangs ? "UP_Status_chepai_1 = 1 ," : "") + "{2}=1, {3} = getdate() where  {5} = '{4}'", dbNameStr, SqlText(hartbeatBody.card_id), col_status, col_updatetime, SqlText(hartbeatBody.car_number), callSoft, col_id);
                                 }
                                 else if ((hartbeatBody.result_code == 0 && hartbeatBody.message == "注册固定车失败,车牌号重复") || (hartbeatBody.result_code == 2 && hartbeatBody.message == "注册固定车失败,车牌号重复"))//失败
                                 {
-                                    strSql = string.Format("update {0}EmpInfo set {6} = '{1}',UP_Status_chepai_1 =-1,{2}=-1 where  {5} = '{4}'", dbNameStr, SqlText(hartbeatBody.card_id), col_status, col_updatetime, SqlText(hartbeatBody.car_number), callSoft, col_id);
+                                    strSql = string.Format("update {0}EmpInfo set {6} = '{1}'," + (isCheChangs ? "UP_Status_chepai_1 =-1," : "") + "{2}=-1 where  {5} = '{4}'", dbNameStr, SqlText(hartbeatBody.card_id), col_status, col_updatetime, SqlText(hartbeatBody.car_number), callSoft, col_id);
                                 }
                                 else if ((hartbeatBody.result_code == 1 && hartbeatBody.message == "删除固定车失败,card_id 不存在") || (hartbeatBody.result_code == 1 && hartbeatBody.message == "修改固定车失败,card_id 不存在"))//card_id 不存在
                                 {
-                                    strSql = string.Format("update {0}EmpInfo set UP_Status_chepai_1 =  0 ,{1}=0 where  {4} = '{3}'", dbNameStr, col_status, col_updatetime, SqlText(hartbeatBody.car_number), callSoft);
+                                    strSql = string.Format("update {0}EmpInfo set " + (isCheChangs ? "UP_Status_chepai_1 =  0 ," : "") + "{1}=0 where  {4} = '{3}'", dbNameStr, col_status, col_updatetime, SqlText(hartbeatBody.car_number), callSoft);
                                 }
                                 else
                                 {
-                                    strSql = string.Format("update {0}EmpInfo set UP_Status_chepai_1 = -2 ,{1}=-2 where {4} = '{3}'", dbNameStr, col_status, col_updatetime, SqlText(hartbeatBody.car_number), callSoft);
+                                    strSql = string.Format("update {0}EmpInfo set " + (isCheChangs ? "UP_Status_chepai_1 = -2 ," : "") + "{1}=-2 where {4} = '{3}'", dbNameStr, col_status, col_updatetime, SqlText(hartbeatBody.car_number), callSoft);
                                 }
                                 DBUtility.DbHelperSQL.ExecuteSql(strSql);
 
@@ -333,19 +335,19 @@ namespace BLL
                             {
                                 if ((hartbeatBody.result_code == 0 && hartbeatBody.message == "删除固定车成功") || (hartbeatBody.result_code == 0 && hartbeatBody.message == "注册固定车成功") || (hartbeatBody.result_code == 0 && hartbeatBody.message == "修改固定车成功"))//成功
                                 {
-                                    strSql = string.Format("update {0}EmpInfo set {6} = '{1}',UP_Status_chepai_2 = 1,{2}=1, {3} = getdate() where  {5} = '{4}'", dbNameStr, SqlText(hartbeatBody.card_id), col_status2, col_updatetime2, SqlText(hartbeatBody.car_number), callSoft2, col_id2);
+                                    strSql = string.Format("update {0}EmpInfo set {6} = '{1}'," + (isCheChangs ? "UP_Status_chepai_2 = 1," : "") + "{2}=1, {3} = getdate() where  {5} = '{4}'", dbNameStr, SqlText(hartbeatBody.card_id), col_status2, col_updatetime2, SqlText(hartbeatBody.car_number), callSoft2, col_id2);
                                 }
                                 else if ((hartbeatBody.result_code == 0 && hartbeatBody.message == "注册固定车失败,车牌号重复") || (hartbeatBody.result_code == 2 && hartbeatBody.message == "注册固定车失败,车牌号重复"))//失败
                                 {
-                                    strSql = string.Format("update {0}EmpInfo set {6} = '{1}',UP_Status_chepai_2 = -1,{2}=-1 where  {5} = '{4}'", dbNameStr, SqlText(hartbeatBody.card_id), col_status2, col_updatetime2, SqlText(hartbeatBody.car_number), callSoft2, col_id2);
+                                    strSql = string.Format("update {0}EmpInfo set {6} = '{1}'," + (isCheChangs ? "UP_Status_chepai_2 = -1," : "") + "{2}=-1 where  {5} = '{4}'", dbNameStr, SqlText(hartbeatBody.card_id), col_status2, col_updatetime2, SqlText(hartbeatBody.car_number), callSoft2, col_id2);
                                 }
                                 else if ((hartbeatBody.result_code == 1 && hartbeatBody.message == "删除固定车失败,card_id 不存在") || (hartbeatBody.result_code == 1 && hartbeatBody.message == "修改固定车失败,card_id 不存在"))//card_id 不存在
                                 {
-                                    strSql = string.Format("update {0}EmpInfo set UP_Status_chepai_2 = 0,{1}=0 where  {4} = '{3}'", dbNameStr, col_status2, col_updatetime2, SqlText(hartbeatBody.car_number), callSoft2);
+                                    strSql = string.Format("update {0}EmpInfo set " + (isCheChangs ? "UP_Status_chepai_2 = 0," : "") + "{1}=0 where  {4} = '{3}'", dbNameStr, col_status2, col_updatetime2, SqlText(hartbeatBody.car_number), callSoft2);
                                 }
                                 else
                                 {
-                                    strSql = string.Format("update {0}EmpInfo set UP_Status_chepai_2 =-2, {1}=-2 where {4} = '{3}'", dbNameStr, col_status2, col_updatetime2, SqlText(hartbeatBody.car_number), callSoft2);
+                                    strSql = string.Format("update {0}EmpInfo set " + (isCheChangs ? "UP_Status_chepai_2 =-2, " : "") + "{1}=-2 where {4} = '{3}'", dbNameStr, col_status2, col_updatetime2, SqlText(hartbeatBody.car_number), callSoft2);
                                 }
                                 DBUtility.DbHelperSQL.ExecuteSql(strSql);
 
