@@ -371,9 +371,9 @@ namespace DAL
                         if (sn.StartsWith("P") && sn.Length > 10)
                         {
                             // Serials that start with "P" and are longer than ten characters get
-                            // the card without padding. A ten-character card has zeros trimmed
-                            // from both ends, so "0000012345" becomes "12345".
-                            e.ic = sIC.Length == 10 ? sIC.Trim('0') : sIC;
+                            // the card without padding. A ten-character card has its leading
+                            // zeros trimmed, so "0000012345" becomes "12345".
+                            e.ic = sIC.Length == 10 ? sIC.TrimStart('0') : sIC;
                         }
                         else
                         {
@@ -481,7 +481,7 @@ namespace DAL
                         sIC = dtNew.Rows[i]["IC"].ToString().Trim();
                         if (sn.StartsWith("P") && sn.Length > 10)
                         {
-                            e.ic = sIC.Length == 10 ? sIC.Trim('0') : sIC;
+                            e.ic = sIC.Length == 10 ? sIC.TrimStart('0') : sIC;
                         }
                         else
                         {
@@ -593,7 +593,7 @@ namespace DAL
                     e.phone = dt.Rows[i]["phone"].ToString();
                     if (sn.StartsWith("P") && sn.Length > 10)
                     {
-                        e.ic = sIC.Length == 10 ? sIC.Trim('0') : sIC;
+                        e.ic = sIC.Length == 10 ? sIC.TrimStart('0') : sIC;
                     }
                     else
                     {

@@ -82,6 +82,15 @@ public class DevServiceTests
     }
 
     [Fact]
+    public void PSerialTerminalGetsTheTenDigitCardWithoutItsLeadingZerosOnly()
+    {
+        string sn = Device("P" + Id()), kqh = Person("张十二", "0001234500");
+        Sql("INSERT INTO RsEmpPhoto (EmpID, ByteData) SELECT EmpId, @p1 FROM EmpInfo WHERE Kaoqinhao = @p0", kqh, new byte[] { 1, 2, 3 });
+        Queue(sn, kqh, 105);
+        Assert.Contains(Q("'ic':'1234500'"), Post("/DevService/GetRequest.ashx", Q("{'sn':'" + sn + "'}")));
+    }
+
+    [Fact]
     public void YuFanTerminalMustSignItsPoll()
     {
         // YuFan serials are 16 hex digits (MAC + model); the token is MD5 of the serial
