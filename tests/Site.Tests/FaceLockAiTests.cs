@@ -131,6 +131,9 @@ public class FaceLockAiTests
         Assert.Equal("1", One("select count(1) from AIAlarm a join Machines m on a.MachineID=m.ID where m.machine_sn=@a", box + "_5"));
         Assert.Contains("\"result\":1", Post("/General1400Server/AIData.ashx", "{'ImageID':'i','Description':'[15]T15face','device_id':'" + box + "','timestamp':1700000003,'video_number':6,'screen_token':'cam6','fullImage':'" + Gif + "','photo_md5':'m" + N + "','bindingInfo':[{'bindingType':2}]}"));
         Assert.Equal("15|T15face", One("select cast(EmpId as varchar)+'|'+Name from AISnapRec where photoname like @a", "m" + N + "%"));
+        // another person on the same channel within 30 seconds is written too
+        Post("/General1400Server/AIData.ashx", "{'ImageID':'i','Description':'[16]T16face','device_id':'" + box + "','timestamp':1700000004,'video_number':6,'screen_token':'cam6','fullImage':'" + Gif + "','photo_md5':'n" + N + "','bindingInfo':[{'bindingType':2}]}");
+        Assert.Equal("16|T16face", One("select cast(EmpId as varchar)+'|'+Name from AISnapRec where photoname like @a", "n" + N + "%"));
     }
 
     [Fact]
@@ -143,6 +146,7 @@ public class FaceLockAiTests
         Assert.Contains("\"result\":1,\"msg\":\"成功\",\"data\":{\"person_id\":", r);
         string lib = r.Substring(r.LastIndexOf("\"lib_id\":") + 9).TrimEnd('}');
         Assert.Contains("\"card\":\"" + N + "\"", Post("/BRINEZA/GetPerson.ashx" + q + "&lib_id=" + lib, ""));
+        Assert.Contains("{\"lib_id\":" + lib + ",\"lib_type\":2}", Post("/BRINEZA/GetPersonLib.ashx" + q, ""));
         Assert.Contains("\"name\":\"T15-" + N + "\"", Http.GetStringAsync("http://" + Cloud + "/stub/aibox").Result);
     }
 

@@ -489,9 +489,9 @@ namespace BLL.BRINEZA
                 //30秒过滤，同表不同人脸打卡才写入
                 try
                 {
-                    // The key joins machine_sn and video_number, e.g. "SN01_3", so every hit on
-                    // that channel shares one timer, whatever the face.
-                    string SNItemKey = string.Format("{0}_{1}", macZJ.machine_sn, model.video_number.ToString(), model.Description);
+                    // The key joins machine_sn, video_number and the face's Description, so each
+                    // face on a channel has its own timer.
+                    string SNItemKey = string.Format("{0}_{1}_{2}", macZJ.machine_sn, model.video_number.ToString(), model.Description);
                     if (jlSpanTime.ContainsKey(SNItemKey))
                     {
                         DateTime pastTime = jlSpanTime[SNItemKey];

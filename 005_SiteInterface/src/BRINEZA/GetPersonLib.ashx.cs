@@ -43,7 +43,7 @@ namespace Site_Interface.BRINEZA
                         {
                             if (string.IsNullOrWhiteSpace(msg))
                             {
-                                res = new Result(EnumResult.success, "成功");
+                                res = new Result(EnumResult.success, "成功", persons);
                             }
                             else
                             {
