@@ -69,6 +69,11 @@ namespace DBUtility
         public static string DESN { get { return Setting("DESN"); } }
         public static string DownloadUrl { get { return Setting("DownloadUrl"); } }
         public static string DownloadFaceFeeUrl { get { return Setting("DownloadFaceFeeUrl"); } }
+        /// <summary>门禁终端 WebSocket 签名密钥</summary>
+        public static string AlvotixSignKey { get { return Setting("AlvotixSignKey"); } }
+        /// <summary>AI盒子登录账号及密码</summary>
+        public static string AIBoxUser { get { return Setting("AIBoxUser"); } }
+        public static string AIBoxPassword { get { return Setting("AIBoxPassword"); } }
         #endregion
 
         #region 锁

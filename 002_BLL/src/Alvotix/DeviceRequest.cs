@@ -306,7 +306,7 @@ namespace BLL.Alvotix
 
     public class Uti
     {
-        public static char[] WEBSOCKET_ENCRYPT_PASSWORD = new char[] { 'P', 'L', 'A', 'C', 'E', 'H', 'O', 'L', 'D', 'E', 'R', '_', 'K', 'E', 'Y', '!' };
+        public static char[] WEBSOCKET_ENCRYPT_PASSWORD = DBUtility.Util.AlvotixSignKey.ToCharArray();
 
         /// <summary>
         /// 加密算法

@@ -127,9 +127,9 @@ namespace BLL.BRINEZA
             try
             {
                 string sUrl = "http://" + ip + "/api/v1/user/login";
-                    string psd= DBUtility.Util.GetMD5LowerCode("123456");
-                //sUrl 请求登陆接口，取得token值。pwd 参数为登陆参数 md5(loginpwd),loginpwd 默认为 123456
-                string post = "{\"name\":\"admin\",\"pwd\":\""+psd + "\"}";
+                    string psd= DBUtility.Util.GetMD5LowerCode(DBUtility.Util.AIBoxPassword);
+                //sUrl 请求登陆接口，取得token值。pwd 参数为登陆参数 md5(loginpwd),loginpwd 取配置 AIBoxPassword(设备默认为 123456)
+                string post = "{\"name\":\"" + DBUtility.Util.AIBoxUser + "\",\"pwd\":\""+psd + "\"}";
                 string result = DBUtility.Util.HttpRequest(sUrl, post, "POST","","");
                 LogRoot prot = Newtonsoft.Json.JsonConvert.DeserializeObject<LogRoot>(result);
                 if (prot.code == 200)
