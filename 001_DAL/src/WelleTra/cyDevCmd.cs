@@ -938,7 +938,7 @@ namespace DAL.WelleTra
                                 {
                                     if (url != "")
                                     {
-                                        bool genResult = GenImagePath_Att(ref url, (byte[])(tmpDT.Rows[i]["ByteData"]), tmpDT.Rows[i]["EmpID"].ToString(), false);
+                                        bool genResult = GenImagePath_Att(ref url, tmpDT.Rows[i]["ByteData"] as byte[], tmpDT.Rows[i]["EmpID"].ToString(), false);
 
                                         if (!genResult)
                                         {
@@ -953,7 +953,7 @@ namespace DAL.WelleTra
                                     }
                                     else
                                     {
-                                        byte[] data = (byte[])tmpDT.Rows[i]["ByteData"];
+                                        byte[] data = tmpDT.Rows[i]["ByteData"] as byte[];
                                         if (data != null && data.Length > 1000)
                                         {
                                             bool genResult = GenImagePath_Att(ref url, (byte[])(tmpDT.Rows[i]["ByteData"]), tmpDT.Rows[i]["EmpID"].ToString(), true);

@@ -1297,12 +1297,10 @@ namespace BLL.velvaRo
                         ret.name = name;
                         if (jztel.Length == 15)
                         {
-                            jztel = DBUtility.Util.ReplaceWithSpecialChar(jztel, 7, 3, "*");
-                            ret.idCard = jztel;
+                            ret.idCard = DBUtility.Util.ReplaceWithSpecialChar(jztel, 7, 3, "*");
                         } else if (jztel.Length >= 18)
                         {
-                            jztel = DBUtility.Util.ReplaceWithSpecialChar(jztel, 9, 3, "*");
-                            ret.idCard = jztel;
+                            ret.idCard = DBUtility.Util.ReplaceWithSpecialChar(jztel, 9, 3, "*");
                         }
                         jkmSfz.userName = name;
                         jkmSfz.userIdCard = jztel;
@@ -1393,13 +1391,11 @@ namespace BLL.velvaRo
                     
                     if (jztel != null && jztel.Length == 15)
                     {
-                        jztel = DBUtility.Util.ReplaceWithSpecialChar(jztel, 7, 3, "*");
-                        ret.idCard = jztel;
+                        ret.idCard = DBUtility.Util.ReplaceWithSpecialChar(jztel, 7, 3, "*");
                     }
                     else if(jztel != null && jztel.Length>=18)
                     {
-                        jztel = DBUtility.Util.ReplaceWithSpecialChar(jztel, 9, 3, "*");
-                        ret.idCard = jztel;
+                        ret.idCard = DBUtility.Util.ReplaceWithSpecialChar(jztel, 9, 3, "*");
                     }
                     if (string.IsNullOrEmpty(data.idNumber))
                     {
